@@ -1,0 +1,14 @@
+using CefSharp;
+
+namespace QUALANIX.WebInterface.WebViewport
+{
+    internal class CustomMenuHandler : IMenuHandler
+    {
+        public bool OnBeforeContextMenu(IWebBrowser browser, IContextMenuParams parameters)
+        {
+
+            return false;
+        }
+
+    }
+}
