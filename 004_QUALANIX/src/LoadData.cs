@@ -508,7 +508,7 @@ namespace QUALANIX
 
             // The cleanup procedure runs before the scripts. Any exception it or a script throws
             // is not caught in LoadFile and goes up to RunLoad's catch.
-            ExecuteAhrqqiCodeCleanup(QUALANIX.WinQI.Common.global.dsn);
+            ExecuteAhrqqiCodeCleanup(global.dsn);
 
             // The scripts run in the order they were added, and later scripts may depend on
             // earlier ones. The keys are the log captions and must be unique, or Add throws.
@@ -670,7 +670,7 @@ namespace QUALANIX
                 string reg_password = ConfigFile.GetKeyValue("IS_SQLSERVER_PASSWORD");
 
                 // Get folder of where ICD codes are stored [DLL does NOT create folder if it doesn't exists]
-                QUALANIX.WinQI.Common.global.CommonAppDataFiles = ConfigFile.GetDirFromFile(global.COMMONAPPDATADIR_KEY, QUALANIX.WinQI.Common.global.CommonAppDataFiles);
+                global.CommonAppDataFiles = ConfigFile.GetDirFromFile(global.COMMONAPPDATADIR_KEY, global.CommonAppDataFiles);
 
                 //Store values in memory
                 if (reg_server != null) server = reg_server;

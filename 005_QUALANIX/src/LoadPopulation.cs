@@ -213,9 +213,7 @@ namespace QUALANIX
                 catch (System.Data.SqlClient.SqlException ex)
                 {
                     Log(String.Format("(Try {0}) Error opening database: {1}\n", attemp, ex.Message));
-                    // The result of the retry is not used and this call continues with its own
-                    // conn, which may still be unopened.
-                    if (attemp < 3) { LoadFile(fn); }
+                    if (attemp < 3) { return LoadFile(fn); }
                     else
                     {
                         return false;

@@ -15,7 +15,7 @@ namespace QUALANIX
         /// Default connection string, used when the configuration file gives no server or an
         /// unrecognised auth type.
         /// </summary>
-        public static string dsn = "Data Source=(local)\u0007hrqqi;Initial Catalog=qualityindicators;Integrated Security=SSPI;Data Provider=SQLOLEDB ;";
+        public static string dsn = "Data Source=(local)\\ahrqqi;Initial Catalog=qualityindicators;Integrated Security=SSPI;Data Provider=SQLOLEDB ;";
         public static string[] args = null;
 
 
