@@ -1,0 +1,8 @@
+// Stand-in for Microsoft.Practices.Unity (the served Unity 5 has no such namespace): only the type
+// that 003's actions take as a parameter.
+namespace Microsoft.Practices.Unity
+{
+    public class UnityContainer
+    {
+    }
+}
