@@ -3,6 +3,7 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.IO;
+using QUALANIX.Models;
 
 namespace QUALANIX {
 	class APRDRG_Grouper

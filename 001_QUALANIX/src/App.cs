@@ -40,6 +40,10 @@ namespace QUALANIX
             {
                 // Determine the process we were called from inorder to decide whether to use Cmd or Powershell for the output console
                 int pid;
+                // Without the Windows console API (not on Windows) the process keeps the console
+                // it was started from.
+                try
+                {
                 // Uses the foreground window's process as the launching shell. If the shell is
                 // hosted by conhost, neither name matches and a new console is created.
                 Win32.GetWindowThreadProcessId(Win32.GetForegroundWindow(), out pid);
@@ -52,6 +56,8 @@ namespace QUALANIX
                 else
                     // Create a console to display information coming from automation
                     Win32.AllocConsole();
+                }
+                catch (Exception) { }
             }
             
             // Get the process
@@ -137,7 +143,7 @@ namespace QUALANIX
                     Console.WriteLine("Automation Process Failed.");
                     Console.ForegroundColor = ConsoleColor.White;
                 }
-                Win32.FreeConsole();
+                try { Win32.FreeConsole(); } catch (Exception) { }
                 // Exit code is 0 even when automation fails. Callers can only tell the result from
                 // the console text and the log.
                 Environment.Exit(0);

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using System.Windows.Forms;
-using QUALANIX.HCUPnet;
 using System.Collections;
 
 namespace QUALANIX

@@ -99,7 +99,7 @@ namespace QUALANIX
             {
 
                 /// Open a database connection
-                con = new System.Data.SqlClient.SqlConnection(global.dsn);
+                con = new System.Data.SqlClient.SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 con.Open();
 
                 string filename;
@@ -301,7 +301,7 @@ namespace QUALANIX
                 }
 
                 /// Open a database connection
-                con = new System.Data.SqlClient.SqlConnection(global.dsn);
+                con = new System.Data.SqlClient.SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 con.Open();
 
                 ///  Read indicator data into memory

@@ -11,7 +11,6 @@ using System.IO;
 
 namespace QUALANIX
 {
-	public enum WarningLevelsToDisplay { AllWarnings, RecordWarnings, FileWarnings};
 
 	/// <summary>
 	/// Builds a formatted rich-text report in ReportBox; subclasses supply the content through
@@ -157,7 +156,7 @@ namespace QUALANIX
             SaveToFile(fileName);
         }
 
-        public void ExportReportWithErrorHandler(string fileName, object _data)
+        public void ExportReportWithErrorHandler(string fileName, object _data = null)
         {
             // fileName must be non-null, non-empty and absolute; anything else is only logged and
             // nothing is written.
@@ -545,13 +544,13 @@ namespace QUALANIX
                 Numbers(line);
 
 				//collect the warning text for output
-				DataLoadStatistics.Add(new ct<string, int, string, string , string > (
-					reader.GetString(0),
-					reader.GetInt32(1),
-                    reader.IsDBNull(4)?"-":String.Format("{0,8:0%}",reader.GetDouble(4)),
-                    reader.IsDBNull(2)?"-":String.Format("{0,6:0}",reader.GetInt32(2)),
-					reader.IsDBNull(3)?"-":String.Format("{0,6:0}",reader.GetInt32(3))
-					));
+				DataLoadStatistics.Add(new {
+					target_column = reader.GetString(0),
+					null_rows = reader.GetInt32(1),
+                    percent_null = reader.IsDBNull(4)?"-":String.Format("{0,8:0%}",reader.GetDouble(4)),
+                    min_val = reader.IsDBNull(2)?"-":String.Format("{0,6:0}",reader.GetInt32(2)),
+					max_val = reader.IsDBNull(3)?"-":String.Format("{0,6:0}",reader.GetInt32(3))
+					});
 				
 
             }

@@ -659,6 +659,71 @@ namespace QUALANIX
             Buttons.NextBtn.Enabled = true;
         }
 
+        /// <summary>
+        /// Reads the comma-separated file named in FileOptions the same way the Excel reader
+        /// does: row 1 goes to ReadColumnHeaders and every row, row 1 included, to SaveRow.
+        /// Quotes enclose values only when FileOptions.quoteDelimitedStrings is set. The number
+        /// of values in each row is counted in rowsWithColCount and firstRowWithColCount.
+        /// </summary>
+        public void ReadTextFile()
+        {
+            global.Logger.Log("Reading text file " + FileOptions.filename);
+            PrepareToReadFile();
+            Microsoft.VisualBasic.FileIO.TextFieldParser parser = null;
+            try
+            {
+                FileInfo finfo = new FileInfo(FileOptions.filename);
+                FileSizeDisplay.Text = (finfo.Length / 1024) + " KB";
+
+                parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(FileOptions.filename);
+                parser.TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited;
+                parser.SetDelimiters(",");
+                parser.HasFieldsEnclosedInQuotes = FileOptions.quoteDelimitedStrings;
+                parser.TrimWhiteSpace = false;
+
+                string[] vals;
+                while ((!CancelPressed)
+                    && ((vals = parser.ReadFields()) != null)
+                    && ((++rowsRead < MaxLinesToRead) || (MaxLinesToRead == 0)))
+                {
+                    if (rowsRead % 100 == 1)
+                    {
+                        if (rowsRead % 300 == 1)
+                        {
+                            Spin();
+                            UpdateStatsDisplay(rowsRead);
+                        }
+                        RecordsRead.Text = " " + rowsRead;
+                        this.Refresh();
+                    }
+                    int numVals = Math.Min(vals.Length, global.MAXCOLS);
+                    if (rowsWithColCount[numVals]++ == 0)
+                    {
+                        firstRowWithColCount[numVals] = rowsRead;
+                    }
+                    if (rowsRead == 1)
+                    {
+                        ReadColumnHeaders(vals, vals.Length);
+                    }
+                    SaveRow(rowsRead, vals);
+                }
+                FinishWithFile();
+                RecordsRead.Text = " " + rowsRead;
+                UpdateStatsDisplay(rowsRead);
+            }
+            catch (Exception e)
+            {
+                global.Logger.ShowError("Reading " + FileOptions.filename, e);
+            }
+            finally
+            {
+                if (parser != null)
+                {
+                    parser.Close();
+                }
+            }
+        }
+
         public void ReadOleDbFile(OleDbDataReader rdr)
         {
             FileInfo finfo = new FileInfo(FileOptions.filename);

@@ -111,6 +111,14 @@ namespace QUALANIX
 		
 		}
 
+		/// <summary>
+		/// Subclasses release or stop what the screen is still doing here. The base class has
+		/// nothing to clean up.
+		/// </summary>
+		public virtual void CleanupScreen()
+		{
+		}
+
 	#region Dispose
 		protected override void Dispose( bool disposing )
 		{

@@ -614,6 +614,95 @@ namespace QUALANIX
             r.Close();
         }
 
+        /// <summary>
+        /// The data mapping as it stands in the database: "InputVars" lists the input columns
+        /// (column_number, column_heading and the target_column they are mapped to, or null),
+        /// "QIVars" the dataset columns they can be mapped to (target_column, is_required).
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, object> GetMapping()
+        {
+            var inputVars = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>();
+            var qiVars = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>();
+            SqlConnection conn = null;
+            try
+            {
+                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
+                conn.Open();
+                SqlCommand sel = new SqlCommand("SELECT column_number, column_heading, target_column FROM stage_columns ORDER BY column_number", conn);
+                SqlDataReader rdr = sel.ExecuteReader();
+                while (rdr.Read())
+                {
+                    inputVars.Add(new System.Collections.Generic.Dictionary<string, object> {
+                        { "column_number", Convert.ToInt32(rdr.GetValue(0)) },
+                        { "column_heading", rdr.IsDBNull(1) ? null : rdr.GetValue(1).ToString() },
+                        { "target_column", rdr.IsDBNull(2) ? null : rdr.GetValue(2).ToString() } });
+                }
+                rdr.Close();
+                sel = new SqlCommand("SELECT target_column, is_required FROM dataset_columns ORDER BY sort_order", conn);
+                rdr = sel.ExecuteReader();
+                while (rdr.Read())
+                {
+                    qiVars.Add(new System.Collections.Generic.Dictionary<string, object> {
+                        { "target_column", rdr.GetValue(0).ToString() },
+                        { "is_required", !rdr.IsDBNull(1) && rdr.GetValue(1).ToString().Trim().ToUpper() == "Y" } });
+                }
+                rdr.Close();
+            }
+            catch (SqlException e)
+            {
+                Logger.ShowError("Reading the data mapping", e);
+            }
+            finally
+            {
+                if (conn != null) conn.Close();
+            }
+            return new System.Collections.Generic.Dictionary<string, object> { { "InputVars", inputVars }, { "QIVars", qiVars } };
+        }
+
+        /// <summary>
+        /// Saves a data mapping in the form GetMapping gives it: each input column (by
+        /// column_number) gets the given target_column, or none when it is empty or not a dataset
+        /// column. Columns left out of the list end up with no target.
+        /// </summary>
+        public bool SetMapping(System.Collections.Generic.List<Newtonsoft.Json.Linq.JToken> inputVars)
+        {
+            SqlConnection conn = null;
+            try
+            {
+                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
+                conn.Open();
+                SqlCommand upd = new SqlCommand("UPDATE stage_columns SET target_column = null", conn);
+                upd.ExecuteNonQuery();
+                upd = new SqlCommand("UPDATE stage_columns SET target_column = " +
+                    " (SELECT dscols.target_column FROM dataset_columns dscols WHERE dscols.target_column = @target) " +
+                    " WHERE column_number = @colnum", conn);
+                SqlParameter targetParm = upd.Parameters.Add("@target", SqlDbType.VarChar, 50);
+                SqlParameter colnumParm = upd.Parameters.Add("@colnum", SqlDbType.SmallInt);
+                foreach (Newtonsoft.Json.Linq.JToken v in inputVars)
+                {
+                    Newtonsoft.Json.Linq.JToken colnum = v["column_number"];
+                    string target = v["target_column"] == null ? null : v["target_column"].ToString();
+                    if (colnum == null || colnum.Type == Newtonsoft.Json.Linq.JTokenType.Null || String.IsNullOrEmpty(target))
+                        continue;
+                    colnumParm.Value = colnum.ToObject<short>();
+                    targetParm.Value = target;
+                    if (debug.showMappingDetails)
+                        Logger.Log("Matching column " + colnumParm.Value + " -> " + target);
+                    upd.ExecuteNonQuery();
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                Logger.ShowError("Saving the data mapping", e);
+                return false;
+            }
+            finally
+            {
+                if (conn != null) conn.Close();
+            }
+        }
+
         #region Nested type: ColEntry
 
         /// <summary>

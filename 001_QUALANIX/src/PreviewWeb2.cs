@@ -7,9 +7,7 @@ namespace QUALANIX
 
 	using Microsoft.Win32;
 	using QUALANIX.WinQI.Common;
-    using QUALANIX.WinQI.Common.Forms;
 
-	using CPHR.DataApplicationBlock;
 
 	/// <summary>
 	/// Summary description for PreviewWeb2.

@@ -73,7 +73,7 @@ namespace QUALANIX
             // Required for Windows Form Designer support
             //
             InitializeComponent();
-            helpPage = Help.ReportGenerator;
+            helpPage = Help.Generating_Report;
             ReportWizardProgress();
             Paint += new System.Windows.Forms.PaintEventHandler(painter); 
 		}
@@ -84,7 +84,7 @@ namespace QUALANIX
             MakeArea = makeArea;
             InitializeComponent();
             
-            helpPage = Help.ReportGenerator;
+            helpPage = Help.Generating_Report;
             ReportWizardProgress();
             Paint += new System.Windows.Forms.PaintEventHandler(painter);
         }
@@ -98,7 +98,7 @@ namespace QUALANIX
         {
             Buttons.NextBtn.Enabled = false;
 
-            SqlConnection conn = new SqlConnection(global.dsn);
+            SqlConnection conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
             try
             {
                 conn.Open();
@@ -763,7 +763,7 @@ namespace QUALANIX
                     // The census column is picked by year, so a year N reads pop_N. The default
                     // year is used unless the discharge year is known and the option allows it.
                     int popYear = global.options.DefaultYear;
-                    if (inData && global.options.YearOption != YearOption.UseDefaultYear)
+                    if (inData && global.options.YearOption != YearOption.OverrideAll)
                         popYear = year;
 
                     Query(conn, "Get population for all counties",
@@ -1523,6 +1523,18 @@ namespace QUALANIX
         /// The first paint starts the report thread, and the started flag keeps later repaints from
         /// starting it again.
         /// </summary>
+        /// <summary>
+        /// Lists the last steps of the report wizard in the progress panel, with this one
+        /// highlighted, as the Wizard does for the screens it shows.
+        /// </summary>
+        private void ReportWizardProgress()
+        {
+            ProgressAddHeading("Generate Report");
+            ProgressAddHilightedItem("Generate Report");
+            ProgressAddHeading("View Reports");
+            ProgressAddItem("View Report");
+        }
+
         private void painter(object obj, System.Windows.Forms.PaintEventArgs pa)
         {
             if (started)

@@ -240,7 +240,7 @@ namespace QUALANIX
 					showTotal();
 				}
 
-				if (target == Target.Population && isForChildren) {
+				if (target == Target.Area && isForChildren) {
 					SubHeader("Pediatric Population Level Risk Adjustment Not Supported Yet");
 				}
 

@@ -1,5 +1,4 @@
 using System;
-using QUALANIX.WinQI.DDE;
 using QUALANIX.WinQI.Common;
 using System.Collections;
 using System.IO;

@@ -22,7 +22,7 @@ namespace QUALANIX
             SqlCommand command = null;
             try
             {
-                connection = new SqlConnection(@global.dsn);
+                connection = new SqlConnection(@global.ExtractStringFromSS(@global.dbSecureConnString));
                 connection.Open();
                 // Clears every existing Provider grouping first so the insert below leaves exactly
                 // one, keyed on hospital.

@@ -251,7 +251,7 @@ namespace QUALANIX
 					  Heading("Load Data"),
 			          Item(typeof(FileImportProcess.WDataLoad), "Load Data", true),
 			          Item(typeof(FileImportProcess.WDataLoadReport), "Data Load Report"),
-			          Item(typeof(FileImportProcess.RunIndicators), "Indicator Flags", true),
+			          Item(typeof(RunIndicators), "Indicator Flags", true),
 			          Item(typeof(FileImportProcess.WSaveData) ,"Save Data"),
 					  Heading("Go to Report Wizard"), 
 			          UnlistedItem(typeof(FileImportProcess.FinishDataLoadWizard))
@@ -263,7 +263,7 @@ namespace QUALANIX
 			          Item(typeof(FileImportProcess.WVerifyFile), "Check Readability"), 
 					  Heading("Load Data"),
 			          Item(typeof(FileImportProcess.WDataLoad), "Load Data", true),
-			          Item(typeof(FileImportProcess.RunIndicators), "Indicator Flags", true)
+			          Item(typeof(RunIndicators), "Indicator Flags", true)
 			          };
 
 

@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
-using Data = QUALANIX.WebInterface.WebViewport.Data;
 
-using QUALANIX.DbLoader;
 using System.Security;
 
 namespace QUALANIX {

@@ -47,6 +47,10 @@ namespace QUALANIX
 
 		public bool UseTotalPopulation = false;
 		public bool ShowGeoNames = false;
+
+		// area population year: how discharge years pick a census year, and the year used by default
+		public YearOption YearOption = YearOption.UseDischargeAndDefaultNulls;
+		public int DefaultYear = 2017;
 	
 		// public options for Other stuff
 		public string BatchFilename = "";
@@ -80,6 +84,7 @@ namespace QUALANIX
 		public bool SkipWizardReportWelcome = false;
 
 		public int MaxRowsInReadabilityCheck = 1000;
+		public int BirthWeightOption = APRDRG_Grouper.DefaultBirthWeightOption;
 
 		public bool ShowSeed;
 
@@ -118,6 +123,7 @@ namespace QUALANIX
 		private const string ShowIndicatorsAsColumnsParm = "Show Indicators As Columns";
 		private const string ShowIndicatorNamesParm = "Show Indicators Names";
 		private const string MaxRowsInReadabilityCheckParm = "Maximum rows in readability check";
+		private const string BirthWeightOptionParm = "Birth Weight Option";
 		private const string MaxHospitalsParm = "Maximum number of Hospitals for selection";
 		private const string ExportDirParm = "Latest Export Dirctory";
 
@@ -392,6 +398,9 @@ namespace QUALANIX
 							break;
 						case MaxRowsInReadabilityCheckParm:
 							MaxRowsInReadabilityCheck = i_value;
+							break;
+						case BirthWeightOptionParm:
+							BirthWeightOption = i_value;
 							break;
 						case ShowSeedParam:
 							ShowSeed = b_value;
@@ -813,6 +822,7 @@ namespace QUALANIX
                 InsertOrUpdateIntOption(conn, QueryLongTimeoutParm, QueryLongTimeout);
                 InsertOrUpdateIntOption(conn, QueryShortTimeoutParm, QueryShortTimeout);
                 InsertOrUpdateIntOption(conn, MaxRowsInReadabilityCheckParm, MaxRowsInReadabilityCheck);
+                InsertOrUpdateIntOption(conn, BirthWeightOptionParm, BirthWeightOption);
 				InsertOrUpdateIntOption(conn, MaxLogFileSizeBytesParm, MaxLogFileSizeBytes);
 				InsertOrUpdateBoolOption(conn, ShowQueriesToLogParm, ShowQueriesToLog);
 				InsertOrUpdateIntOption(conn, MaxIndividualErrorsToLogParm, MaxIndividualErrorsToLog);

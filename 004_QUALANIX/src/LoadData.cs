@@ -147,6 +147,8 @@ namespace QUALANIX
         /// </summary>
         public void Log(string msg)
         {
+            // Mono's WinForms is not thread-safe: the loader thread's messages are written on the window's thread.
+            if (LogWindow.InvokeRequired) { try { LogWindow.BeginInvoke(new Action(() => Log(msg))); } catch { } return; }
             try
             {
                 LogWindow.AppendText(msg);
@@ -161,6 +163,8 @@ namespace QUALANIX
         /// </summary>
         public void LogBold(string msg)
         {
+            // Mono's WinForms is not thread-safe: the loader thread's messages are written on the window's thread.
+            if (LogWindow.InvokeRequired) { try { LogWindow.BeginInvoke(new Action(() => LogBold(msg))); } catch { } return; }
             LogWindow.AppendText("\n"); 
             var back = LogWindow.SelectionColor;
             var font = LogWindow.SelectionFont;

@@ -127,6 +127,8 @@ namespace QUALANIX
         /// </summary>
         public void Log(string msg)
         {
+            // Mono's WinForms is not thread-safe: the loader thread's messages are written on the window's thread.
+            if (LogWindow.InvokeRequired) { try { LogWindow.BeginInvoke(new Action(() => Log(msg))); } catch { } return; }
             try
             {
 
@@ -145,6 +147,8 @@ namespace QUALANIX
         /// </summary>
         public void LogBold(String msg)
         {
+            // Mono's WinForms is not thread-safe: the loader thread's messages are written on the window's thread.
+            if (LogWindow.InvokeRequired) { try { LogWindow.BeginInvoke(new Action(() => LogBold(msg))); } catch { } return; }
 
             LogWindow.AppendText("\n");
 

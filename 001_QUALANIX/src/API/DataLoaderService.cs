@@ -1,7 +1,7 @@
 #region
 
 using QUALANIX.Business;
-using QUALANIX.FileImportProcess.WDataLoad;
+using static QUALANIX.FileImportProcess.WDataLoad;
 using QUALANIX.WebInterface.WebAttribute;
 using Newtonsoft.Json.Linq;
 using System;

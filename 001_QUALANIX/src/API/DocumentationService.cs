@@ -46,7 +46,7 @@ namespace QUALANIX.API
         [QualanixAPI]
         public object GetAPIs(string serviceName)
         {
-            var basedir = Assembly.GetEntryAssembly().Location.Substring(0, Assembly.GetEntryAssembly().Location.LastIndexOf("\\"));
+            var basedir = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             var doc = new XmlDocument();
             doc.Load(basedir + "\\qualanix.xml");
             XmlNode docElem = doc.DocumentElement;

@@ -5,13 +5,7 @@ using QUALANIX.WebInterface.WebAttribute;
 using Newtonsoft.Json.Linq;
 using QUALANIX.Business;
 using System.Web;
-using QUALANIX.WinQI.Common.BusinessObjects;
-using QUALANIX.Common.Utility;
 using System.Web.Services;
-using QUALANIX.WinQI.Common.Utility;
-using QUALANIX.WinQI.Common.Controller;
-using QUALANIX.WinQI.Common.Models;
-using QUALANIX.Business.Utility;
 
 namespace QUALANIX.API
 {

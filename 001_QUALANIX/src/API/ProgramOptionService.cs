@@ -2,15 +2,10 @@ using System.Web.Services;
 using QUALANIX.WebInterface.WebAttribute;
 using Newtonsoft.Json.Linq;
 using QUALANIX.Business;
-using QUALANIX.Common.Utility;
 using System.Collections.Generic;
 using QUALANIX.WinQI.Common;
-using QUALANIX.WinQI.Common.Utility;
 using System.Data.SqlClient;
 using System.Data.Common;
-using QUALANIX.DataModels;
-using QUALANIX.WinQI.Common.BusinessObjects;
-using QUALANIX.Business.Utility;
 
 namespace QUALANIX.API
 {

@@ -4,7 +4,6 @@ using System.Linq;
 
 using QUALANIX.Business;
 using QUALANIX.WebInterface.WebAttribute;
-using QUALANIX.Data;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
 

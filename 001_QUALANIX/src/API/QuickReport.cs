@@ -2,7 +2,6 @@ using System;
 
 using QUALANIX.Business;
 using QUALANIX.WebInterface.WebAttribute;
-using QUALANIX.Data;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
 

@@ -65,11 +65,11 @@ namespace QUALANIX.API
             SelectFileOptions options = SelectFileOptions.GetInstance();
 
             // The mapping file is reselected only when mapping is enabled and the name differs,
-            // ignoring case, from the one already in Program.options, so resending the same name
+            // ignoring case, from the one already in global.options, so resending the same name
             // does not reload it.
             if(mappingFilename != null
                 && UseMappingFile
-                && !mappingFilename.Equals(Program.options.MappingFilename, StringComparison.OrdinalIgnoreCase))
+                && !mappingFilename.Equals(global.options.MappingFilename, StringComparison.OrdinalIgnoreCase))
             {
                 options.SelectMappingFile(mappingFilename);
             }

@@ -226,7 +226,7 @@ namespace QUALANIX.API
         {
             // Clears the landing app only for the current session; SaveLandingApp is the call that
             // stores it.
-            Program.options.LandingApp = "";
+            global.options.LandingApp = "";
             return true;
         }
         [QualanixAPI(SkipRecording = true)]
@@ -257,7 +257,7 @@ namespace QUALANIX.API
 
                 // Clears the arguments once they have been handled, so they are not run a second
                 // time.
-                Program.MainWindow.args = null;
+                global.MainWindow.args = null;
             }
         }
 

@@ -1,10 +1,5 @@
 using QUALANIX.WebInterface.WebAttribute;
-using QUALANIX.QUALANIX01;
-using QUALANIX.VSDB;
-using CDP = QUALANIX.CMDataProcess;
-using ZENVITRA.Tools;
 using System.Data.SqlClient;
-using QUALANIX.WebInterface.PqiLogger;
 
 namespace QUALANIX.API
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QUALANIX.DAL;
 using QUALANIX.Models;
 using Newtonsoft.Json.Linq;
 using System.IO;
@@ -378,7 +377,7 @@ namespace QUALANIX.Business
             ra.resetAutoFileLoc(fileLoc);
             var runRes = ra.startAutomation();
 
-            if (runRes== global.RunAutomationRes.OK)
+            if (runRes== ReturnCode.Success)
             {
                 Console.WriteLine("Automation Process completed successfully.");
                 global.Logger.Log("-----Automation Process completed successfully.-----\n\n");

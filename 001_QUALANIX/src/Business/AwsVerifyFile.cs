@@ -2,7 +2,6 @@ using System;
 using QUALANIX.FileImportProcess;
 using QUALANIX.FileImportProcess.FileFormats;
 using QUALANIX.Models;
-using QUALANIX.Utils;
 
 namespace QUALANIX.Business
 {

@@ -53,7 +53,7 @@ namespace QUALANIX.Business
             try
             {
                 var apiServices = JObject.Parse(aipContent).GetValue("apiServices", StringComparison.OrdinalIgnoreCase).Value<JArray>();
-                returnCode = ExecuteAPIs2(apiServices) ? (int)ReturnCode.None : (int)ReturnCode.UnspecifiedError;
+                returnCode = ExecuteAPIs2(apiServices) ? (int)ReturnCode.Success : (int)ReturnCode.UnspecifiedError;
             }
             catch (Exception ex)
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ZENVITRA.DAL.SqlServer;
 using QUALANIX.Models;
 using QUALANIX.FileImportProcess;
 
@@ -38,7 +37,7 @@ namespace QUALANIX.Business
             {
                 // Returns the newest log entry as the error text; the checker is not closed on
                 // this path.
-                return new g<bool, string>(false, global.logMsg[global.logMsg.Count -1].logTxt);
+                return new { result = false, resultData = global.logMsg[global.logMsg.Count -1].logTxt };
             }
 
 

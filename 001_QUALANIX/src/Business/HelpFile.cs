@@ -54,7 +54,7 @@ namespace QUALANIX.Business
         public HelpFile()
         {
             // Read in global lookup table
-            string filePath = Path.Combine(System.Reflection.Assembly.GetEntryAssembly().Location.Substring(0, System.Reflection.Assembly.GetEntryAssembly().Location.LastIndexOf("\\")), @"UI\resources\helplookup.csv");
+            string filePath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), @"UI\resources\helplookup.csv");
             if (File.Exists(filePath))
             {
                 StreamReader sr = new StreamReader(filePath);

@@ -9,7 +9,6 @@ using System.Linq;
 
 using ZENVITRA.DataApplicationBlock;
 using QUALANIX.Models;
-using QUALANIX.Utils;
 using Microsoft.Win32;
 using QUALANIX.WinQI.Common;
 
@@ -109,13 +108,13 @@ namespace QUALANIX.Business
             mainFrom.GetLocationsFromRegistry();
             if (logHandler.isErrorLog(countBefore))
             {
-                return new g<bool, string>(false, global.logMsg[global.logMsg.Count - 1].logTxt);
+                return new { result = false, resultData = global.logMsg[global.logMsg.Count - 1].logTxt };
             }
             if (isInitalRun())
             {
                 // The "InitalDB" marker tells the caller to show initial database setup.
                 // isInitalRun currently always returns false.
-                return new g<bool, string>(false, "InitalDB");
+                return new { result = false, resultData = "InitalDB" };
             }
             stepcount = 2;
             return checkDtabaseConn();
@@ -130,7 +129,7 @@ namespace QUALANIX.Business
             if (errorMsg != null)
             {
                 string errormsgReturn = errorMsg + " Change your database.";
-                return new g<bool, string>(false, errormsgReturn);
+                return new { result = false, resultData = errormsgReturn };
             }
 
             // The database is logged only when the connection string differs from the last one
@@ -153,7 +152,7 @@ namespace QUALANIX.Business
             errorMsg = global.options.CheckDBVersion(global.ExtractStringFromSS(global.dbSecureConnString));
             if (errorMsg != "")
             {
-                return new g<bool, string>(false, errorMsg);
+                return new { result = false, resultData = errorMsg };
             }
             List<string> returnResult = new List<string>();
             int countBefore = logHandler.logMsgCount();
@@ -172,7 +171,7 @@ namespace QUALANIX.Business
                     }
                 }
 
-                return new g<bool, string>(false, rMsg);
+                return new { result = false, resultData = rMsg };
             }
             mainFrom.ShowCurrentFile();
             stepcount = 4;
@@ -210,7 +209,7 @@ namespace QUALANIX.Business
         {
             if (stepcount == 4)
             {
-                return new g<bool, cn<bool, string, bool>>(true, new cn<bool, string, bool>(global.options.FirstRun, global.options.LandingApp,global.options.showSASUI));
+                return new { result = true, resultData = new { global.options.FirstRun, global.options.LandingApp, global.options.showSASUI } };
             }
             else
             {
@@ -229,9 +228,9 @@ namespace QUALANIX.Business
                 {
                     returnResult.Add(lmTemp.logTxt);
                 }
-                return new g<bool, List<string>>(true, returnResult);
+                return new { result = true, resultData = returnResult };
             }
-            return new d<bool>(true);
+            return new { result = true };
         }
 
         /// <summary>
@@ -422,7 +421,7 @@ namespace QUALANIX.Business
                 }
             }
 
-            RecordAPICalls.SaveToFile(new cc<List<dynamic>>(listObjsFinal),curV);
+            RecordAPICalls.SaveToFile(new { list = listObjsFinal },curV);
         }
     }
 }

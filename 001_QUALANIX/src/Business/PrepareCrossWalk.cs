@@ -49,7 +49,7 @@ namespace QUALANIX.Business
 
         public object Cancel()
         {
-            return new g<bool,string>(true, wdataChecker.CancelThreadProcess());
+            return new { result = true, resultData = wdataChecker.CancelThreadProcess() };
         }
 
     }

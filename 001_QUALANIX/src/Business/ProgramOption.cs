@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using QUALANIX.WebInterface.WebViewport;
-using WinQI;
 using QUALANIX.WinQI.DbLoader;
 using Microsoft.Win32;
 using System.Security;

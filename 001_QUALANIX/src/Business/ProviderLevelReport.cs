@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QUALANIX.API;
 using Newtonsoft.Json.Linq;
-using WinQI;
 using System.Data;
 using System.Linq;
 

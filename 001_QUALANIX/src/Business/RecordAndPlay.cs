@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using QUALANIX.WinQI.Common;
-using WinQI;
 
 namespace QUALANIX.Business
 {

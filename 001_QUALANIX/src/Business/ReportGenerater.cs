@@ -1,6 +1,5 @@
 using QUALANIX.API;
 using QUALANIX.Models;
-using QUALANIX.ServiceWork;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
@@ -572,7 +571,7 @@ namespace QUALANIX.Business
             RecordApis(targetReport, _apiurl, _apiparam);
         }
 
-        public void RecordApis(Target targetReport, string _apiurl, JObject _apiparam)
+        public void RecordApis(Target targetReport, string _apiurl, JObject _apiparam = null)
         {
             string targetName = (targetReport == Target.Area) ? "Area" : "Provider";
 
@@ -582,7 +581,7 @@ namespace QUALANIX.Business
             }
             // RecordtoList is handed the current list for this target, which may be null, and its
             // result replaces that list.
-            _recordApi[targetName] = QUALANIX.API.RecordAPICalls.RecordtoList(_recordApi[targetName], _apiurl, _apiparam);
+            _recordApi[targetName] = QUALANIX.Business.RecordAPICalls.RecordtoList(_recordApi[targetName], _apiurl, _apiparam);
         }
 
         public object CreateTemplate(Target targetReport, string _tempName, string _tempDescript, string _filePath, bool isOverwrite)

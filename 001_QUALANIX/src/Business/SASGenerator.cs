@@ -714,7 +714,7 @@ namespace QUALANIX.Business
             }
             configDict.Clear();
 
-            QUALANIX.RecordAPICalls.SaveToFile(
+            QUALANIX.Business.RecordAPICalls.SaveToFile(
                  new
                  {
                      version = QUALANIX.global.ReleaseVersion,

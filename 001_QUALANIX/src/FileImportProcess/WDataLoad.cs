@@ -49,7 +49,7 @@ namespace QUALANIX.FileImportProcess
         {
             InitializeComponent();
 
-            this.helpPage = Help.Load_Data_;
+            this.helpPage = QUALANIX.Help.Load_Data_;
 
             // Initialize flags
             this.TitleLabel.Text = "Loading Discharge Data";
@@ -424,9 +424,9 @@ namespace QUALANIX.FileImportProcess
                 // The loader gets both the file columns and the dataset columns that have no file
                 // input. This lets it fill the staging columns that no file column covers.
                 var configuration = new DataLoaderConfiguration(
-                    screen: this,
+                    parent: this,
                     columns: this.columns.Union(this.datasetColumns.Values.OfType<Column>()).ToArray(),
-                    stagingColumns: this.datasetColumns
+                    datasetColumns: this.datasetColumns
                 );
 
                 progress = new DataLoaderProgress();
@@ -602,7 +602,7 @@ namespace QUALANIX.FileImportProcess
             // the next-step result.
             if (global.BatchMode)
             {
-                DialogResult = NextResult;
+                DialogResult = Wizard.NextResult;
                 Close();
             }
         }
@@ -1139,7 +1139,7 @@ namespace QUALANIX.FileImportProcess
             int count = 0;
             var columnList = new string[datasetColumns.Keys.Count];
             var listIter = 0;
-            foreach (var columnName in datasetColumns.Keys)
+            foreach (string columnName in datasetColumns.Keys)
             {
                 columnList[listIter++] = columnName;
             }

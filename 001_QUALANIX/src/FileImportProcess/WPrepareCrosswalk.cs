@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using QUALANIX.Models;
-using QUALANIX.Models.Utility;
 using QUALANIX.FileImportProcess.FileFormats;
 using QUALANIX.WebInterface.ExtensionMethods;
 

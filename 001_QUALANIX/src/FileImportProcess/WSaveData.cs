@@ -123,7 +123,7 @@ namespace QUALANIX.FileImportProcess
 			}
 			else
 			{
-				fileType = Mapping.GetFileType(this.global.options.LoadedInputFilename);
+				fileType = Mapping.GetFileType(global.options.LoadedInputFilename);
 			}
 
 			// MS Access sources can only be mapped by name, and files without a heading row only
@@ -175,7 +175,7 @@ namespace QUALANIX.FileImportProcess
 
             // POA cannot be exported when no source column maps to it. The box is locked and the
             // reason is shown beside it.
-            if (!this.global.isPOAMapped()) {
+            if (!global.isPOAMapped()) {
                 IncludePOA.CheckState = CheckState.Unchecked;
                 IncludePOA.Enabled = false;
                 ep.SetError(IncludePOA, "No source columns were mapped \nto 'Present on Admission' target column");
@@ -194,14 +194,14 @@ namespace QUALANIX.FileImportProcess
 
             try
             {
-                conn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 conn.Open();
                 queryString = "SELECT top 1 row_number FROM discharge_patient_id";
                 Object result = new SqlCommand(queryString, conn).ExecuteScalar();
 
                 if (result == null || result == DBNull.Value)
                 {
-                    this.global.Logger.Log("There is no patient id data.");
+                    global.Logger.Log("There is no patient id data.");
                     IncludePatientId.Enabled = false;
 					IncludePatientId.Checked = false;
                 }
@@ -219,12 +219,12 @@ namespace QUALANIX.FileImportProcess
             }
             catch (SqlException e)
             {
-                this.global.Logger.ShowQuery("Check for patient id or sample data", queryString);
-                this.global.Logger.ShowError(e);
+                global.Logger.ShowQuery("Check for patient id or sample data", queryString);
+                global.Logger.ShowError(e);
             }
             catch (Exception e)
             {
-                this.global.Logger.ShowError(e);
+                global.Logger.ShowError(e);
             }
             finally
             {
@@ -350,7 +350,7 @@ namespace QUALANIX.FileImportProcess
 				return;
 			}
 
-			SqlConnection conn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+			SqlConnection conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
 			conn.Open();
 
 			// By-name mappings cannot be saved when a column name contains a colon. The user is
@@ -381,10 +381,10 @@ namespace QUALANIX.FileImportProcess
 					global.CurrentMapping.MappingType = MappingType.ByName;
 				}
 
-				this.global.CurrentMapping.SaveMapping(filename, conn);
+				global.CurrentMapping.SaveMapping(filename, conn);
 
 				MappingSaved.Text = "Saved QI Mapping to '" + filename + "'";
-				this.global.Logger.Log("Saved QI Mapping to " + filename);
+				global.Logger.Log("Saved QI Mapping to " + filename);
 				ByPosition.Visible = false;
 				ByName.Visible = false;
 			}
@@ -423,22 +423,22 @@ namespace QUALANIX.FileImportProcess
 
                 if (saveOnlySampledCases)
                 {
-                    this.global.Logger.Log("Only saving cases selected by the Sampling Tool.");
+                    global.Logger.Log("Only saving cases selected by the Sampling Tool.");
                 }
 
                 Buttons.NextBtn.Enabled = false;
 
-                conn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 if (conn == null)
                     throw new System.InvalidProgramException("SqlConnection(mainConn) constructor failed.");
 
                 if (global.options.ExportProcsAndDiags)
                 {
-                    diagConn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+                    diagConn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                     if (diagConn == null)
                         throw new System.InvalidProgramException("SqlConnection(diagConn) constructor failed.");
 
-                    procConn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+                    procConn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                     if (procConn == null)
                         throw new System.InvalidProgramException("SqlConnection(procConn) constructor failed.");
 
@@ -446,19 +446,19 @@ namespace QUALANIX.FileImportProcess
                     diagConn.Open();
                 }
 
-                this.global.Logger.LogHeading("\nExporting Data To File");
-                this.global.Logger.Log("\tFilename: " + filename);
-                this.global.Logger.Log("\tRows: " + global.options.LoadedRows);
-                this.global.Logger.Log("\tDischarge Data: " + global.options.ExportDischargeData);
-                this.global.Logger.Log("\tProcedures and Diagnoses: " + global.options.ExportProcsAndDiags);
-                this.global.Logger.Log("\tIndicators: " + global.options.ExportIndicatorFlags);
-                this.global.Logger.Log("\tPOA Flags: " + global.options.ExportPOAFlags);
-                this.global.Logger.Log("\tExpected rates: " + global.options.ExportExpectedRates);
-                this.global.Logger.Log("\tComorbidities: " + global.options.ExportComorbidities);
-                this.global.Logger.Log("\tPatient ID Data: " + global.options.ExportPatientId);
-                this.global.Logger.Log("\tTemp Variables: " + global.options.ExportTempFlags);
+                global.Logger.LogHeading("\nExporting Data To File");
+                global.Logger.Log("\tFilename: " + filename);
+                global.Logger.Log("\tRows: " + global.options.LoadedRows);
+                global.Logger.Log("\tDischarge Data: " + global.options.ExportDischargeData);
+                global.Logger.Log("\tProcedures and Diagnoses: " + global.options.ExportProcsAndDiags);
+                global.Logger.Log("\tIndicators: " + global.options.ExportIndicatorFlags);
+                global.Logger.Log("\tPOA Flags: " + global.options.ExportPOAFlags);
+                global.Logger.Log("\tExpected rates: " + global.options.ExportExpectedRates);
+                global.Logger.Log("\tComorbidities: " + global.options.ExportComorbidities);
+                global.Logger.Log("\tPatient ID Data: " + global.options.ExportPatientId);
+                global.Logger.Log("\tTemp Variables: " + global.options.ExportTempFlags);
 
-                expConn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+                expConn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 if (expConn == null)
                     throw new System.InvalidProgramException("SqlConnection(expConn) constructor failed.");
 
@@ -537,7 +537,7 @@ namespace QUALANIX.FileImportProcess
 
                 if (debug.showEveryQuery)
                 {
-                    this.global.Logger.ShowQuery("Discharge Main Export Query: ", mainSelect);
+                    global.Logger.ShowQuery("Discharge Main Export Query: ", mainSelect);
                 }
 
                 if (global.options.ExportTempFlags)
@@ -636,8 +636,8 @@ namespace QUALANIX.FileImportProcess
                     }
                     rdr2.Close();
 
-                    this.global.Logger.Log("Max number of procedures = " + maxProcedureCount);
-                    this.global.Logger.Log("Max number of diagnoses = " + maxDiagnosisCount);
+                    global.Logger.Log("Max number of procedures = " + maxProcedureCount);
+                    global.Logger.Log("Max number of diagnoses = " + maxDiagnosisCount);
 
                     // DX headings come first for all slots, then all POA headings, then PR/PRDAY
                     // pairs. The row writers emit values in the same order: codes, padding, the
@@ -754,7 +754,7 @@ namespace QUALANIX.FileImportProcess
 
                 if (numCols == 0 && global.options.ExportDischargeData)
                 {
-                    this.global.Logger.ShowError("Error getting columns from the database before saving the QID file");
+                    global.Logger.ShowError("Error getting columns from the database before saving the QID file");
                     return;
                 }
 
@@ -795,10 +795,10 @@ namespace QUALANIX.FileImportProcess
 
                 if (debug.showEveryQuery)
                 {
-                    this.global.Logger.ShowQuery("Main query", main_query);
-                    this.global.Logger.ShowQuery("Proc query", proc_query);
-                    this.global.Logger.ShowQuery("Diag query", diag_query);
-                    this.global.Logger.ShowQuery("Exp query", exp_query);
+                    global.Logger.ShowQuery("Main query", main_query);
+                    global.Logger.ShowQuery("Proc query", proc_query);
+                    global.Logger.ShowQuery("Diag query", diag_query);
+                    global.Logger.ShowQuery("Exp query", exp_query);
                 }
 
                 bool haveProcs=false, haveDiags=false;
@@ -1402,14 +1402,14 @@ namespace QUALANIX.FileImportProcess
                     {
                         recordCount = record_count;
                         this.DataSaved.Text = "Saved " + record_count + " records to '" + this.filename + "'";
-                        this.global.Logger.Log("Saved " + record_count + " records to '" + this.filename + "'");
+                        global.Logger.Log("Saved " + record_count + " records to '" + this.filename + "'");
                     }
                     else
                     {
                         if (record_count > 0)
                         {
                             this.DataSaved.Text = "Cancel button pressed, deleting partially written file: " + filename;
-                            this.global.Logger.Log("Cancel button pressed, deleting partially written file: " + filename);
+                            global.Logger.Log("Cancel button pressed, deleting partially written file: " + filename);
                             File.Delete(this.filename);
                         }
                     }
@@ -1455,19 +1455,19 @@ namespace QUALANIX.FileImportProcess
             }
             catch (IOException ioe)
             {
-                this.global.Logger.ShowError("IO Error Saving file " + this.filename + ": " + ioe.Message);
+                global.Logger.ShowError("IO Error Saving file " + this.filename + ": " + ioe.Message);
                 DataSaved.Text = "Error Saving file:  " + ioe.Message;
                 DataSaved.ForeColor = Color.Red;
             }
             catch (SqlException se)
             {
-                this.global.Logger.ShowError("SQL Error Saving file " + this.filename + ": " + se.Message);
+                global.Logger.ShowError("SQL Error Saving file " + this.filename + ": " + se.Message);
                 DataSaved.Text = "Error Saving file:  " + se.Message;
                 DataSaved.ForeColor = Color.Red;
             }
             catch (Exception e)
             {
-                this.global.Logger.ShowError("Error Saving file " + this.filename + ": " + e.Message);
+                global.Logger.ShowError("Error Saving file " + this.filename + ": " + e.Message);
                 DataSaved.Text = "Error Saving file:  " + e.Message;
                 DataSaved.ForeColor = Color.Red;
                 this.Buttons.NextBtn.ForeColor = Color.Red;
@@ -1894,7 +1894,7 @@ namespace QUALANIX.FileImportProcess
                         return;
                     }
 
-                    SqlConnection conn = new SqlConnection(global.ExtractStringFromSS(this.global.dbSecureConnString));
+                    SqlConnection conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                     conn.Open();
 
                     if (ByName.Checked && global.CurrentMapping.ColumnsContainUnmappableCharacters(conn))
@@ -1924,10 +1924,10 @@ namespace QUALANIX.FileImportProcess
                         global.CurrentMapping.MappingType = MappingType.ByName;
                     }
 
-                    this.global.CurrentMapping.SaveMapping(this.filename, conn);
+                    global.CurrentMapping.SaveMapping(this.filename, conn);
 
                     MappingSaved.Text = "Saved QI Mapping to '" + filename + "'";
-                    this.global.Logger.Log("Saved QI Mapping to " + this.filename);
+                    global.Logger.Log("Saved QI Mapping to " + this.filename);
                     isMapSavedComplete = true;
                     conn.Close();
                 }

@@ -408,9 +408,9 @@ namespace QUALANIX.FileImportProcess
 			Status1.Text = "Finished";
 		}
 		public override void UpdateStatsDisplay (long rowCount) {
-			// Column statistics only apply to standard files. For other types, dashes are shown
-			// and the distribution button is disabled.
-			if (global.CurrentMapping.FileType != FileType.Standard) {
+			// Column statistics only apply to comma-separated text files. For other types, dashes
+			// are shown and the distribution button is disabled.
+			if (global.CurrentMapping.FileType != FileType.CommaSeparatedText) {
 				MinMax = "-";
 				MostFrequent = "-";
 				ShowVarCountBtn.Enabled = false;

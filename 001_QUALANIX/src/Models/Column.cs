@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using QUALANIX.Business;
-using DbLoader;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Runtime.Serialization.Json;
@@ -63,6 +62,8 @@ namespace QUALANIX.Models
         public bool hasNullWarning = false;
         public int columnNumber;
         public string sourceColumnHeading = null;
+        public string myStr = null;
+        public DateTime myDate = new DateTime();
 
         /// <summary>
         /// Starts at the extreme opposite values, so the first value read replaces both. If they
@@ -93,6 +94,10 @@ namespace QUALANIX.Models
         /// ColumnValidation relies on this.
         /// </summary>
         public int dxNum, prNum, prdayNum, dxPOANum;
+
+        public object parmValue;
+        public object retainedParmValue;
+
         public bool isEnumType;
         public int numValues;
         public Hashtable mapping;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DbLoader;
 using System.Windows.Forms;
 
 namespace QUALANIX.Models {

@@ -2,13 +2,9 @@ using System;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using QUALANIX.WinQI.DataPortal;
 using ZENVITRA.DataApplicationBlock;
 
 using System.Windows.Forms;
-using QUALANIX.WinQI.Logger;
-using RiskAdjustmentGen;
-using DbLoad;
 namespace RARates
 {
     /// <summary>

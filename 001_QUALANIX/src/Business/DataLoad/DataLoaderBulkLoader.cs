@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Data.SqlClient;
 using QUALANIX.Models;
+using Task = System.Threading.Tasks.Task;
 
 namespace QUALANIX.Business.DataLoad
 {

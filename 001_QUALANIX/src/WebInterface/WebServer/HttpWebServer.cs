@@ -180,7 +180,7 @@ namespace QUALANIX.WebInterface.WebServer
 
     public static class SimpleRouter
     {
-        public static string resourcePath = System.Reflection.Assembly.GetEntryAssembly().Location.Substring(0, System.Reflection.Assembly.GetEntryAssembly().Location.LastIndexOf("\\"));
+        public static string resourcePath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
         public static string HandelRequest(HttpListenerContext context)
         {
             #region Inner Logic
@@ -378,8 +378,8 @@ namespace QUALANIX.WebInterface.WebServer
         private static string ResolveResourcePath(string path, string basePath)
         {
             string fullBase = Path.GetFullPath(basePath);
-            if (!fullBase.EndsWith("\\"))
-                fullBase += "\\";
+            if (!fullBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                fullBase += Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(basePath + path.Replace("/", "\\"));
             if (!fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase))
                 throw new FileNotFoundException("File not found.", path);

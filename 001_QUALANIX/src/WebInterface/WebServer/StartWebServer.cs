@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
-using WindowsApp1;
 using QUALANIX.Business;
 
 namespace QUALANIX.WebInterface.WebServer

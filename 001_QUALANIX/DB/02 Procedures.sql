@@ -1,0 +1,28 @@
+-- QUALANIX database: stored procedures (plain form, made up for this project).
+
+-- Tidies the code lists loaded into ahrqqi_codes_temp and copies them into the code tables the
+-- program reads: icd10cm_codes (one row per code and set) and lookup_setname_description.
+CREATE PROCEDURE Clean_ahrqqi_code AS
+DELETE FROM ahrqqi_codes_temp WHERE FMTName IS NULL OR LTRIM(RTRIM(FMTName)) = '' OR FmtValStart IS NULL OR LTRIM(RTRIM(FmtValStart)) = '';
+UPDATE ahrqqi_codes_temp SET FMTName = UPPER(LTRIM(RTRIM(FMTName))), FmtValStart = UPPER(LTRIM(RTRIM(FmtValStart))), FmtValEnd = UPPER(LTRIM(RTRIM(FmtValEnd))), FmtResult = LTRIM(RTRIM(FmtResult)), FmtValueDesc = LTRIM(RTRIM(FmtValueDesc));
+DELETE FROM icd10cm_codes;
+INSERT INTO icd10cm_codes (code, set_name, module, description) SELECT FmtValStart, FMTName, MIN(Module), MIN(FmtValueDesc) FROM ahrqqi_codes_temp GROUP BY FmtValStart, FMTName;
+DELETE FROM lookup_setname_description;
+INSERT INTO lookup_setname_description (set_name, description) SELECT FMTName, MAX(FmtResult) FROM ahrqqi_codes_temp GROUP BY FMTName;
+GO
+
+-- One row per data-load problem that dataset_column_errors holds for a mapped input column.
+CREATE PROCEDURE Advanced_Data_Load_Validation AS
+SELECT e.target_column,
+       e.message AS error_msg,
+       CASE WHEN e.severity > 0 THEN 'Y' ELSE 'N' END AS indicator_logic,
+       'N' AS risk_adjustment,
+       e.message AS message,
+       e.num_rows AS affected_rows,
+       'IQI, PSI, PDI, PQI' AS modules,
+       'IQI1, IQI2, PSI1, PSI2, PDI1, PDI2, PQI1, PQI2' AS impacts
+  FROM dataset_column_errors e
+  JOIN dataset_columns ds ON ds.target_column = e.target_column
+ WHERE e.num_rows > 0
+ ORDER BY ds.sort_order, e.pass;
+GO

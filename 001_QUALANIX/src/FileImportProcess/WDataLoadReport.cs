@@ -1,0 +1,96 @@
+using System;
+using System.Data.SqlClient;
+
+namespace QUALANIX.FileImportProcess
+{
+    /// <summary>
+    /// Data Load Report: the rows loaded and excluded, the warnings and the column statistics
+    /// that WDataLoad wrote for the load pass.
+    /// </summary>
+    public class WDataLoadReport : GDataQualityReport
+    {
+        /// <summary>
+        /// Wizard and menu screen: the base class writes the report on its own thread.
+        /// </summary>
+        public WDataLoadReport()
+        {
+            SetupScreen();
+        }
+
+        /// <summary>
+        /// Web use: nothing is written until callreport or an export is called.
+        /// </summary>
+        public WDataLoadReport(bool isWeb) : base(true)
+        {
+            SetupScreen();
+        }
+
+        /// <summary>
+        /// Batch use (-DATALOADREPORT): the report is written and saved to filename at once, and
+        /// the screen then shows it.
+        /// </summary>
+        public WDataLoadReport(string filename) : base(true)
+        {
+            SetupScreen();
+            ExportReport(filename);
+            global.Logger.Log("Saved data load report " + filename);
+        }
+
+        private void SetupScreen()
+        {
+            helpPage = Help.Data_Load_Report;
+            DefaultFilename = "dataload";
+            this.Text = "Data Load Report";
+        }
+
+        protected override void ShowReport()
+        {
+            SqlConnection conn = null;
+            try
+            {
+                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
+                conn.Open();
+
+                Section("Data Load Report");
+                PageCaption("This is a summary of the data loaded into the database.\n", 120);
+
+                Bold("Filename: ");
+                Data("\t" + (global.options.LoadedInputFilename ?? "") + "\n");
+                Bold("Loaded: ");
+                Data("\t" + (global.options.LastUploadDateTime ?? "") + "\n");
+                CR();
+
+                ShowSummaryStats(conn, global.DataLoadPass);
+                CR();
+                Section("Record Warnings");
+                ShowWarnings(conn, global.DataLoadPass, WarningLevelsToDisplay.AllWarnings);
+                CR();
+                Section("File Warnings");
+                ShowWarnings(conn, global.DataLoadPass, WarningLevelsToDisplay.FileWarnings);
+                CR();
+                Section("Column Statistics");
+                ShowAllColumns(conn, true, global.DataLoadPass);
+            }
+            catch (Exception e)
+            {
+                global.AddError(e);
+                global.Logger.ShowError("Data Load Report", e);
+            }
+            finally
+            {
+                if (conn != null && conn.State == System.Data.ConnectionState.Open)
+                {
+                    conn.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Releases the form once the web interface has read the report.
+        /// </summary>
+        public void closeClass()
+        {
+            base.Dispose(true);
+        }
+    }
+}
