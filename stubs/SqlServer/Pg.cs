@@ -18,7 +18,7 @@ namespace SqlServerStandIn
         static readonly HashSet<string> setUp = new HashSet<string>();
         static readonly Dictionary<string, TableColumns> columnInfo = new Dictionary<string, TableColumns>();
 
-        // What the stand-in itself needs in every database: sys.databases and the stored procedures' table.
+        // What the stand-in itself needs in every database: sys.databases, sys.login_token and the stored procedures' table.
         const string OwnSetupSql = @"
 DO $$ BEGIN
   IF NOT EXISTS (SELECT 1 FROM pg_collation WHERE collname = 'standin_ci') THEN
@@ -30,6 +30,10 @@ CREATE OR REPLACE VIEW sys.databases AS
   SELECT datname::varchar(128) COLLATE standin_ci AS name, oid::int AS database_id,
          'SQL_Latin1_General_CP1_CI_AS'::varchar(128) AS collation_name
   FROM pg_database WHERE NOT datistemplate AND datname <> 'postgres';
+CREATE OR REPLACE VIEW sys.login_token AS
+  SELECT current_user::varchar(128) AS name, 'SQL LOGIN'::varchar(128) AS type
+  UNION ALL SELECT 'sysadmin', 'SERVER ROLE' FROM pg_roles WHERE rolname = current_user AND rolsuper
+  UNION ALL SELECT 'dbcreator', 'SERVER ROLE' FROM pg_roles WHERE rolname = current_user AND rolcreatedb;
 CREATE TABLE IF NOT EXISTS tsql_procedures (name varchar(256) PRIMARY KEY, params text, body text);
 CREATE TABLE IF NOT EXISTS tsql_columns (table_name varchar(256), column_name varchar(256), declared varchar(256), PRIMARY KEY (table_name, column_name));";
 

@@ -184,14 +184,20 @@ namespace SqlServerStandIn
         /// <summary>The session's PostgreSQL connection, in the connection's current database.</summary>
         NpgsqlConnection Pg_()
         {
-            if (pg != null && pgDb == Conn.Database && pg.FullState == System.Data.ConnectionState.Open) return pg;
+            if (pg != null && pgDb == Conn.Database && pg.FullState == System.Data.ConnectionState.Open && !killed) return pg;
             ClosePg();
+            killed = false;
             pg = Pg.Open(Conn.Database);
             pgDb = Conn.Database; pgPid = pg.ProcessID;
             ByPid[pgPid] = this;
             return pg;
         }
         public int PgPid => pgPid;
+
+        /// <summary>KILL ended this session's PostgreSQL backend: its next request gets a new one. The client's
+        /// connection stays open, because Mono's SqlClient hands out a closed pooled connection without noticing.</summary>
+        public void Killed() => killed = true;
+        volatile bool killed;
 
         // ---- login ----
 

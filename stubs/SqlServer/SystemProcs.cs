@@ -146,8 +146,7 @@ namespace SqlServerStandIn
             {
                 if (target.Conn == Conn) throw new TdsError(6104, "Cannot use KILL to kill your own process.");
                 foreach (var s in target.Conn.Sessions())
-                    if (s.PgPid != 0) Terminate(s.PgPid);
-                target.Conn.Close();
+                    if (s.PgPid != 0) { Terminate(s.PgPid); s.Killed(); }
             }
             else if (!Terminate(spid)) throw new TdsError(6106, $"Process ID {spid} is not an active process ID.");
             ex.Done(0, 0, 0);
