@@ -1,14 +1,14 @@
 -- QUALANIX database: stored procedures (plain form, made up for this project).
 
 -- Tidies the code lists loaded into ahrqqi_codes_temp and copies them into the code tables the
--- program reads: icd10cm_codes (one row per code and set) and lookup_setname_description.
+-- program reads: icd10cm_codes (one row per code and set), and a description in
+-- lookup_setname_description for each set that has none yet.
 CREATE PROCEDURE Clean_ahrqqi_code AS
 DELETE FROM ahrqqi_codes_temp WHERE FMTName IS NULL OR LTRIM(RTRIM(FMTName)) = '' OR FmtValStart IS NULL OR LTRIM(RTRIM(FmtValStart)) = '';
 UPDATE ahrqqi_codes_temp SET FMTName = UPPER(LTRIM(RTRIM(FMTName))), FmtValStart = UPPER(LTRIM(RTRIM(FmtValStart))), FmtValEnd = UPPER(LTRIM(RTRIM(FmtValEnd))), FmtResult = LTRIM(RTRIM(FmtResult)), FmtValueDesc = LTRIM(RTRIM(FmtValueDesc));
 DELETE FROM icd10cm_codes;
 INSERT INTO icd10cm_codes (code, set_name, module, description) SELECT FmtValStart, FMTName, MIN(Module), MIN(FmtValueDesc) FROM ahrqqi_codes_temp GROUP BY FmtValStart, FMTName;
-DELETE FROM lookup_setname_description;
-INSERT INTO lookup_setname_description (set_name, description) SELECT FMTName, MAX(FmtResult) FROM ahrqqi_codes_temp GROUP BY FMTName;
+INSERT INTO lookup_setname_description (set_name, description) SELECT FMTName, MAX(FmtResult) FROM ahrqqi_codes_temp WHERE FMTName NOT IN (SELECT set_name FROM lookup_setname_description) GROUP BY FMTName;
 GO
 
 -- One row per data-load problem that dataset_column_errors holds for a mapped input column.
