@@ -321,7 +321,7 @@ namespace QUALANIX.WebInterface.WebServer
             }
             catch (Exception e)
             {
-                return e.Message;
+                throw;
 
             }
             #endregion
