@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -26,12 +25,11 @@ namespace QUALANIX.Tests
         public ProgramFixture()
         {
             Directory.CreateDirectory(Home);
-            int[] taken = Enumerable.Range(8080, 11).Where(Listening).ToArray();
             process = Start(Home, "", Path.Combine(Home, "program.log"));
             for (int i = 0; i < 600 && Port == 0; i++)
             {
                 System.Threading.Thread.Sleep(100);
-                Port = Enumerable.Range(8080, 11).FirstOrDefault(p => !taken.Contains(p) && Listening(p));
+                Port = ListeningPort(process.Id);
                 if (process.HasExited)
                     throw new Exception("qualanix.exe ended: " + File.ReadAllText(Path.Combine(Home, "program.log")));
             }
@@ -80,20 +78,23 @@ namespace QUALANIX.Tests
             }
         }
 
-        private static bool Listening(int port)
+        /// <summary>
+        /// The port (8080 and up, as the program searches) that the process listens on, 0 while none.
+        /// </summary>
+        private static int ListeningPort(int pid)
         {
-            try
+            var start = new ProcessStartInfo("ss", "-ltnpH") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process ss = Process.Start(start))
             {
-                using (var client = new TcpClient())
+                foreach (string line in ss.StandardOutput.ReadToEnd().Split('\n').Where(l => l.Contains("pid=" + pid + ",")))
                 {
-                    client.Connect("localhost", port);
-                    return true;
+                    string local = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[3];
+                    int port = int.Parse(local.Substring(local.LastIndexOf(':') + 1));
+                    if (port >= 8080 && port <= 8090)
+                        return port;
                 }
             }
-            catch (SocketException)
-            {
-                return false;
-            }
+            return 0;
         }
 
         public void Dispose()
