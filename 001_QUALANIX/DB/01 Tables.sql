@@ -351,6 +351,20 @@ CREATE TABLE discharge_main (
   PDI1_pal bit,
   PDI2 bit,
   PDI2_pal bit,
+  PDI5 bit,
+  PDI5_pal bit,
+  PDI6 bit,
+  PDI6_pal bit,
+  PDI8 bit,
+  PDI8_pal bit,
+  PDI9 bit,
+  PDI9_pal bit,
+  PDI10 bit,
+  PDI10_pal bit,
+  PDI11 bit,
+  PDI11_pal bit,
+  PDI12 bit,
+  PDI12_pal bit,
   PQI1 bit,
   PQI1_pal bit,
   PQI2 bit,
@@ -732,7 +746,10 @@ CREATE TABLE ra_formats (
 GO
 
 CREATE TABLE ra_flags (
-  row_number int
+  row_number int,
+  CHF bit,
+  NEURO bit,
+  CHRNLUNG bit
 );
 GO
 

@@ -12,6 +12,7 @@ INSERT INTO lookup_setname_description (set_name, description) SELECT FMTName, M
 GO
 
 -- One row per data-load problem that dataset_column_errors holds for a mapped input column.
+-- modules/impacts: the indicators whose flag rules (indicator_sql) read the column's table and column
 CREATE PROCEDURE Advanced_Data_Load_Validation AS
 SELECT e.target_column,
        e.message AS error_msg,
@@ -19,10 +20,10 @@ SELECT e.target_column,
        'N' AS risk_adjustment,
        e.message AS message,
        e.num_rows AS affected_rows,
-       'IQI, PSI, PDI, PQI' AS modules,
-       'IQI1, IQI2, PSI1, PSI2, PDI1, PDI2, PQI1, PQI2' AS impacts
+       (SELECT STRING_AGG(m.module, ', ') FROM (SELECT DISTINCT i.module FROM indicators i WHERE EXISTS (SELECT * FROM indicator_sql s WHERE s.module = i.module AND s.indicator_number = i.indicator_number AND s.sql LIKE CONCAT('%', ds.database_table, '%') AND s.sql LIKE CONCAT('%', ds.database_column, '%'))) m) AS modules,
+       (SELECT STRING_AGG(CONCAT(i.module, i.indicator_number), ', ') FROM indicators i WHERE EXISTS (SELECT * FROM indicator_sql s WHERE s.module = i.module AND s.indicator_number = i.indicator_number AND s.sql LIKE CONCAT('%', ds.database_table, '%') AND s.sql LIKE CONCAT('%', ds.database_column, '%'))) AS impacts
   FROM dataset_column_errors e
   JOIN dataset_columns ds ON ds.target_column = e.target_column
- WHERE e.num_rows > 0
+ WHERE e.num_rows > 0 AND e.pass = 2   -- the data load's pass (global.DataLoadPass)
  ORDER BY ds.sort_order, e.pass;
 GO

@@ -76,10 +76,17 @@ INSERT INTO indicators (id, module, indicator_number, name, description, target,
   (2, 'IQI', 2, 'Made-up IQI two (adult cases with set IQI2DX)', 'Made-up test indicator: Made-up IQI two (adult cases with set IQI2DX)', 'Provider', 'Provider', 'IQI2', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 18, 124, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
   (3, 'PSI', 1, 'Made-up PSI one (adult cases with set PSI1DX)', 'Made-up test indicator: Made-up PSI one (adult cases with set PSI1DX)', 'Provider', 'Provider', 'PSI1', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 18, 124, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
   (4, 'PSI', 2, 'Made-up PSI two (adult cases with procedure set PSI2PR)', 'Made-up test indicator: Made-up PSI two (adult cases with procedure set PSI2PR)', 'Provider', 'Provider', 'PSI2', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 18, 124, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
-  (5, 'PDI', 1, 'Made-up PDI one (child cases with set PDI1DX)', 'Made-up test indicator: Made-up PDI one (child cases with set PDI1DX)', 'Provider', 'Provider', 'PDI1', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
-  (6, 'PDI', 2, 'Made-up PDI two (child cases with set PDI2DX)', 'Made-up test indicator: Made-up PDI two (child cases with set PDI2DX)', 'Provider', 'Provider', 'PDI2', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
+  (5, 'PDI', 1, 'Made-up PDI one (child cases with set PDI1DX)', 'Made-up test indicator: Made-up PDI one (child cases with set PDI1DX)', 'Provider', 'Provider', 'PDI1', 'sum_provider_w_denominator', 'Y', 'Y', 'Y', 'N', 'none', 'Y', 'N', 'Y', 'Y', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
+  (6, 'PDI', 2, 'Made-up PDI two (child cases with set PDI2DX)', 'Made-up test indicator: Made-up PDI two (child cases with set PDI2DX)', 'Provider', 'Provider', 'PDI2', 'sum_provider_w_denominator', 'Y', 'Y', 'Y', 'N', 'none', 'Y', 'N', 'Y', 'Y', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, 0.5, 10, 1000),
   (7, 'PQI', 1, 'Made-up PQI one (area admissions with set PQI1DX)', 'Made-up test indicator: Made-up PQI one (area admissions with set PQI1DX)', 'Area', 'Area', 'PQI1', 'sum_area_numerator', 'Y', 'N', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 18, 124, 'N', NULL, NULL, NULL, 'Area Rate', 'Lower', 1000, 0.5, 10, 1000),
-  (8, 'PQI', 2, 'Made-up PQI two (area admissions with set PQI2DX)', 'Made-up test indicator: Made-up PQI two (area admissions with set PQI2DX)', 'Area', 'Area', 'PQI2', 'sum_area_numerator', 'Y', 'N', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 18, 124, 'N', NULL, NULL, NULL, 'Area Rate', 'Lower', 1000, 0.5, 10, 1000);
+  (8, 'PQI', 2, 'Made-up PQI two (area admissions with set PQI2DX)', 'Made-up test indicator: Made-up PQI two (area admissions with set PQI2DX)', 'Area', 'Area', 'PQI2', 'sum_area_numerator', 'Y', 'N', 'N', 'N', 'none', 'Y', 'N', 'Y', 'Y', 18, 124, 'N', NULL, NULL, NULL, 'Area Rate', 'Lower', 1000, 0.5, 10, 1000),
+  (9, 'PDI', 5, 'Made-up PDI 5 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI5', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL),
+  (10, 'PDI', 6, 'Made-up PDI 6 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI6', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL),
+  (11, 'PDI', 8, 'Made-up PDI 8 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI8', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL),
+  (12, 'PDI', 9, 'Made-up PDI 9 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI9', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL),
+  (13, 'PDI', 10, 'Made-up PDI 10 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI10', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL),
+  (14, 'PDI', 11, 'Made-up PDI 11 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI11', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL),
+  (15, 'PDI', 12, 'Made-up PDI 12 (hidden; walked by the PDI risk adjustment)', 'Made-up placeholder indicator', 'Provider', 'Provider', 'PDI12', 'sum_provider_w_denominator', 'Y', 'Y', 'N', 'N', 'none', 'N', 'N', 'N', 'N', 0, 17, 'N', NULL, NULL, NULL, 'Rate', 'Lower', 1000, NULL, NULL, NULL);
 GO
 
 INSERT INTO indicator_rules (id, task, clause_type, pal_code, diag_set_1, exclusion_number, comorbidity_bit, bool_var) VALUES
@@ -132,7 +139,9 @@ INSERT INTO indicator_rules (id, task, clause_type, pal_code, diag_set_1, exclus
   (47, 'Indicator Flags', 'Denominator', NULL, NULL, 0, NULL, NULL),
   (48, 'Indicator Flags', 'Numerator', NULL, 'PQI2DX', 0, NULL, NULL),
   (49, 'Summary', 'Summarize', NULL, NULL, 0, NULL, NULL),
-  (50, 'Summary', 'Totals', NULL, NULL, 0, NULL, NULL);
+  (50, 'Summary', 'Totals', NULL, NULL, 0, NULL, NULL),
+  (51, 'Risk Adjustment', 'MCMC', NULL, NULL, 0, NULL, NULL),
+  (52, 'Summary', 'Expected', NULL, NULL, 0, NULL, NULL);
 GO
 
 INSERT INTO indicator_sql (id, module, indicator_number, sql, rule_id, sort_order) VALUES
@@ -185,7 +194,9 @@ INSERT INTO indicator_sql (id, module, indicator_number, sql, rule_id, sort_orde
   (47, 'PQI', 2, 'UPDATE discharge_main SET PQI2 = 0 WHERE age BETWEEN 18 AND 124', 47, 470),
   (48, 'PQI', 2, 'UPDATE discharge_main SET PQI2 = 1 WHERE PQI2 = 0 AND EXISTS (SELECT * FROM discharge_diagnoses dd JOIN icd10cm_codes cc ON cc.code = dd.code WHERE dd.row_number = discharge_main.row_number AND cc.set_name = ''PQI2DX'')', 48, 480),
   (49, 'PQI', 2, 'INSERT INTO sum_area_numerator (stratifier_key_id, indicator_id, numerator) SELECT area_key_id, 8, COUNT(*) FROM discharge_main WHERE PQI2 = 1 GROUP BY area_key_id', 49, 490),
-  (50, 'PQI', 2, 'UPDATE indicators SET total_numerator = (SELECT COUNT(*) FROM discharge_main WHERE PQI2 = 1) WHERE id = 8', 50, 500);
+  (50, 'PQI', 2, 'UPDATE indicators SET total_numerator = (SELECT COUNT(*) FROM discharge_main WHERE PQI2 = 1) WHERE id = 8', 50, 500),
+  (51, 'PDI', 1, '-- risk adjustment: run by the program (discharge_expected)', 51, 510),
+  (52, 'PDI', 1, 'UPDATE sum_provider_w_denominator SET expected_numerator = (SELECT SUM(de.wtd_num) FROM discharge_expected de JOIN discharge_main dm ON dm.row_number = de.row_number WHERE dm.provider_key_id = sum_provider_w_denominator.stratifier_key_id AND de.indicator_id = sum_provider_w_denominator.indicator_id), expected_dse = (SELECT SUM(de.weight) FROM discharge_expected de JOIN discharge_main dm ON dm.row_number = de.row_number WHERE dm.provider_key_id = sum_provider_w_denominator.stratifier_key_id AND de.indicator_id = sum_provider_w_denominator.indicator_id) WHERE indicator_id IN (5, 6)', 52, 520);
 GO
 
 INSERT INTO indicator_rates (indicator_id, module, indicator_number, has_poa, has_povcat, pop_rate, signal, pop_rate_wopoa, signal_wopoa, intercept_term, intercept_term_wopoa) VALUES
@@ -215,9 +226,9 @@ INSERT INTO ra_parameters (has_poa) VALUES
 GO
 
 INSERT INTO comorbidities (id, name, discharge_var, mask, visible) VALUES
-  (1, 'Made-up comorbidity A', 'comorb_flag1', 1, 'Y'),
-  (2, 'Made-up comorbidity B', 'comorb_flag1', 2, 'Y'),
-  (3, 'Made-up comorbidity C', 'comorb_flag2', 1, 'Y');
+  (1, 'CHF', 'comorb_flag1', 1, 'Y'),
+  (2, 'NEURO', 'comorb_flag1', 2, 'Y'),
+  (3, 'CHRNLUNG', 'comorb_flag2', 1, 'Y');
 GO
 
 INSERT INTO composites (id, module, name, short_name, is_selected, is_selected_2) VALUES
@@ -232,15 +243,12 @@ INSERT INTO composite_indicators (composite_id, module, indicator_number, weight
   (2, 'PQI', 2, 0.5, 0.5, 0.5, 0.5);
 GO
 
+-- The upper triangle of each composite's signal matrix, five values a row: (1,1), (1,2), (2,2)
 INSERT INTO lookup_signal_array (composite_id, UsePOA, row, column_1, column_2, column_3, column_4, column_5) VALUES
-  (1, 0, 1, 0.0001, 2e-05, NULL, NULL, NULL),
-  (1, 0, 2, 2e-05, 0.0001, NULL, NULL, NULL),
-  (1, 1, 1, 0.0001, 2e-05, NULL, NULL, NULL),
-  (1, 1, 2, 2e-05, 0.0001, NULL, NULL, NULL),
-  (2, 0, 1, 0.0001, 2e-05, NULL, NULL, NULL),
-  (2, 0, 2, 2e-05, 0.0001, NULL, NULL, NULL),
-  (2, 1, 1, 0.0001, 2e-05, NULL, NULL, NULL),
-  (2, 1, 2, 2e-05, 0.0001, NULL, NULL, NULL);
+  (1, 0, 1, 0.0001, 2e-05, 0.0001, NULL, NULL),
+  (1, 1, 1, 0.0001, 2e-05, 0.0001, NULL, NULL),
+  (2, 0, 1, 0.0001, 2e-05, 0.0001, NULL, NULL),
+  (2, 1, 1, 0.0001, 2e-05, 0.0001, NULL, NULL);
 GO
 
 INSERT INTO lookup_age_cat (id, name, rangemin, rangemax) VALUES
@@ -504,6 +512,14 @@ INSERT INTO dataset_columns (target_column, database_column, database_table, dat
   ('Discharge Date', 'discharge_date', 'discharge_patient_id', NULL, 'DATE', 'FILE', NULL, NULL, NULL, NULL, NULL, NULL, 'N', 'N', NULL, 'N', 'N', 42);
 GO
 
+-- The columns the import reads by name besides the file's (FileReaderScreen.SetKeyColumnLocations, DataLoaderConfiguration)
+INSERT INTO dataset_columns (target_column, database_column, database_table, database_num, target_type, source, max_length, min_string_length, max_string_length, int_bytes, min_val, max_val, is_required, expect_leading_0, paired_null_check, warn_on_decimals, set_nulls_to_zero, sort_order) VALUES
+  ('MS DRG', 'ms_drg', 'discharge_main', NULL, 'INTEGER', 'FILE', NULL, NULL, NULL, 2, 0, 999, 'N', 'N', NULL, 'N', 'N', 43),
+  ('DRG Version', 'drgver', 'discharge_main', NULL, 'INTEGER', 'FILE', NULL, NULL, NULL, 2, 0, 99, 'N', 'N', NULL, 'N', 'N', 44),
+  ('ICD VER', 'icdver', 'discharge_main', NULL, 'INTEGER', 'CALCULATED', NULL, NULL, NULL, 2, 0, 99, 'N', 'N', NULL, 'N', 'N', 45),
+  ('XPR-DRG Risk of Mortality', 'xriskmort', 'discharge_main', NULL, 'INTEGER', 'CALCULATED', NULL, NULL, NULL, 1, 0, 4, 'N', 'N', NULL, 'N', 'N', 46);
+GO
+
 INSERT INTO dataset_values (id, target_column, description) VALUES
   (0, 'Sex', 'Missing'),
   (1, 'Sex', 'Male'),
@@ -559,4 +575,16 @@ INSERT INTO automatch_columns (column_heading, target_column) VALUES
   ('PRDAY1', 'Procedure Day 1'),
   ('PRDAY2', 'Procedure Day 2'),
   ('PRDAY3', 'Procedure Day 3');
+GO
+
+-- Made-up county populations for the area reports (two counties, adults, one race group)
+INSERT INTO area_population (fips_stco, sex_cat, age_cat, race_cat, pop_2015, pop_2016, pop_2017) VALUES
+  (99001, 1, 3, 1, 1000, 1000, 1000),
+  (99001, 1, 4, 1, 1000, 1000, 1000),
+  (99001, 2, 3, 1, 1000, 1000, 1000),
+  (99001, 2, 4, 1, 1000, 1000, 1000),
+  (99003, 1, 3, 1, 2000, 2000, 2000),
+  (99003, 1, 4, 1, 2000, 2000, 2000),
+  (99003, 2, 3, 1, 2000, 2000, 2000),
+  (99003, 2, 4, 1, 2000, 2000, 2000);
 GO

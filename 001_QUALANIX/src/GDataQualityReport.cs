@@ -151,7 +151,7 @@ namespace QUALANIX
             {
                 ReportBox = new RichTextBox();
             }
-            ReportBox.Rtf = "";
+            ReportBox.Clear();   // Mono drops the first appended line after Rtf = "" on an empty box
             ShowReport();
             SaveToFile(fileName);
         }
@@ -168,7 +168,7 @@ namespace QUALANIX
                     {
                         ReportBox = new RichTextBox();
                     }
-                    ReportBox.Rtf="";
+                    ReportBox.Clear();
                     // With no data the parameterless ShowReport is used, as in ExportReport.
                     if (_data != null)
                     { ShowReport(_data); }

@@ -47,7 +47,7 @@ namespace QUALANIX
     }
     protected char[] commaspace = { ',', ' ' };
 
-    private int defx = global.MAXCOLS;
+    private int defx = global.MAXSTRATS;
     private String allStrats = "";
     public int totalSteps = 4;
 
@@ -334,7 +334,7 @@ namespace QUALANIX
       try
       {
         string stratq = "strat_1_name";
-        // Builds "strat_1_name, strat_2_name, ..." up to defx (global.MAXCOLS). This requires defx
+        // Builds "strat_1_name, strat_2_name, ..." up to defx (global.MAXSTRATS). This requires defx
         // >= 1, and the column index 19 + i below relies on this order.
         for (int x = 2; x <= defx; x++)
         {
@@ -385,8 +385,7 @@ FROM report_list ORDER BY date_generated, id
 
 
           int colloc = 19;
-          // The array has a fixed size of 10, so defx above 10 would throw IndexOutOfRange in the
-          // loop.
+          // The array has a fixed size of 10, the number of stratifier columns (defx).
           String[] strats = new String[10];
           for (int i = 0; i < defx; i++)
           {

@@ -54,6 +54,9 @@ namespace QUALANIX
                 global.dbServer = ConfigFile.GetKeyValue("IS_SQLSERVER_SERVER");
                 global.dbDatabase = ConfigFile.GetKeyValue("IS_SQLSERVER_DATABASE");
                 global.dbAuthmode = ConfigFile.GetKeyValue("IS_SQLSERVER_AUTHENTICATION");
+                // The common data folder (SASCODE, rawork, report templates) is the configured one.
+                if (!String.IsNullOrEmpty(ConfigFile.GetKeyValue("COMMONAPPDATA_DIR")))
+                    global.CommonAppDataFiles = ConfigFile.GetKeyValue("COMMONAPPDATA_DIR");
                 if (String.IsNullOrEmpty(global.dbServer))
                 {
                     global.Logger.Log("No database server set in " + Global.CONFIGKEY_FILE + "; using the default connection.");

@@ -37,8 +37,8 @@ namespace QUALANIX
 		/// Public routine to be called from QUALANIX.Launcher.MainWindow to process all 4 
 		/// Modules rasInput.xml file 
 		/// </summary>
-		/// <param name= [unit] seed1>
-		/// <param name= [unit] seed2>
+		/// <param name="seed1">[unit]</param>
+		/// <param name="seed2">[unit]</param>
 		//Beginning of routine UpdateAllSeeds
 		public void UpdateAllSeeds(uint seed1, uint seed2)
 		{
@@ -58,9 +58,9 @@ namespace QUALANIX
 		/// Private routine to retrieve Run All Files from Modules rasInput.xml file 
 		/// After retrieval routine to set computed seed values 
 		/// </summary>
-		/// <param name= Module Name>
-		/// <param name= [unit] seed 1>
-		/// <param name= [unit] seed 2>
+		/// <param name="moduleName">Module Name</param>
+		/// <param name="seed1">[unit] seed 1</param>
+		/// <param name="seed2">[unit] seed 2</param>
 		private void SetSeedsByModule(string moduleName, uint seed1, uint seed2)
 		{
 			// The module name is used as a folder name under the work folder, giving for example

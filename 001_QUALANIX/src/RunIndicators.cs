@@ -167,7 +167,6 @@ namespace QUALANIX
                 }
 
                 // save that we have finished a successful run
-                CurrentStatus = "Finished";
                 int percentCompleted = 0;
                 if (NumberOfIndicators > 0)
                     percentCompleted = (CurrentQueryNumber / NumberOfIndicators) * 100;
@@ -188,6 +187,8 @@ namespace QUALANIX
                     // after a successful run process, indicator generate status True; otherwise keep as the previous setting
                     global.options.SaveModuleValues("status");
                 }
+                // Finished is set last, so a caller polling the status reads the saved modules.
+                CurrentStatus = "Finished";
             }
 
         }//run

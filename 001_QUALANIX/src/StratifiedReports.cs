@@ -355,6 +355,18 @@ namespace QUALANIX
         /// Writes all the report's rows to a CSV file, after the report header when the option to
         /// export it is on. Errors go to the session log.
         /// </summary>
+        /// <summary>
+        /// Run from the command line (-PROVIDERREPORT/-AREAREPORT file), the screen is not shown: the
+        /// report goes to the batch file name and the wizard moves on.
+        /// </summary>
+        public override bool DoScreenAutoNextResponse()
+        {
+            if (!global.BatchMode || string.IsNullOrEmpty(global.options.BatchFilename))
+                return false;
+            ExportReport(global.options.BatchFilename);
+            return true;
+        }
+
         public void ExportReport(string fileName)
         {
             try

@@ -31,7 +31,7 @@ namespace QUALANIX
         }
 
         /// <summary>
-        /// All codes of the set, in code order.
+        /// All codes of the set with their descriptions, in code order.
         /// </summary>
         public CodeSetModel getCodeSetList()
         {
@@ -63,7 +63,7 @@ namespace QUALANIX
                     model.codeSetTitle = setName + ": " + description.ToString();
                 }
 
-                sqlQuery = "SELECT code FROM icd10cm_codes WHERE set_name = @set_name ORDER BY code";
+                sqlQuery = "SELECT code, description FROM icd10cm_codes WHERE set_name = @set_name ORDER BY code";
                 cmd = new SqlCommand(sqlQuery, conn);
                 cmd.CommandTimeout = global.options.QueryShortTimeout;
                 cmd.Parameters.Add("@set_name", SqlDbType.VarChar, 50).Value = setName ?? "";
@@ -72,7 +72,7 @@ namespace QUALANIX
                 {
                     if (!rdr.IsDBNull(0))
                     {
-                        model.codeinfoList.Add(new codeInfo { codeNo = rdr.GetValue(0).ToString().Trim(), codeDescription = "" });
+                        model.codeinfoList.Add(new codeInfo { codeNo = rdr.GetValue(0).ToString().Trim(), codeDescription = rdr.IsDBNull(1) ? "" : rdr.GetString(1) });
                     }
                 }
                 rdr.Close();
@@ -115,7 +115,7 @@ namespace QUALANIX
             CR();
             foreach (codeInfo code in codeSet.codeinfoList)
             {
-                Numbers(code.codeNo + "\n");
+                Numbers(code.codeNo + "\t" + code.codeDescription + "\n");
             }
         }
     }

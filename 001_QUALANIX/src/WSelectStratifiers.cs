@@ -10,8 +10,8 @@ namespace QUALANIX
 {
     /// <summary>
     /// Wizard screen for the stratifiers of an area or provider report. The left side is the
-    /// palette of the stratifiers the target offers (stratifiers.target is the target or 'All'),
-    /// each enabled only when the loaded data has values for its column; the right side holds the
+    /// palette of the stratifiers, each enabled only when the target's key table has values for
+    /// its column (so a column the target lacks is not offered); the right side holds the
     /// stratifier sets, filled from stratifier_groups. CompleteScreen writes the sets back to
     /// stratifier_groups, which the report generators read.
     /// </summary>
@@ -64,10 +64,9 @@ namespace QUALANIX
                 conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 conn.Open();
 
-                query = "SELECT id, name, column_name FROM stratifiers WHERE target = @target OR target = 'All' ORDER BY id";
+                query = "SELECT id, name, column_name FROM stratifiers ORDER BY id";
                 SqlCommand cmd = new SqlCommand(query, conn);
                 cmd.CommandTimeout = global.options.QueryShortTimeout;
-                cmd.Parameters.AddWithValue("@target", target);
                 reader = cmd.ExecuteReader();
                 ArrayList columns = new ArrayList();
                 while (reader.Read())
@@ -137,8 +136,7 @@ namespace QUALANIX
         /// <summary>
         /// Counts the distinct values of a stratifier's column in the target's key table
         /// (sum_area_keys or sum_provider_keys), the table the report generators stratify. Returns
-        /// -1 (count unknown) when the column is not in that table, e.g. risk_cat, which comes
-        /// from the summary tables.
+        /// 0 (not offered for this target) when the column is not in that table.
         /// </summary>
         private int CountValues(SqlConnection conn, string column)
         {
@@ -156,7 +154,7 @@ namespace QUALANIX
             catch (SqlException)
             {
                 global.Logger.iAmAt("No values counted for stratifier column " + column);
-                return -1;
+                return 0;
             }
         }
 

@@ -126,9 +126,8 @@ namespace QUALANIX
 					// from the first one.
 					if (loop_int == 0)
 					{
-						// The array has MaxIndicatorNumber slots but is indexed by the 1-based row
-						// sequence, so it expects no more rows than the highest indicator number.
-						weight = new double[(short)rdr["MaxIndicatorNumber"]];
+						// Indexed by the 1-based row sequence; slot 0 is unused.
+						weight = new double[(short)rdr["MaxIndicatorNumber"] + 1];
 						component_count = (int)rdr["component_count"];
 
 						if (component_count == 0)

@@ -142,6 +142,25 @@ CREATE TABLE IF NOT EXISTS tsql_columns (table_name varchar(256), column_name va
 
         static long Key(uint table, short attnum) => ((long)table << 16) | (ushort)attnum;
 
+        /// <summary>The declared type names of a statement's result columns, read from a temporary view of it on a
+        /// connection of its own: PostgreSQL describes a tinyint that is no table column (from a UNION, a subquery)
+        /// by its base type only. Null when the statement can't be a view.</summary>
+        public static string[] ResultTypeNames(string db, string sql)
+        {
+            try
+            {
+                using var c = Open(db);
+                Execute(c, "CREATE TEMP VIEW tsql_describe AS " + sql.Trim().TrimEnd(';'));
+                using var cmd = new NpgsqlCommand(@"SELECT t.typname FROM pg_attribute a JOIN pg_type t ON t.oid = a.atttypid
+                    WHERE a.attrelid = 'tsql_describe'::regclass AND a.attnum > 0 ORDER BY a.attnum", c);
+                using var rd = cmd.ExecuteReader();
+                var names = new List<string>();
+                while (rd.Read()) names.Add(rd.GetString(0));
+                return names.ToArray();
+            }
+            catch (PostgresException) { return null; }
+        }
+
         // ---- result columns ----
 
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;

@@ -361,6 +361,10 @@ namespace SqlServerStandIn
                     anyResult = true;
                     var fields = Pg.Fields(rd);
                     var cols = fields.Select(f => Pg.Map(f, declared)).ToArray();
+                    if ((ps == null || ps.Count == 0) && fields.Any(f => f.TypeOid == 21 && f.TableOid == 0)
+                        && Pg.ResultTypeNames(pgDb, sql) is string[] types && types.Length == cols.Length)
+                        for (int i = 0; i < cols.Length; i++)
+                            if (types[i] == "tinyint") cols[i] = new ColDesc(cols[i].Name, new SqlType(SqlKind.TinyInt));
                     if (!ex.Begin()) return;
                     ex.W.ColMetadata(cols);
                     long n = 0; var vals = new object[cols.Length];

@@ -23,7 +23,7 @@ namespace QUALANIX.Tests
         public LoaderJobsTests()
         {
             Directory.CreateDirectory(work);
-            string scripts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "001_QUALANIX", "DB");
+            string scripts = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "001_QUALANIX", "DB");
             using (SqlConnection cn = db.Open())
             {
                 foreach (string file in new[] { "01 Tables.sql", "02 Procedures.sql" })
@@ -32,6 +32,8 @@ namespace QUALANIX.Tests
                             StandIn.Execute(cn, batch);
             }
         }
+
+        private static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = "") => path;
 
         public void Dispose()
         {

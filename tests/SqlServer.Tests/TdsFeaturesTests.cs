@@ -219,13 +219,20 @@ namespace SqlServer.Tests
                 var exists = new SqlCommand("select count(*) from sys.databases where name = @dbName", m);
                 exists.Parameters.AddWithValue("@dbName", db.Name.ToUpperInvariant());
                 Assert.Equal(1, Convert.ToInt32(exists.ExecuteScalar()));
-                var spids = new System.Collections.Generic.List<string>();
-                using (var r = new SqlCommand("sys.sp_who2", m) { CommandType = CommandType.StoredProcedure }.ExecuteReader())
-                    while (r.Read())
-                        if (r["DBName"].ToString().Equals(db.Name, StringComparison.OrdinalIgnoreCase)) spids.Add(r["SPID"].ToString());
-                Assert.NotEmpty(spids);
-                foreach (var spid in spids) StandIn.Execute(m, $"KILL {spid};");
-                Assert.ThrowsAny<Exception>(() => StandIn.Scalar(other, "SELECT 1"));
+                System.Collections.Generic.List<string> Sessions()
+                {
+                    var spids = new System.Collections.Generic.List<string>();
+                    using (var r = new SqlCommand("sys.sp_who2", m) { CommandType = CommandType.StoredProcedure }.ExecuteReader())
+                        while (r.Read())
+                            if (r["DBName"].ToString().Equals(db.Name, StringComparison.OrdinalIgnoreCase)) spids.Add(r["SPID"].ToString());
+                    return spids;
+                }
+                var killed = Sessions();
+                Assert.NotEmpty(killed);
+                foreach (var spid in killed) StandIn.Execute(m, $"KILL {spid};");
+                // their work has ended; the client's connection stays and gets a new session
+                Assert.Empty(Sessions().Intersect(killed));
+                Assert.Equal(1, Convert.ToInt32(StandIn.Scalar(other, "SELECT 1")));
                 StandIn.Execute(m, $"ALTER DATABASE [{db.Name}] SET RECOVERY SIMPLE;");
             }
         }

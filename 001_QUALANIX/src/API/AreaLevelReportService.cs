@@ -192,7 +192,7 @@ namespace QUALANIX.API
         /// </summary>
         /// <returns>The generation status.</returns>
         [QualanixAPI(SkipRecording = true)]
-        [QualanixAPIProgressStatus]
+        [QualanixAPIProgressStatus(ProgressPercent = "percComplete", hasError = "error")]
         public object GetGenerationStatus()
         {
             return AreaLevelReport.GetInstance().GetGenerationStatus();

@@ -18,12 +18,12 @@ namespace QUALANIX.API
         public object GetService(string serviceName)
         {
             var result = new List<object>();
-            Assembly.GetExecutingAssembly()
+            result.AddRange(Assembly.GetExecutingAssembly()
                     .GetTypes()
                     .Where(t =>
                             t.GetCustomAttributes(false)
                              .Any(a => a is QualanixServiceAttribute) &&
-                            t.Name.Equals(serviceName, StringComparison.OrdinalIgnoreCase));
+                            t.Name.Equals(serviceName, StringComparison.OrdinalIgnoreCase)).Select(t => t.Name));
             return result;
         }
 
@@ -90,11 +90,11 @@ namespace QUALANIX.API
                                    t.Name.Equals(serviceName, StringComparison.OrdinalIgnoreCase)).ToList().ForEach(t =>
                                                                                                                     {
 
-                                                                                                                        t.GetMethods().Where(m =>
+                                                                                                                        result.AddRange(t.GetMethods().Where(m =>
                                                                                                                                                          m.GetCustomAttributes(false)
                                                                                                                                                           .Any(a => a is QualanixAPIAttribute) &&
                                                                                                                                                          m.Name.ToLower()
-                                                                                                                                                          .Equals(apiName, StringComparison.OrdinalIgnoreCase)).Select(m => m.Name);
+                                                                                                                                                          .Equals(apiName, StringComparison.OrdinalIgnoreCase)).Select(m => m.Name));
                                                                                                                     });
             return result;
         }

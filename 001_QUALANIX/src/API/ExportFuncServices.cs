@@ -21,7 +21,7 @@ namespace QUALANIX.API
         /// <summary>
         /// Runs in the background; GetExportDataStatus supplies its progress.
         /// </summary>
-        [QualanixAPI]
+        [QualanixAPI(hasError = "isError")]
         [QualanixAIPBackground(ProgressAPI = "GetExportDataStatus")]
         public object ExportData(JObject postParams)
         {
@@ -34,7 +34,7 @@ namespace QUALANIX.API
         }
 
         [QualanixAPI(SkipRecording = true)]
-        [QualanixAPIProgressStatus]
+        [QualanixAPIProgressStatus(ProgressPercent = "percentComplete")]
         public object GetExportDataStatus()
         {
             object result = Business.ExportFunc.GetInstance().GetExportDataStatus();

@@ -26,7 +26,7 @@ namespace QUALANIX.API
         /// so renaming PercentProcessed breaks progress reporting.
         /// </summary>
         [QualanixAPI(SkipRecording = true)]
-        [QualanixAPIProgressStatus(ProgressPercent = "PercentProcessed")]
+        [QualanixAPIProgressStatus(ProgressPercent = "PercentProcessed", hasError = "isError")]
         public object GetStatusReadabilityValidation()
         {
             var model = Business.ImportReadabilityProcess.Instance.GetReadabilityProgress();

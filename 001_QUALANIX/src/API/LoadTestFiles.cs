@@ -28,7 +28,7 @@ namespace QUALANIX.API
         {
             // Result i is written over the i-th file in the listing, so the posted array must
             // follow the same order and count as GetFiles.
-            RootObject[] lists = JsonConvert.DeserializeObject<RootObject[]>(postParams.ToString());
+            RootObject[] lists = postParams.GetValue("lists", StringComparison.OrdinalIgnoreCase).ToObject<RootObject[]>();
             try
             {
                 for (int i = 0; i < lists.Length; i++)

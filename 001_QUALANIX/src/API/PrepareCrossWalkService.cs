@@ -15,7 +15,7 @@ namespace QUALANIX.API
             return PrepareCrossWalk.GetInstance().StartPrepare();
         }
         [QualanixAPI(SkipRecording = true)]
-        [QualanixAPIProgressStatus]
+        [QualanixAPIProgressStatus(ProgressPercent = "percentage", hasError = "exception")]
         public object GetStatus()
         {
             return PrepareCrossWalk.GetInstance().GetStatus();

@@ -200,7 +200,7 @@ namespace QUALANIX.API
         /// Recording is skipped because this method is polled repeatedly while generation runs.
         /// </summary>
         [QualanixAPI(SkipRecording=true)]
-        [QualanixAPIProgressStatus()]
+        [QualanixAPIProgressStatus(ProgressPercent = "percComplete", hasError = "error")]
         public object GetGenerationStatus()
         {
             return ProviderLevelReport.GetInstance().GetGenerationStatus();

@@ -22,7 +22,9 @@ namespace QUALANIX.Business
         {
             if (global._currentWebView != null)
             {
-                EnableMenuItem(GetSystemMenu(global._currentWebView.Handle, false), ChangeCloseBtn.SC_CLOSE, ChangeCloseBtn.MF_ENABLED);
+                // Without user32 (Linux) the window keeps its close button.
+                try { EnableMenuItem(GetSystemMenu(global._currentWebView.Handle, false), ChangeCloseBtn.SC_CLOSE, ChangeCloseBtn.MF_ENABLED); }
+                catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { }
             }
         }
 
@@ -30,7 +32,9 @@ namespace QUALANIX.Business
         {
             if (global._currentWebView != null)
             {
-                EnableMenuItem(GetSystemMenu(global._currentWebView.Handle, false), ChangeCloseBtn.SC_CLOSE, ChangeCloseBtn.MF_GRAYED);
+                // Without user32 (Linux) the window keeps its close button.
+                try { EnableMenuItem(GetSystemMenu(global._currentWebView.Handle, false), ChangeCloseBtn.SC_CLOSE, ChangeCloseBtn.MF_GRAYED); }
+                catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { }
             }
         }
     } 

@@ -117,7 +117,7 @@ namespace QUALANIX.Business
                             Dictionary<string, Object> parameters = new Dictionary<string, object>();
                             parameters.Add("postParams", apiparam);
                             var result = mApi.InvokeWithNamedParameters(obj, parameters);
-                            Type resultType = result.GetType();
+                            Type resultType = result == null ? typeof(object) : result.GetType();   // a void API answers null
                             if (resultType.GetProperty(hasError) != null ? (bool)resultType.GetProperty(hasError).GetValue(result, null) : false)
                             {
                                 Console.ForegroundColor = ConsoleColor.Red;

@@ -590,8 +590,7 @@ namespace QUALANIX.Business
                 workbook.Close(Type.Missing, Type.Missing, Type.Missing);
 
                 // Release the Excel objects
-                Marshal.ReleaseComObject(workbook);
-                Marshal.ReleaseComObject(excelApp);
+                if (Marshal.IsComObject(workbook)) { Marshal.ReleaseComObject(workbook); Marshal.ReleaseComObject(excelApp); }
                 return new { success = true };
             }
             catch (Exception ex)

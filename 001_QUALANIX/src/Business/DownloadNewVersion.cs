@@ -37,7 +37,7 @@ namespace QUALANIX.Business
             string filename = filePath.Substring(filePath.LastIndexOf("/") + 1, filePath.Length - (filePath.LastIndexOf("/") + 1));
             try
             {
-                downloadPath = Path.Combine(Path.Combine(System.Environment.ExpandEnvironmentVariables("%userprofile%"), "Downloads"), "AHRQQI") + "\\";
+                downloadPath = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Downloads"), "AHRQQI") + "\\";
                 if (Directory.Exists(downloadPath))
                 {
                     Directory.Delete(downloadPath, true);

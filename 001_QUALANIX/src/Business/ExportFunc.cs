@@ -91,13 +91,13 @@ namespace QUALANIX.Business
             this.saveData.IncludeDischargeData.Checked = (Boolean)options["DischargeData"];
             this.saveData.IncludeProcAndDiag.Checked = (Boolean)options["ProcAndDiag"];
             this.saveData.IncludePOA.Checked = (Boolean)options["POA"];
-            this.saveData.IncludeIndicators.Checked = (Boolean)options["indicatorFlag"];
+            this.saveData.IncludeIndicators.Checked = (Boolean)options["Indicators"];
             this.saveData.IncludeComorbidities.Checked = (Boolean)options["Comorbidities"];
             // Expected rates are always turned off here, whatever the caller sends.
             this.saveData.IncludeExpectedRates.Checked = false;
-            this.saveData.IncludePatientId.Checked = (Boolean)options["PatientIdentifier"];
-            this.saveData.IncludeTempFlags.Checked = (Boolean)options["TempFlag"];
-            this.saveData.IncludePOAs.Checked = (Boolean)options["POAFlag"];
+            this.saveData.IncludePatientId.Checked = (Boolean)options["PatientId"];
+            this.saveData.IncludeTempFlags.Checked = (Boolean)options["TempFlags"];
+            this.saveData.IncludePOAs.Checked = (Boolean)options["POAs"];
             return DoSave((String)options["FileFullName"]);
         }
         /// <summary>

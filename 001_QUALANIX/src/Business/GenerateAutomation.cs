@@ -107,9 +107,9 @@ namespace QUALANIX.Business
             generateObject(options);
             var setup = new
             {
-                type = "basic",
-                author = "System Generated",
-                description = fileDescription,
+                automation = "basic",
+                createdBy = "System Generated",
+                automationDesc = fileDescription,
                 version = @global.ReleaseVersion,
                 apiServices = apiServices
             };
@@ -329,23 +329,23 @@ namespace QUALANIX.Business
                     JObject obj = indicator.Value<JObject>();
                     if (!SelectIQI && (String)obj["module"] == "IQI")
                     {
-                        obj["selected"] = false;
+                        obj["isSelected"] = false;
                     }
                     if (!SelectPQI && (String)obj["module"] == "PQI")
                     {
-                        obj["selected"] = false;
+                        obj["isSelected"] = false;
                     }
                     if (!SelectPSI && (String)obj["module"] == "PSI")
                     {
-                        obj["selected"] = false;
+                        obj["isSelected"] = false;
                     }
                     if (!SelectPDI && (String)obj["module"] == "PDI")
                     {
-                        obj["selected"] = false;
+                        obj["isSelected"] = false;
                     }
                     if (!SelectPDI && (String)obj["module"] == "NQI")
                     {
-                        obj["selected"] = false;
+                        obj["isSelected"] = false;
                     }
                 }
             }

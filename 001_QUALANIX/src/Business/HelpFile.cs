@@ -48,13 +48,13 @@ namespace QUALANIX.Business
         private Dictionary<String, String> helpLookUp = new Dictionary<string, string>();
 
         /// <summary>
-        /// Reads helplookup.csv from UI\resources under the entry assembly's folder; if the file is
+        /// Reads helplookup.csv from ui\resources under the entry assembly's folder; if the file is
         /// missing, the table stays empty and every topic falls back to the default page.
         /// </summary>
         public HelpFile()
         {
             // Read in global lookup table
-            string filePath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), @"UI\resources\helplookup.csv");
+            string filePath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), @"ui\resources\helplookup.csv");
             if (File.Exists(filePath))
             {
                 StreamReader sr = new StreamReader(filePath);
@@ -93,6 +93,12 @@ namespace QUALANIX.Business
             // Keys were stored upper-cased, so callers must pass an upper-case anchor or they will
             // get Background.html.
             string helpURL = (helpLookUp.ContainsKey(navAnchor) ? helpLookUp[navAnchor] : "Background.html");
+            // Without the help file there is nothing to show (Mono's viewer would ask in a modal box).
+            if (!File.Exists(@global.helpURL))
+            {
+                result.Message = "The help file " + @global.helpURL + " is not found; help page " + helpURL + " cannot be shown.";
+                return result;
+            }
             System.Windows.Forms.Control ascx = null;
             var handle = @global._currentWebView.Handle;
             // The handle is narrowed to int before it becomes an IntPtr.

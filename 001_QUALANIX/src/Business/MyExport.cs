@@ -234,8 +234,8 @@ namespace QUALANIX.Business
             if (File.Exists(savedPath))
             {
                 JObject jsonData = JObject.Parse(File.ReadAllText(savedPath));
-                // Entries live under the "myexport" key, matched in any letter case.
-                var jsonObjs = (jsonData.GetValue("myexport", StringComparison.OrdinalIgnoreCase) != null) ? jsonData.GetValue("myexport", StringComparison.OrdinalIgnoreCase).Value<JArray>() : null;
+                // Entries live under the "list" key (as SaveToFile writes them), matched in any letter case.
+                var jsonObjs = (jsonData.GetValue("list", StringComparison.OrdinalIgnoreCase) != null) ? jsonData.GetValue("list", StringComparison.OrdinalIgnoreCase).Value<JArray>() : null;
                 JArray resultObjs = new JArray();
                 if (jsonObjs != null && jsonObjs.Count > 0)
                 {
@@ -402,7 +402,7 @@ namespace QUALANIX.Business
             if (File.Exists(savedPath))
             {
                 JObject jsonData = JObject.Parse(File.ReadAllText(savedPath));
-                JArray jsonObjs = (jsonData.GetValue("myexport", StringComparison.OrdinalIgnoreCase) != null) ? jsonData.GetValue("myexport", StringComparison.OrdinalIgnoreCase).Value<JArray>() : null;
+                JArray jsonObjs = (jsonData.GetValue("list", StringComparison.OrdinalIgnoreCase) != null) ? jsonData.GetValue("list", StringComparison.OrdinalIgnoreCase).Value<JArray>() : null;
                 if (jsonObjs != null && jsonObjs.Count > 0)
                 {
                     foreach (JObject obj in jsonObjs)

@@ -248,12 +248,12 @@ namespace QUALANIX.Business
                         // First throws when the client sends a module and number pair that does
                         // not exist.
                         var t = CompositeMeasures.indicators
-                        .Cast<WCompositeMeasures.CompInd>().Where(ci => ci.module == Indicator["Module"].ToString() &&  ci.indicatorNumber == (int) Indicator["IndicatorNumber"]).First();
+                        .Cast<WCompositeMeasures.CompInd>().Where(ci => ci.module == Indicator["module"].ToString() &&  ci.indicatorNumber == (int) Indicator["indicatorNumber"]).First();
 
                         // Only the editable weights are taken; the default weight boxes stay
                         // unchanged.
-                        t.weightBox.Text = Indicator["Weight"].ToString();
-                        t.weight_wopoaBox.Text = Indicator["Weight_wopoa"].ToString();
+                        t.weightBox.Text = Indicator["weight"].ToString();
+                        t.weight_wopoaBox.Text = Indicator["weight_wopoa"].ToString();
                     }
                 }
                    

@@ -67,23 +67,23 @@ namespace QUALANIX.Business
             if (reportType == "Patient"){
                 _template = new
                 {
-                    templatetype = _tempType,
-                    reporttype = reportType,
+                    tempType = _tempType,
+                    reportType = reportType,
                     description = _tempDescript,
-                    apiversion = _apiVersion,
-                    dataset = selectedFileInput,
-                    apiservicelist = _apiServicesList
+                    version = _apiVersion,
+                    inputFile = selectedFileInput,
+                    apiServices = _apiServicesList
                 };
             }
             else{
                 _template = new
                 {
-                    templatetype = _tempType,
-                    reporttype = reportType,
+                    tempType = _tempType,
+                    reportType = reportType,
                     description = _tempDescript,
-                    apiversion = _apiVersion,
-                    dataset = selectedFileInput,
-                    apiservicelist = _apiServicesList
+                    version = _apiVersion,
+                    inputFile = selectedFileInput,
+                    apiServices = _apiServicesList
                 };
             }
 

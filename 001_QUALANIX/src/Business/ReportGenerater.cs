@@ -51,7 +51,7 @@ namespace QUALANIX.Business
                 var ind = SelectIndicators.Indicators.Cast<Indicator>().Where(ind => ind.module == Indicators[i]["module"].ToString() && ind.indicatorNumber == (int)Indicators[i]["indicatorNumber"]);
                 if (ind.Count() > 0)
                 {
-                    ind.First().isSelected = (bool)Indicators[i]["selected"];
+                    ind.First().isSelected = (bool)Indicators[i]["isSelected"];
                 }
             }
             // Indicators are saved before modules. SelectIndicators must already have been created
@@ -145,9 +145,8 @@ namespace QUALANIX.Business
                     {
                         if ((bool)den["selected"])
                         {
-                            // This reads "denominator_index", while GetQuarters emits the index as
-                            // "denom_index". Only the first entry marked selected is applied.
-                            qDTO.denominatorSelector.SelectedIndex = Convert.ToInt32(den["denominator_index"]);
+                            // Only the first entry marked selected is applied.
+                            qDTO.denominatorSelector.SelectedIndex = Convert.ToInt32(den["denom_index"]);
                             break;
                         }
                     }

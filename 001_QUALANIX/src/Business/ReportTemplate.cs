@@ -210,8 +210,8 @@ namespace QUALANIX.Business {
                     // service calls.
                     if (reportType != "PATIENT") {
                         var clientapi = new ClientApiCall();
-                        clientapi.RunApisFromFile(filePath);
-                        isSuccess = true;
+                        isSuccess = clientapi.RunApisFromFile(filePath) == ReturnCode.Success;
+                        strResult = isSuccess ? "" : "The template could not be run. Please view session log for more details.";
                     } else {
                         isSuccess = true;
                         // Patient templates are not run here. The file path is handed back in

@@ -443,7 +443,7 @@ namespace QUALANIX.Business
 
             foreach (string directory in directories)
             {
-                string dirName = directory.Substring(directory.LastIndexOf(@"\") + 1);
+                string dirName = Path.GetFileName(directory);
 
                 if (filters.Contains(dirName.ToLower()))
                 {
@@ -618,7 +618,7 @@ namespace QUALANIX.Business
             if (filterList != null && filterList.Count > 0)
             {
                 alldirs = Directory.EnumerateDirectories(commonData).Where(x =>
-                 filterList.Contains(x.Substring(x.LastIndexOf(@"\") + 1)));
+                 filterList.Contains(Path.GetFileName(x)));
             }
             else
             {
@@ -627,7 +627,7 @@ namespace QUALANIX.Business
 
             foreach (string dir in alldirs)
             {
-                string dirName = dir.Substring(dir.LastIndexOf(@"\") + 1);
+                string dirName = Path.GetFileName(dir);
                 var newTarget = Path.Combine(targetLocation, dirName);
 
                 if (filterList != null && filterList.Count > 0 && Directory.Exists(newTarget))
@@ -671,7 +671,7 @@ namespace QUALANIX.Business
                     }
                     // Keeps the template's file name and overwrites any file of that name in the
                     // target.
-                    File.WriteAllText(Path.Combine(targetLocation, file.Substring(file.LastIndexOf(@"\") + 1)), allText);
+                    File.WriteAllText(Path.Combine(targetLocation, Path.GetFileName(file)), allText);
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace QUALANIX.Business
         {
             // The readme is resolved relative to the folder of the entry assembly and opened with
             // its associated program.
-            String winqiPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)+ "\\UI\\resources\\WinQI_ICD10_v2018.0.1_Release_Notes.txt";
+            String winqiPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)+ "\\ui\\resources\\WinQI_ICD10_v2018.0.1_Release_Notes.txt";
             System.Diagnostics.Process.Start(winqiPath);
         }
 

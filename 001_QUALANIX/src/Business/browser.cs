@@ -161,7 +161,7 @@ namespace QUALANIX.Business
 
                 List<BrowseredItem> theItems = new List<BrowseredItem>();
                 returnModel.curFullPath =( dirs1.Parent == null)?System.IO.Path.GetPathRoot(path):System.IO.Path.GetDirectoryName(path) + "\\";
-                returnModel.curDirName = (thepath.Substring(thepath.LastIndexOf("\\") + 1) != "") ? thepath.Substring(thepath.LastIndexOf("\\") + 1):thepath;
+                returnModel.curDirName = (Path.GetFileName(thepath) != "") ? Path.GetFileName(thepath):thepath;
                 returnModel.parentFullPath = parentFolder;
 
                 // With a descending sort, files are listed before folders; otherwise folders come
@@ -246,7 +246,7 @@ namespace QUALANIX.Business
                         DateTime tempDT = Directory.GetLastWriteTime(thedir);
                         itemList[countDirectories] = new BrowseredItem
                         {
-                            ItemName = thedir.Substring(thedir.LastIndexOf(@"\") + 1),
+                            ItemName = dir.Name,
                             ItemFullPath = thedir + @"\",
                             ItemType = "Folder",
                             DateModified = string.Format("{0} {1}", tempDT.ToShortDateString(), tempDT.ToShortTimeString()),
@@ -286,7 +286,7 @@ namespace QUALANIX.Business
                         DateTime tempDT = File.GetLastWriteTime(thefile);
                         itemList[countFiles] = new BrowseredItem
                         {
-                            ItemName = thefile.Substring(thefile.LastIndexOf("\\") + 1),
+                            ItemName = @file.Name,
                             ItemFullPath = thefile,
                             ItemType = "File",
                             ItemExtension = Path.GetExtension(thefile),

@@ -1233,8 +1233,7 @@ namespace QUALANIX.FileImportProcess
                             xlWorkbook.Close(Type.Missing, Type.Missing, Type.Missing);
                             xlApp.Quit();
                             // Releases the COM references once Excel has quit.
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(xlWorkbook);
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(xlWorkbook)) { System.Runtime.InteropServices.Marshal.ReleaseComObject(xlWorkbook); System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp); }
                         }
                         else
                         {

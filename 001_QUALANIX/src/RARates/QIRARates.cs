@@ -44,7 +44,7 @@ namespace RARates
     {
         protected bool NOPRDAY;
 
-        protected string raFolder = QUALANIX.global.CommonAppDataFiles + "rawork\\";
+        protected string raFolder = Path.Combine(QUALANIX.global.CommonAppDataFiles, "rawork") + "\\";
         protected string raDefFolder;
         protected string raWorkFolder;
         protected string raPrediction;

@@ -1,0 +1,2 @@
+* Population file for the area rates;
+%LET POPFILE = #popFile#;

@@ -1,0 +1,6 @@
+* PSI17 control program, generated #timestamp#;
+%LET PATHNAME = #targetLocation#;
+%LET INFILE = #dischargeFolder#\#dischargeName#;
+%LET YEAR = #year#;
+%LET PRINT = #printrecord#;
+TITLE "#PSI17title#";

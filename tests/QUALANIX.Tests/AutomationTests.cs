@@ -1,0 +1,191 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace QUALANIX.Tests
+{
+    /// <summary>
+    /// Report templates, my exports, automation scripts (recorded, generated, replayed) and the
+    /// command-line batch of the window.
+    /// </summary>
+    [Collection("Program")]
+    public class AutomationTests
+    {
+        private readonly ProgramFixture program;
+
+        public AutomationTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void ARecordedRunIsSavedListedAndReplayedFromTheList()
+        {
+            program.Post("api/AutomationListService/SetRecordingStatus", new { isRecording = true });
+            program.Post("api/KeepAliveService/KeepAlive");
+            program.Post("api/ProviderLevelReportService/GetIndicators");
+            program.Post("api/AutomationListService/SetRecordingStatus", new { isRecording = false });
+            string name = "rec " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Assert.True((bool)program.Post("api/AutomationListService/SaveRecordingFile", new { fileName = name, fileDescript = "recorded" })["success"]);
+
+            JToken script = program.Post("api/AutomationListService/GetAutoFiles", new { filter = name })["data"].Single();
+            Assert.Equal("record and play", (string)script["fileType"]);
+            string file = (string)script["filePath"];
+            Assert.Equal(new[] { "api/ProviderLevelReportService/GetIndicators" }, JObject.Parse(File.ReadAllText(file.Replace('\\', '/')))["apiServices"].Select(a => (string)a["apiurl"]));
+
+            program.Post("api/AutomationListService/RunAutomationScript", new { filePath = file });
+            string log = "";
+            for (int i = 0; i < 300 && !log.Contains("Automation Process"); i++)
+            {
+                Thread.Sleep(100);
+                log = (string)program.Post("api/AutomationListService/GetAutomationRunLog")["data"];
+            }
+            Assert.Contains("Automation Process completed successfully.", log);
+        }
+
+        [Fact]
+        public void AReportTemplateIsListedRunAndDeleted()
+        {
+            program.Post("api/ReportTemplateService/GetTemplateListKeys", new { });
+            program.Post("api/ProviderLevelReportService/GetIndicators");
+            string name = "tmpl " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Assert.True((bool)program.Post("api/ProviderLevelReportService/CreateTemplate", new { tempName = name, tempDesc = "mine" })["success"]);
+
+            JToken template = program.Post("api/ReportTemplateService/GetTemplateListKeys", new { filter = "mine" })["custom"]["results"]
+                .Single(t => ((string)t["filePath"]).EndsWith(name + ".ahrqtemp"));
+            Assert.Equal("Provider", (string)template["fileInfo"]["reportType"]);
+            string file = (string)template["filePath"];
+            Assert.True((bool)program.Post("api/ReportTemplateService/RunByTemplate", new { filePath = file })["isSuccess"]);
+            Assert.True((bool)program.Post("api/ReportTemplateService/DeleteTemplate", new { filePath = file })["isSuccess"]);
+            Assert.False(File.Exists(file.Replace('\\', '/')));
+
+            // a template whose calls fail does not report success
+            string bad = Path.Combine(program.Home, "bad.ahrqtemp");
+            File.WriteAllText(bad, "{\"tempType\":\"custom\",\"apiServices\":[{\"apiurl\":\"api/NoSuchService/Run\"}]}");
+            Assert.False((bool)program.Post("api/ReportTemplateService/RunByTemplate", new { filePath = bad })["isSuccess"]);
+        }
+
+        [Fact]
+        public void MyExportsListsSavedEntriesAndDropsDeletedOnes()
+        {
+            string file = Path.Combine(program.Home, "export_" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".csv");
+            File.WriteAllText(file, "a,b\n");
+            program.Post("api/MyExportService/GetMyExportList");   // the page lists them first: that makes the folder
+            program.Post("api/MyExportService/SaveMyExportList", new { filePath = file, fileDescript = "my export", fileType = "Provider report" });
+            JToken entry = program.Post("api/MyExportService/GetMyExportListWithKeys", new { filter = "my export" })["list"].Single(e => (string)e["filePath"] == file);
+            Assert.Equal(Path.GetFileNameWithoutExtension(file).Substring(0, 1).ToUpper() + Path.GetFileNameWithoutExtension(file).Substring(1), (string)entry["fileName"]);
+
+            JToken missing = program.Post("api/MyExportService/OpenFolder", new { filePath = file + ".gone" });
+            Assert.False((bool)missing["result"]);
+
+            program.Post("api/MyExportService/DeleteFromFile", new { filePath = file });
+            Assert.False(File.Exists(file));
+            Assert.DoesNotContain(program.Post("api/MyExportService/GetMyExportList")["list"], e => (string)e["filePath"] == file);
+        }
+
+        [Fact]
+        public void AGeneratedScriptIsListedWithOnlyTheChosenReports()
+        {
+            string title = "gen " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var options = new
+            {
+                fileTitle = title, fileDescription = "generated", InputFile = "/data/in.csv", MappingFile = "/data/map.qim",
+                SelectPSI = true, SelectPDI = false, SelectIQI = true, SelectPQI = true,
+                SelectProvider = true, SelectArea = false, SelectRawData = false, SelectPatient = false, SelectedFolder = program.Home
+            };
+            Assert.True((bool)program.Post("api/GenerateAutomationService/RunGenerate", new { Options = options })["success"]);
+
+            JToken script = program.Post("api/AutomationListService/GetAutoFiles", new { filter = title })["data"].Single();
+            Assert.Equal("System Generated", (string)script["createdBy"]);
+            Assert.Equal("/data/in.csv", (string)script["inputFile"]);
+            JArray calls = (JArray)JObject.Parse(File.ReadAllText(((string)script["filePath"]).Replace('\\', '/')))["apiServices"];
+            Assert.DoesNotContain(calls, c => ((string)c["apiurl"]).Contains("AreaLevelReportService"));
+            JToken indicators = calls.Single(c => (string)c["apiurl"] == "api/ProviderLevelReportService/SetSelectedIndicators")["apiparam"]["Indicators"];
+            Assert.All(indicators.Where(i => (string)i["module"] == "PDI"), i => Assert.False((bool)i["isSelected"]));
+        }
+
+        [Fact]
+        public void TheReplayRunsVoidCallsAndWaitsForBackgroundJobs()
+        {
+            string output = RunAutomation(
+                "{\"apiurl\":\"api/SettingsService/SaveLatestSavedFile\",\"apiparam\":{\"_path\":\"" + program.Home + "\"}}," +
+                "{\"apiurl\":\"api/ProviderLevelReportService/StartGeneration\"}," +
+                "{\"apiurl\":\"api/GenerateIndicatorsService/StartGeneration\"}");
+            Assert.Contains("( 100% )", output);
+            Assert.Contains("Automation Process completed successfully.", output);
+        }
+
+        [Fact]
+        public void TheReplayStopsWhenABackgroundJobReportsAnError()
+        {
+            string output = RunAutomation(
+                "{\"apiurl\":\"api/PatientLevelReportService/ExportAllPatientReports\",\"apiparam\":{\"fileName\":\"\"}}," +
+                "{\"apiurl\":\"api/KeepAliveService/KeepAlive\"}");
+            Assert.Contains("Unexpected Error of API call (/api/PatientLevelReportService/ExportAllPatientReports)", output);
+            Assert.DoesNotContain("KeepAlive", output);
+            Assert.Contains("Automation Process Failed.", output);
+        }
+
+        [Fact]
+        public void TheWindowRunsAProviderReportBatchFromItsArgumentsAndCloses()
+        {
+            string report = Path.Combine(program.Home, "batch_provider.csv");
+            string log = Path.Combine(program.Home, "batch.log");
+            using (Process process = ProgramFixture.Start(program.Home, $"-PROVIDERREPORT \"{report}\"", log))
+            {
+                int port = 0;
+                for (int i = 0; i < 300 && port == 0; i++)
+                {
+                    Thread.Sleep(100);
+                    port = ListeningPort(process.Id);
+                }
+                // the page asks for the start once the window (and its session log) is up
+                for (int i = 0; i < 100 && PostTo(port, "api/SessionLogService/GetLoggerHtml?strIndex=0").Contains("Ooops"); i++)
+                    Thread.Sleep(100);
+                string landing = PostTo(port, "api/LandingService/loadPage");
+                Assert.True(landing.Contains("\"result\":true"), landing);
+                PostTo(port, "api/SettingsService/checkToRunCommandLine");
+                Assert.True(process.WaitForExit(60000), "the window stayed open");
+            }
+            Assert.Contains("Source data", File.ReadAllText(report));
+        }
+
+        private string RunAutomation(string calls)
+        {
+            string script = Path.Combine(program.Home, "replay.qualanix");
+            File.WriteAllText(script, "{\"apiServices\":[" + calls + "]}");
+            string log = Path.Combine(program.Home, "replay.log");
+            using (Process process = ProgramFixture.Start(program.Home, $"-automationfile \"{script}\"", log))
+            {
+                Assert.True(process.WaitForExit(120000), "automation did not end");
+            }
+            return File.ReadAllText(log);
+        }
+
+        private static string PostTo(int port, string api)
+        {
+            using (var client = new System.Net.WebClient())
+                return client.UploadString($"http://localhost:{port}/{api}", "{}");
+        }
+
+        private static int ListeningPort(int pid)
+        {
+            var start = new ProcessStartInfo("ss", "-ltnpH") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process ss = Process.Start(start))
+            {
+                foreach (string line in ss.StandardOutput.ReadToEnd().Split('\n').Where(l => l.Contains("pid=" + pid + ",")))
+                {
+                    string local = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[3];
+                    int port = int.Parse(local.Substring(local.LastIndexOf(':') + 1));
+                    if (port >= 8080 && port <= 8090)
+                        return port;
+                }
+            }
+            return 0;
+        }
+    }
+}
