@@ -137,12 +137,7 @@ namespace QUALANIX.Tests
             string log = Path.Combine(program.Home, "batch.log");
             using (Process process = ProgramFixture.Start(program.Home, $"-PROVIDERREPORT \"{report}\"", log))
             {
-                int port = 0;
-                for (int i = 0; i < 300 && port == 0; i++)
-                {
-                    Thread.Sleep(100);
-                    port = ListeningPort(process.Id);
-                }
+                int port = ProgramFixture.WaitForPort(process, log);
                 // the page asks for the start once the window (and its session log) is up
                 for (int i = 0; i < 100 && PostTo(port, "api/SessionLogService/GetLoggerHtml?strIndex=0").Contains("Ooops"); i++)
                     Thread.Sleep(100);
@@ -170,22 +165,6 @@ namespace QUALANIX.Tests
         {
             using (var client = new System.Net.WebClient())
                 return client.UploadString($"http://localhost:{port}/{api}", "{}");
-        }
-
-        private static int ListeningPort(int pid)
-        {
-            var start = new ProcessStartInfo("ss", "-ltnpH") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process ss = Process.Start(start))
-            {
-                foreach (string line in ss.StandardOutput.ReadToEnd().Split('\n').Where(l => l.Contains("pid=" + pid + ",")))
-                {
-                    string local = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[3];
-                    int port = int.Parse(local.Substring(local.LastIndexOf(':') + 1));
-                    if (port >= 8080 && port <= 8090)
-                        return port;
-                }
-            }
-            return 0;
         }
     }
 }

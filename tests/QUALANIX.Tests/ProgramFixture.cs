@@ -26,13 +26,7 @@ namespace QUALANIX.Tests
         {
             Directory.CreateDirectory(Home);
             process = Start(Home, "", Path.Combine(Home, "program.log"));
-            for (int i = 0; i < 600 && Port == 0; i++)
-            {
-                System.Threading.Thread.Sleep(100);
-                Port = ListeningPort(process.Id);
-                if (process.HasExited)
-                    throw new Exception("qualanix.exe ended: " + File.ReadAllText(Path.Combine(Home, "program.log")));
-            }
+            Port = WaitForPort(process, Path.Combine(Home, "program.log"));
             JToken created = Post("api/ProgramOptionService/CreateDatabase", new { Options = DatabaseOptions(Database) });
             if (!(bool)created["isCreate"])
                 throw new Exception("CreateDatabase failed: " + created);
@@ -76,6 +70,23 @@ namespace QUALANIX.Tests
                 string text = reader.ReadToEnd();
                 return response.ContentType == "application/json" ? JToken.Parse(text) : new JValue(text);
             }
+        }
+
+        /// <summary>
+        /// Waits until the started program's API server listens, and returns its port.
+        /// </summary>
+        public static int WaitForPort(Process process, string log)
+        {
+            for (int i = 0; i < 1200; i++)
+            {
+                int port = ListeningPort(process.Id);
+                if (port != 0)
+                    return port;
+                if (process.HasExited)
+                    throw new Exception("qualanix.exe ended: " + File.ReadAllText(log));
+                System.Threading.Thread.Sleep(100);
+            }
+            throw new TimeoutException("qualanix.exe did not start its API server");
         }
 
         /// <summary>
