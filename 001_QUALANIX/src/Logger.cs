@@ -10,9 +10,15 @@ namespace QUALANIX
     /// </summary>
     public static class Logger
     {
+        /// <summary>
+        /// Before the log window exists (the web server starts first), the message goes to standard error.
+        /// </summary>
         public static void Log(string message)
         {
-            global.Logger.Log(message);
+            if (global.Logger == null)
+                Console.Error.WriteLine(message);
+            else
+                global.Logger.Log(message);
         }
 
         public static void ShowError(string message)

@@ -163,8 +163,7 @@ namespace QUALANIX.Tests
 
         private static string PostTo(int port, string api)
         {
-            using (var client = new System.Net.WebClient())
-                return client.UploadString($"http://localhost:{port}/{api}", "{}");
+            return ProgramFixture.Post(port, api, new { }).ToString(Newtonsoft.Json.Formatting.None);
         }
     }
 }

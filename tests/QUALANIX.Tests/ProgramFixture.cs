@@ -57,7 +57,15 @@ namespace QUALANIX.Tests
         /// </summary>
         public JToken Post(string api, object body = null)
         {
-            var request = (HttpWebRequest)WebRequest.Create($"http://localhost:{Port}/{api}");
+            return Post(Port, api, body);
+        }
+
+        /// <summary>
+        /// The same call to the program listening on the given port.
+        /// </summary>
+        public static JToken Post(int port, string api, object body)
+        {
+            var request = (HttpWebRequest)WebRequest.Create($"http://localhost:{port}/{api}");
             request.Method = "POST";
             request.Timeout = 300000;
             byte[] data = Encoding.UTF8.GetBytes(body == null ? "" : JsonConvert.SerializeObject(body));
@@ -80,13 +88,27 @@ namespace QUALANIX.Tests
             for (int i = 0; i < 1200; i++)
             {
                 int port = ListeningPort(process.Id);
-                if (port != 0)
+                if (port != 0 && Accepts(port))
                     return port;
                 if (process.HasExited)
                     throw new Exception("qualanix.exe ended: " + File.ReadAllText(log));
                 System.Threading.Thread.Sleep(100);
             }
             throw new TimeoutException("qualanix.exe did not start its API server");
+        }
+
+        private static bool Accepts(int port)
+        {
+            try
+            {
+                using (var client = new System.Net.Sockets.TcpClient())
+                    client.Connect("localhost", port);
+                return true;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;   // Mono's listener turns connections away for a moment after it starts
+            }
         }
 
         /// <summary>
