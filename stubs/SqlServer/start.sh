@@ -11,7 +11,7 @@ get() {   # a setting: env SQLSERVER_<KEY>, else the settings file
 }
 PG_DATA="$(get PG_DATA)"; PG_HOST="$(get PG_HOST)"; PG_PORT="$(get PG_PORT)"; PG_USER="$(get PG_USER)"
 HOST="$(get LISTEN_HOST)"; PORT="$(get LISTEN_PORT)"
-PGBIN=/usr/lib/postgresql/15/bin
+PGBIN="$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)"   # Debian's PostgreSQL server
 RUN="$PG_HOST"                      # log files and pid file go beside the socket
 as_pg() { if [ "$(id -u)" = 0 ]; then su postgres -s /bin/bash -c "$*"; else bash -c "$*"; fi; }
 answers() { (exec 3<>"/dev/tcp/$HOST/$PORT") 2>/dev/null; }
