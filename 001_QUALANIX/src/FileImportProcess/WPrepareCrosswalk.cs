@@ -906,7 +906,8 @@ namespace QUALANIX.FileImportProcess
                 {
                     status = true,
                     process = GetProcessStatus(),
-                    percentage = GetProcessStatus().GetPropartyValue("progress_pct")
+                    // 100 only once FinishWithFile has written stage_values (the file is read before that)
+                    percentage = Status1.Text == "Finished" ? 100 : Math.Min(99, GetProcessStatus().progress_pct)
                 };
 
             }
