@@ -1,7 +1,6 @@
 // Stand-in for CefSharp and CefSharp.WinForms (Chromium is not available here): only the members
 // QUALANIX calls. The browser control shows the fetched page as plain text and runs no script.
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Windows.Forms;
 
@@ -56,7 +55,6 @@ namespace CefSharp.WinForms
     public class ChromiumWebBrowser : Control, IWebBrowser
     {
         private readonly TextBox page;
-        private readonly List<string> executedScripts = new List<string>();
         private WebClient client;
 
         public ChromiumWebBrowser(string address)
@@ -74,33 +72,6 @@ namespace CefSharp.WinForms
         public IMenuHandler MenuHandler { get; set; }
 
         public string Address { get; private set; }
-
-        /// <summary>
-        /// The text of the page last shown (or the error of its fetch).
-        /// </summary>
-        public string PageText
-        {
-            get { return page.Text; }
-        }
-
-        /// <summary>
-        /// Every script the program asked this browser to run, in order. None is run.
-        /// </summary>
-        public IList<string> ExecutedScripts
-        {
-            get
-            {
-                lock (executedScripts)
-                {
-                    return executedScripts.ToArray();
-                }
-            }
-        }
-
-        /// <summary>
-        /// Raised on the UI thread when a fetch started by Load has finished or failed.
-        /// </summary>
-        public event EventHandler PageLoaded;
 
         /// <summary>Fetches the page asynchronously; callable from any thread.</summary>
         public void Load(string url)
@@ -138,12 +109,9 @@ namespace CefSharp.WinForms
             }
         }
 
+        /// <summary>Runs nothing: a page shown as text has no script engine.</summary>
         public void ExecuteScriptAsync(string script)
         {
-            lock (executedScripts)
-            {
-                executedScripts.Add(script);
-            }
         }
 
         private void OnDownloaded(object sender, DownloadStringCompletedEventArgs e)
@@ -168,10 +136,6 @@ namespace CefSharp.WinForms
                 return;
             }
             page.Text = (text ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n");
-            if (PageLoaded != null)
-            {
-                PageLoaded(this, EventArgs.Empty);
-            }
         }
 
         protected override void Dispose(bool disposing)

@@ -280,28 +280,16 @@ namespace Itenso.Rtf.Converter.Image
     }
 
     /// <summary>
-    /// Counts the pictures of a document. RtfPipe embeds them in the HTML itself, in their own
-    /// format, so no JPEG conversion takes place.
+    /// Converts no picture: RtfPipe embeds them in the HTML itself, in their own format.
     /// </summary>
     public class RtfImageConverter : IRtfInterpreterListener
     {
         public RtfImageConverter(RtfImageConvertSettings settings)
         {
-            Settings = settings;
         }
-
-        public RtfImageConvertSettings Settings { get; private set; }
-
-        public int ImageCount { get; private set; }
 
         public void DocumentBuilt(IRtfDocument document)
         {
-            int at = 0;
-            while ((at = document.Rtf.IndexOf("\\pict", at, StringComparison.Ordinal)) >= 0)
-            {
-                ImageCount++;
-                at += 5;
-            }
         }
     }
 }

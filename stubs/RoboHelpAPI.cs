@@ -9,14 +9,8 @@ namespace RoboHelpAPI
 
     public class CRoboHelpAPI
     {
-        /// <summary>
-        /// The last request made, as "parent|helpPath|command|data" (nothing is shown).
-        /// </summary>
-        public string LastRequest { get; private set; }
-
         public int RH_ShowHelp(int hParent, string helpPath, int command, int data)
         {
-            LastRequest = hParent + "|" + helpPath + "|" + command + "|" + data;
             return 0;
         }
     }

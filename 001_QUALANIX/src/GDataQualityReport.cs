@@ -472,6 +472,46 @@ namespace QUALANIX
 			return DataLoadStatistics;
 		}
 
+        /// <summary>
+        /// The report of one pass: its title, the caption that writeCaption adds, the summary counts,
+        /// the record and file warnings, then the missing values and ranges of each mapped column.
+        /// </summary>
+        protected void ShowPassReport(string title, int pass, Action writeCaption)
+        {
+            SqlConnection conn = null;
+            try
+            {
+                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
+                conn.Open();
+
+                Section(title);
+                writeCaption();
+
+                ShowSummaryStats(conn, pass);
+                CR();
+                Section("Record Warnings");
+                ShowWarnings(conn, pass, WarningLevelsToDisplay.AllWarnings);
+                CR();
+                Section("File Warnings");
+                ShowWarnings(conn, pass, WarningLevelsToDisplay.FileWarnings);
+                CR();
+                Section("Column Statistics");
+                ShowAllColumns(conn, true, pass);
+            }
+            catch (Exception e)
+            {
+                global.AddError(e);
+                global.Logger.ShowError(title, e);
+            }
+            finally
+            {
+                if (conn != null && conn.State == System.Data.ConnectionState.Open)
+                {
+                    conn.Close();
+                }
+            }
+        }
+
         protected void ShowSummaryStats(SqlConnection conn, int pass)
         {
             ReportBox.SelectionTabs = new int[] { 300 };

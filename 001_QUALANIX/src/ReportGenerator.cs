@@ -1520,10 +1520,6 @@ namespace QUALANIX
         }
 
         /// <summary>
-        /// The first paint starts the report thread, and the started flag keeps later repaints from
-        /// starting it again.
-        /// </summary>
-        /// <summary>
         /// Lists the last steps of the report wizard in the progress panel, with this one
         /// highlighted, as the Wizard does for the screens it shows.
         /// </summary>
@@ -1535,6 +1531,10 @@ namespace QUALANIX
             ProgressAddItem("View Report");
         }
 
+        /// <summary>
+        /// The first paint starts the report thread, and the started flag keeps later repaints from
+        /// starting it again.
+        /// </summary>
         private void painter(object obj, System.Windows.Forms.PaintEventArgs pa)
         {
             if (started)

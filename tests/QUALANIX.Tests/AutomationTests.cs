@@ -23,31 +23,6 @@ namespace QUALANIX.Tests
         }
 
         [Fact]
-        public void ARecordedRunIsSavedListedAndReplayedFromTheList()
-        {
-            program.Post("api/AutomationListService/SetRecordingStatus", new { isRecording = true });
-            program.Post("api/KeepAliveService/KeepAlive");
-            program.Post("api/ProviderLevelReportService/GetIndicators");
-            program.Post("api/AutomationListService/SetRecordingStatus", new { isRecording = false });
-            string name = "rec " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Assert.True((bool)program.Post("api/AutomationListService/SaveRecordingFile", new { fileName = name, fileDescript = "recorded" })["success"]);
-
-            JToken script = program.Post("api/AutomationListService/GetAutoFiles", new { filter = name })["data"].Single();
-            Assert.Equal("record and play", (string)script["fileType"]);
-            string file = (string)script["filePath"];
-            Assert.Equal(new[] { "api/ProviderLevelReportService/GetIndicators" }, JObject.Parse(File.ReadAllText(file.Replace('\\', '/')))["apiServices"].Select(a => (string)a["apiurl"]));
-
-            program.Post("api/AutomationListService/RunAutomationScript", new { filePath = file });
-            string log = "";
-            for (int i = 0; i < 300 && !log.Contains("Automation Process"); i++)
-            {
-                Thread.Sleep(100);
-                log = (string)program.Post("api/AutomationListService/GetAutomationRunLog")["data"];
-            }
-            Assert.Contains("Automation Process completed successfully.", log);
-        }
-
-        [Fact]
         public void AReportTemplateIsListedRunAndDeleted()
         {
             program.Post("api/ReportTemplateService/GetTemplateListKeys", new { });

@@ -90,7 +90,7 @@ namespace QUALANIX.Tests
         {
             LoadedData.Load(program);   // a mapping is saved after a load, from the wizard's last page
             string file = Prepare("bad.csv");
-            Assert.True((bool)program.Post("api/ExportFuncServices/GetExportMappingOptions")["options"]["ByName"]["selected"] != null);
+            Assert.True((bool)program.Post("api/ExportFuncServices/GetExportMappingOptions")["options"]["ByName"]["enabled"]);   // the file has headings
             program.Post("api/MappingService/SetMapping", new { InputVars = new[] { new { column_number = 1, target_column = "Key" }, new { column_number = 3, target_column = "Age in Days" } } });
             string map = Path.Combine(program.Home, "mine.qim");
             Assert.True((bool)program.Post("api/ExportFuncServices/ExportMap", new { Options = new { ByPosition = false, ByName = true, FileFullName = map } })["success"]);

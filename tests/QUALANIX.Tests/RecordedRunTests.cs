@@ -51,7 +51,9 @@ namespace QUALANIX.Tests
             program.Post("api/AutomationListService/SetRecordingStatus", new { isRecording = false });
             string name = "run " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Assert.True((bool)program.Post("api/AutomationListService/SaveRecordingFile", new { fileName = name, fileDescript = "import to report" })["success"]);
-            string script = (string)program.Post("api/AutomationListService/GetAutoFiles", new { filter = name })["data"].Single()["filePath"];
+            JToken listed = program.Post("api/AutomationListService/GetAutoFiles", new { filter = name })["data"].Single();
+            Assert.Equal("record and play", (string)listed["fileType"]);
+            string script = (string)listed["filePath"];
 
             File.Delete(report);
             using (SqlConnection c = StandIn.Open(program.Database))

@@ -1,6 +1,3 @@
-using System;
-using System.Data.SqlClient;
-
 namespace QUALANIX.FileImportProcess
 {
     /// <summary>
@@ -38,39 +35,9 @@ namespace QUALANIX.FileImportProcess
         /// </summary>
         protected override void ShowReport()
         {
-            SqlConnection conn = null;
-            try
-            {
-                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
-                conn.Open();
-
-                Section("Data Errors Report");
+            ShowPassReport("Data Errors Report", global.DataValidationPass, () =>
                 PageCaption("These are the errors and warnings found while checking the input file "
-                    + (global.options.SelectedInputFilename ?? "") + " against the data mapping.\n", 120);
-
-                ShowSummaryStats(conn, global.DataValidationPass);
-                CR();
-                Section("Record Warnings");
-                ShowWarnings(conn, global.DataValidationPass, WarningLevelsToDisplay.AllWarnings);
-                CR();
-                Section("File Warnings");
-                ShowWarnings(conn, global.DataValidationPass, WarningLevelsToDisplay.FileWarnings);
-                CR();
-                Section("Column Statistics");
-                ShowAllColumns(conn, true, global.DataValidationPass);
-            }
-            catch (Exception e)
-            {
-                global.AddError(e);
-                global.Logger.ShowError("Data Errors Report", e);
-            }
-            finally
-            {
-                if (conn != null && conn.State == System.Data.ConnectionState.Open)
-                {
-                    conn.Close();
-                }
-            }
+                    + (global.options.SelectedInputFilename ?? "") + " against the data mapping.\n", 120));
         }
 
         /// <summary>

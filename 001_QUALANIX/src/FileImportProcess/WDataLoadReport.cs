@@ -1,6 +1,3 @@
-using System;
-using System.Data.SqlClient;
-
 namespace QUALANIX.FileImportProcess
 {
     /// <summary>
@@ -43,15 +40,13 @@ namespace QUALANIX.FileImportProcess
             this.Text = "Data Load Report";
         }
 
+        /// <summary>
+        /// The file and time of the load, then the report of the load pass.
+        /// </summary>
         protected override void ShowReport()
         {
-            SqlConnection conn = null;
-            try
+            ShowPassReport("Data Load Report", global.DataLoadPass, () =>
             {
-                conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
-                conn.Open();
-
-                Section("Data Load Report");
                 PageCaption("This is a summary of the data loaded into the database.\n", 120);
 
                 Bold("Filename: ");
@@ -59,30 +54,7 @@ namespace QUALANIX.FileImportProcess
                 Bold("Loaded: ");
                 Data("\t" + (global.options.LastUploadDateTime ?? "") + "\n");
                 CR();
-
-                ShowSummaryStats(conn, global.DataLoadPass);
-                CR();
-                Section("Record Warnings");
-                ShowWarnings(conn, global.DataLoadPass, WarningLevelsToDisplay.AllWarnings);
-                CR();
-                Section("File Warnings");
-                ShowWarnings(conn, global.DataLoadPass, WarningLevelsToDisplay.FileWarnings);
-                CR();
-                Section("Column Statistics");
-                ShowAllColumns(conn, true, global.DataLoadPass);
-            }
-            catch (Exception e)
-            {
-                global.AddError(e);
-                global.Logger.ShowError("Data Load Report", e);
-            }
-            finally
-            {
-                if (conn != null && conn.State == System.Data.ConnectionState.Open)
-                {
-                    conn.Close();
-                }
-            }
+            });
         }
 
         /// <summary>

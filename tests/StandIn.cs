@@ -25,13 +25,13 @@ namespace SqlServer.Tests
 
         public static string Server => Setting("LISTEN_HOST", "127.0.0.1") + "," + Setting("LISTEN_PORT", "1433");
 
-        public static string ConnectionString(string database, string password = null, string extra = "") =>
+        public static string ConnectionString(string database, string password = null) =>
             $"Data Source={Server};Initial Catalog={database};User Id={Setting("LOGIN_USER", "sa")};" +
-            $"Password={password ?? Setting("LOGIN_PASSWORD", "")};Pooling=false;{extra}";
+            $"Password={password ?? Setting("LOGIN_PASSWORD", "")};Pooling=false;";
 
-        public static SqlConnection Open(string database, string extra = "")
+        public static SqlConnection Open(string database)
         {
-            var c = new SqlConnection(ConnectionString(database, null, extra));
+            var c = new SqlConnection(ConnectionString(database));
             c.Open();
             return c;
         }
@@ -57,7 +57,7 @@ namespace SqlServer.Tests
             using (var m = StandIn.Open("master")) StandIn.Execute(m, $"CREATE DATABASE [{Name}]");
         }
 
-        public SqlConnection Open(string extra = "") => StandIn.Open(Name, extra);
+        public SqlConnection Open() => StandIn.Open(Name);
 
         public void Dispose()
         {
