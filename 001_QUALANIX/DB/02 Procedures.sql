@@ -13,15 +13,17 @@ GO
 
 -- One row per data-load problem that dataset_column_errors holds for a mapped input column.
 -- modules/impacts: the indicators whose flag rules (indicator_sql) read the column's table and column
+-- (impacts in the two-digit form IQI01 that the program matches); risk_adjustment: Y when one of them
+-- is risk adjusted.
 CREATE PROCEDURE Advanced_Data_Load_Validation AS
 SELECT e.target_column,
        e.message AS error_msg,
        CASE WHEN e.severity > 0 THEN 'Y' ELSE 'N' END AS indicator_logic,
-       'N' AS risk_adjustment,
+       CASE WHEN EXISTS (SELECT * FROM indicators i WHERE i.risk_adjust_discharge = 'Y' AND EXISTS (SELECT * FROM indicator_sql s WHERE s.module = i.module AND s.indicator_number = i.indicator_number AND s.sql LIKE CONCAT('%', ds.database_table, '%') AND s.sql LIKE CONCAT('%', ds.database_column, '%'))) THEN 'Y' ELSE 'N' END AS risk_adjustment,
        e.message AS message,
        e.num_rows AS affected_rows,
        (SELECT STRING_AGG(m.module, ', ') FROM (SELECT DISTINCT i.module FROM indicators i WHERE EXISTS (SELECT * FROM indicator_sql s WHERE s.module = i.module AND s.indicator_number = i.indicator_number AND s.sql LIKE CONCAT('%', ds.database_table, '%') AND s.sql LIKE CONCAT('%', ds.database_column, '%'))) m) AS modules,
-       (SELECT STRING_AGG(CONCAT(i.module, i.indicator_number), ', ') FROM indicators i WHERE EXISTS (SELECT * FROM indicator_sql s WHERE s.module = i.module AND s.indicator_number = i.indicator_number AND s.sql LIKE CONCAT('%', ds.database_table, '%') AND s.sql LIKE CONCAT('%', ds.database_column, '%'))) AS impacts
+       (SELECT STRING_AGG(CASE WHEN i.indicator_number < 10 THEN CONCAT(i.module, '0', i.indicator_number) ELSE CONCAT(i.module, i.indicator_number) END, ', ') FROM indicators i WHERE EXISTS (SELECT * FROM indicator_sql s WHERE s.module = i.module AND s.indicator_number = i.indicator_number AND s.sql LIKE CONCAT('%', ds.database_table, '%') AND s.sql LIKE CONCAT('%', ds.database_column, '%'))) AS impacts
   FROM dataset_column_errors e
   JOIN dataset_columns ds ON ds.target_column = e.target_column
  WHERE e.num_rows > 0 AND e.pass = 2   -- the data load's pass (global.DataLoadPass)

@@ -253,6 +253,9 @@ namespace QUALANIX
                 }
             }
 
+            columns += ", rd.sort_order";
+            headers["sort_order"] = "Row";
+
             string where = " WHERE rd.report_id = @id";
             cmd.Parameters.AddWithValue("@id", report.id);
             if (IndicatorFilter())
@@ -264,7 +267,7 @@ namespace QUALANIX
             where += StratFilter(cmd, "rd.");
             cmd.CommandText = "SELECT " + columns + " FROM report_data rd "
                 + " LEFT OUTER JOIN indicators ind ON ind.module = rd.module AND ind.indicator_number = rd.indicator_number "
-                + where + " ORDER BY " + order;
+                + where + " ORDER BY rd.sort_order, " + order;
             return cmd;
         }
 
@@ -352,10 +355,6 @@ namespace QUALANIX
         }
 
         /// <summary>
-        /// Writes all the report's rows to a CSV file, after the report header when the option to
-        /// export it is on. Errors go to the session log.
-        /// </summary>
-        /// <summary>
         /// Run from the command line (-PROVIDERREPORT/-AREAREPORT file), the screen is not shown: the
         /// report goes to the batch file name and the wizard moves on.
         /// </summary>
@@ -367,6 +366,10 @@ namespace QUALANIX
             return true;
         }
 
+        /// <summary>
+        /// Writes all the report's rows to a CSV file, after the report header when the option to
+        /// export it is on. Errors go to the session log.
+        /// </summary>
         public void ExportReport(string fileName)
         {
             try

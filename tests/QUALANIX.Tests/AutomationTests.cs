@@ -25,7 +25,8 @@ namespace QUALANIX.Tests
         [Fact]
         public void AReportTemplateIsListedRunAndDeleted()
         {
-            program.Post("api/ReportTemplateService/GetTemplateListKeys", new { });
+            foreach (string folder in Directory.GetDirectories(program.Home, "reportTemp", SearchOption.AllDirectories))
+                Directory.Delete(folder, true);   // as on a new profile
             program.Post("api/ProviderLevelReportService/GetIndicators");
             string name = "tmpl " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Assert.True((bool)program.Post("api/ProviderLevelReportService/CreateTemplate", new { tempName = name, tempDesc = "mine" })["success"]);

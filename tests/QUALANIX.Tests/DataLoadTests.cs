@@ -54,6 +54,11 @@ namespace QUALANIX.Tests
             Assert.Contains(report["warnings"], w => ((string)w["column_name"]).Trim() == "Age" && (int)w["records_affected"] == 1);
             JToken ageStats = report["dataLoadStat"].Single(s => (string)s["target_column"] == "Age");
             Assert.Equal("80", ((string)ageStats["max_val"]).Trim());
+
+            string loadReport = Path.Combine(program.Home, "load.txt");
+            Assert.Equal(1, (int)program.Post("api/ExportFuncServices/SaveDataLoadReport", new { fullExportFilePath = loadReport })["ResultCode"]);
+            Assert.Contains("Value greater than max (124)", File.ReadAllText(loadReport));
+            Assert.DoesNotContain("extra values", File.ReadAllText(loadReport));   // every row has the heading's 11 values
         }
 
         [Fact]
@@ -62,7 +67,13 @@ namespace QUALANIX.Tests
             LoadBadFile();
             JToken age = program.Post("api/DataLoaderService/GetDataLoadAdvancedReport", new { })["list"].Single(v => (string)v["target_column"] == "Age");
             Assert.Equal(new[] { "IQI", "PDI", "PQI", "PSI" }, age["modules"].ToObject<string[]>().OrderBy(m => m));
-            Assert.Contains("IQI1", age["module_impacts"]["IQI"].ToObject<string[]>());
+            Assert.Contains("IQI01", age["module_impacts"]["IQI"].ToObject<string[]>());
+            Assert.Contains("Risk Adjustment", (string)age["warnings"]["risk_adjustment"]);   // Age feeds PDI1, risk adjusted
+
+            // the patient filter keeps the one indicator asked for
+            JToken patient = program.Post("api/DataLoaderService/GetDataLoadAdvancedReport", new { filterType = "patient", filterValue = "IQI1" })["list"].Single(v => (string)v["target_column"] == "Age");
+            Assert.Equal(new[] { "IQI" }, patient["modules"].ToObject<string[]>());
+            Assert.Equal(new[] { "IQI01" }, patient["module_impacts"]["IQI"].ToObject<string[]>());
 
             foreach (string ext in new[] { "csv", "xlsx", "pdf", "json", "tsv" })
             {
@@ -87,9 +98,6 @@ namespace QUALANIX.Tests
                         break;
                 }
             }
-            string loadReport = Path.Combine(program.Home, "load.txt");
-            Assert.Equal(1, (int)program.Post("api/ExportFuncServices/SaveDataLoadReport", new { fullExportFilePath = loadReport })["ResultCode"]);
-            Assert.Contains("Value greater than max (124)", File.ReadAllText(loadReport));
         }
 
         [Fact]
@@ -112,6 +120,7 @@ namespace QUALANIX.Tests
         {
             LoadedData.Load(program);
             JObject offered = (JObject)program.Post("api/ExportFuncServices/GetExportDataOptions")["options"];
+            Assert.False((bool)offered["POA"]["disabled"]);   // DXPOA1 is mapped
             JObject options = new JObject(offered.Properties().Select(p => new JProperty(p.Name, p.Value["selected"])));
             string file = Path.Combine(program.Home, "export.csv");
             options["FileFullName"] = file;

@@ -83,7 +83,7 @@ namespace QUALANIX.Tests
             });
             program.Post("api/SelectFileOptionsService/SaveOptions");
             program.Post("api/ImportReadabilityService/PerformReadabilityValidation");
-            Poll(() => program.Post("api/ImportReadabilityService/GetStatusReadabilityValidation"), s => (int)s["PercentProcessed"] >= 100 || (bool)s["isError"] || (int)s["RowsProcessed"] >= 1000);   // the check reads the first 1000 rows (program option)
+            Poll(() => program.Post("api/ImportReadabilityService/GetStatusReadabilityValidation"), s => (int)s["PercentProcessed"] >= 100 || (bool)s["isError"]);
             JToken mapping = program.Post("api/MappingService/GetMapping");
             program.Post("api/MappingService/SetMapping", new { InputVars = mapping["InputVars"] });
             program.Post("api/PrepareCrossWalkService/StartPrepare");

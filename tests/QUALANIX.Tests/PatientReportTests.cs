@@ -100,6 +100,16 @@ namespace QUALANIX.Tests
             string[] lines = File.ReadAllLines(file);
             Assert.StartsWith("Patient level report: IQI1", lines[0]);
             Assert.Equal(2 + flagged, lines.Length);
+
+            // every report of the module to one zip archive, as a generated automation script asks
+            string zip = Path.Combine(program.Home, "patientLevelReports.zip");
+            Assert.True((bool)program.Post(Api + "ExportAllPatientReports", new { fileName = zip, modules = "IQI", type = "Numerator,Denominator" })["flag"]);
+            Assert.False((bool)LoadedData.Poll(() => program.Post(Api + "ExportAllPatientStatus"), st => (int)st["ProgressPercent"] >= 100)["hasError"]);
+            using (var archive = Ionic.Zip.ZipFile.Read(zip))
+            {
+                Assert.Contains("patientLevelReports_IQI1_Numerator.csv", archive.EntryFileNames);
+                Assert.Equal(4, archive.Count);   // IQI1 and IQI2, numerator and denominator
+            }
         }
 
         /// <summary>

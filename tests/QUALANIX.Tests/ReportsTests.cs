@@ -115,6 +115,8 @@ namespace QUALANIX.Tests
         {
             const string Area = "api/AreaLevelReportService/";
             Sql("INSERT INTO discharge_diagnoses (row_number, num, code) VALUES (6, 1, 'X0031'), (16, 1, 'X0031')");
+            // a quarter of an earlier load, no longer in the data: the generation drops it
+            Sql("INSERT INTO lookup_year_quarter (year, dqtr, num_rows, is_selected_provider, is_selected_area, census_pop_year, population_multiplier) VALUES (2015, 1, 5, 'Y', 'Y', 2016, 1.0)");
             program.Post("api/GenerateIndicatorsService/SetSelectedModule", new { IQIModuleSelected = false, PSIModuleSelected = false, PDIModuleSelected = false, PQIModuleSelected = true });
             program.Post("api/GenerateIndicatorsService/StartGeneration");
             Poll(() => program.Post("api/GenerateIndicatorsService/GetStatus"), s => (string)s["status"] == "Finished");
@@ -159,6 +161,16 @@ namespace QUALANIX.Tests
             string[] lines = File.ReadAllLines(file);
             Assert.Equal("Two indicators by hospital", lines[0].TrimStart('\uFEFF'));
             Assert.Contains(lines, l => l.StartsWith("IQI,1,TOTAL,4,20,0.2"));
+
+            // a row's number leads to its discharges: IQI1 at H1 (rows 1-3), PSI1's total (rows 4, 12, 13)
+            var columns = report["Columns"].Select(c => (string)c).ToList();
+            foreach (var (row, keys) in new[] { (0, "K1 K2 K3"), (5, "K12 K13 K4") })
+            {
+                JToken drill = program.Post("api/PatientLevelReportService/startPatientReportByDrillDown",
+                    new { sort_order = (int)report["Rows"][row][columns.IndexOf("sort_order")], columnName = "observed_numerator", countNum = 3 });
+                Assert.True((bool)drill["flag"], drill.ToString());
+                Assert.Equal(keys, string.Join(" ", drill["uiData"]["reportTable"].Select(r => (string)r["key_id"]).OrderBy(k => k)));
+            }
         }
 
         [Fact]

@@ -11,7 +11,19 @@ namespace QUALANIX.Business
     /// </summary>
     internal class AwsVerifyFile : WVerifyFile
     {
+        /// <summary>
+        /// True once the check has ended: the rows read and the columns and their matches saved.
+        /// </summary>
+        public bool Finished { get; private set; }
+
         #region Methods - Protected
+
+        protected override bool ProcessFile(CFileReader reader)
+        {
+            bool success = base.ProcessFile(reader);
+            Finished = true;
+            return success;
+        }
 
         /// <summary>
         /// Chooses a progress-reporting reader from the file type that Mapping.GetFileType reports;

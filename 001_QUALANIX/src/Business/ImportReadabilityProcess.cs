@@ -105,7 +105,8 @@ namespace QUALANIX.Business
                 // shows as 1.
                 returnModel.KiloBytesProcessed = awsVerifyFile.Reader.BytesProcessed / 1024;
                 returnModel.RowsProcessed = awsVerifyFile.Reader.RowsRead;
-                returnModel.PercentProcessed = awsVerifyFile.Reader.PercentProcessed;
+                // The check reads at most the first rows of a file (an option): 100 only once it has ended.
+                returnModel.PercentProcessed = awsVerifyFile.Finished ? 100 : Math.Min(99, awsVerifyFile.Reader.PercentProcessed);
                 returnModel.KiloBytesTotal = awsVerifyFile.Reader.FileSizeInBytes / 1024;
             }
             catch (Exception)

@@ -257,7 +257,8 @@ namespace QUALANIX.Business
                 for (int i = 1; i <= global.MAXSTRATS; i++)
                 {
                     if (!list.Columns.Contains("strat_" + i + "_name") || !data.Columns.Contains("strat" + i)
-                        || list.Rows[0]["strat_" + i + "_name"] == DBNull.Value || row["strat" + i] == DBNull.Value)
+                        || list.Rows[0]["strat_" + i + "_name"] == DBNull.Value || row["strat" + i] == DBNull.Value
+                        || row["strat" + i].ToString() == "TOTAL")   // a total row spans the stratum
                     {
                         continue;
                     }
@@ -447,6 +448,14 @@ namespace QUALANIX.Business
                     string dir = Path.GetDirectoryName(fileName);
                     string name = Path.GetFileNameWithoutExtension(fileName);
                     string ext = Path.GetExtension(fileName);
+                    // A .zip target gets one archive holding a CSV file a report.
+                    bool zip = ext.Equals(".zip", StringComparison.OrdinalIgnoreCase);
+                    if (zip)
+                    {
+                        dir = Path.Combine(Path.GetTempPath(), "qualanix_" + Guid.NewGuid().ToString("N"));
+                        Directory.CreateDirectory(dir);
+                        ext = ".csv";
+                    }
                     foreach (Dictionary<string, object> ind in inds)
                     {
                         foreach (string kind in kinds)
@@ -470,6 +479,16 @@ namespace QUALANIX.Business
                             }
                             exportPercent = Math.Min(99, ++done * 100 / total);
                         }
+                    }
+                    if (zip)
+                    {
+                        using (Ionic.Zip.ZipFile archive = new Ionic.Zip.ZipFile())
+                        {
+                            archive.AddFiles(exportedFiles, "");
+                            archive.Save(fileName);
+                        }
+                        Directory.Delete(dir, true);
+                        exportedFiles = new List<string> { fileName };
                     }
                 }
                 catch (Exception ex)

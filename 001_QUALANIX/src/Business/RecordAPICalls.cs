@@ -89,6 +89,7 @@ namespace QUALANIX.Business
 
             //ReportFile use case
             string _reportTempFilePath = _filePath != null && _filePath != "" ? _filePath : Path.Combine(_report_FilenameDefPath, _report_Filename);
+            Directory.CreateDirectory(_report_FilenameDefPath);   // a new profile has no template folder yet
 
             if (isOverwrite)
             {

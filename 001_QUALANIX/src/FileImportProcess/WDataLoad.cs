@@ -500,9 +500,9 @@ namespace QUALANIX.FileImportProcess
 
             // A row with the wrong number of values is only counted here, not rejected. It is
             // still passed on, cut to numvals values, and the loader decides what to do with it.
-            if (vals.Length != this.columns.Length)
+            if (numvals != this.columns.Length)
             {
-                if (vals.Length < this.columns.Length)
+                if (numvals < this.columns.Length)
                 {
                     progress.InputRowsWithTooFewValues++;
                 }
