@@ -865,6 +865,7 @@ namespace QUALANIX
 
                 // Rates are computed once, after every indicator has been inserted.
                 CalcAllRates(conn, reportID);
+                NumberRows(conn, reportID);
 
             }
             catch (SqlException err)

@@ -643,6 +643,33 @@ WHERE report_id = " + reportId
       }
     }  // end of CalcObservedAndExpected
 
+    /// <summary>
+    /// Numbers the report's rows (sort_order, from 1) in the order the report shows them, so that
+    /// a row of a provider report leads to its discharges (PatientLevelReport.startReportByReport).
+    /// </summary>
+    protected void NumberRows(System.Data.SqlClient.SqlConnection conn, int reportId)
+    {
+      string strats = "", same = "";
+      for (int i = 1; i <= 10; i++)
+      {
+        strats += ", strat" + i;
+        same += " AND COALESCE(report_data.strat" + i + ", '@!') = COALESCE(n.strat" + i + ", '@!')";
+      }
+      string query = "UPDATE report_data SET sort_order = n.row_num FROM report_data "
+        + " JOIN (SELECT module, indicator_number, composite_id, is_total_row" + strats + ", "
+        + " ROW_NUMBER() OVER (ORDER BY module, indicator_number, composite_id, is_total_row" + strats + ") AS row_num "
+        + " FROM report_data WHERE report_id = @id) n "
+        + " ON COALESCE(report_data.module, '@!') = COALESCE(n.module, '@!') "
+        + " AND COALESCE(report_data.indicator_number, -1) = COALESCE(n.indicator_number, -1) "
+        + " AND COALESCE(report_data.composite_id, -1) = COALESCE(n.composite_id, -1) "
+        + " AND COALESCE(report_data.is_total_row, '@!') = COALESCE(n.is_total_row, '@!')" + same
+        + " WHERE report_data.report_id = @id";
+      SqlCommand cmd = new SqlCommand(query, conn);
+      cmd.CommandTimeout = global.options.QueryLongTimeout;
+      cmd.Parameters.AddWithValue("@id", reportId);
+      cmd.ExecuteNonQuery();
+    }
+
     protected void CalcTotalRow(System.Data.SqlClient.SqlConnection conn, int reportId, Indicator ind)
     {
       if (!global.options.CalculateTotals)
