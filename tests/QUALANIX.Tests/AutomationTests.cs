@@ -28,6 +28,8 @@ namespace QUALANIX.Tests
             foreach (string folder in Directory.GetDirectories(program.Home, "reportTemp", SearchOption.AllDirectories))
                 Directory.Delete(folder, true);   // as on a new profile
             program.Post("api/ProviderLevelReportService/GetIndicators");
+            JToken quarters = program.Post("api/ProviderLevelReportService/GetQuarters");
+            program.Post("api/ProviderLevelReportService/SetSelectedQuarters", quarters);
             string name = "tmpl " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Assert.True((bool)program.Post("api/ProviderLevelReportService/CreateTemplate", new { tempName = name, tempDesc = "mine" })["success"]);
 
@@ -35,6 +37,10 @@ namespace QUALANIX.Tests
                 .Single(t => ((string)t["filePath"]).EndsWith(name + ".ahrqtemp"));
             Assert.Equal("Provider", (string)template["fileInfo"]["reportType"]);
             string file = (string)template["filePath"];
+            // the chosen quarters are kept as chosen, not as "all quarters"
+            JToken chosen = JObject.Parse(File.ReadAllText(file.Replace('\\', '/')))["apiServices"]
+                .Single(c => ((string)c["apiurl"]).EndsWith("/SetSelectedQuarters"));
+            Assert.True(JToken.DeepEquals(quarters["Years"], chosen["apiparam"]["Years"]), chosen.ToString());
             Assert.True((bool)program.Post("api/ReportTemplateService/RunByTemplate", new { filePath = file })["isSuccess"]);
             Assert.True((bool)program.Post("api/ReportTemplateService/DeleteTemplate", new { filePath = file })["isSuccess"]);
             Assert.False(File.Exists(file.Replace('\\', '/')));

@@ -94,8 +94,8 @@ namespace QUALANIX.API
         {
             AreaLevelReport arpt = AreaLevelReport.GetInstance();
             var selectedQuarters = postParams.GetValue("Years").ToList();
-            string api = "API/AreaLevelReportService/SelectAllQuarters";
-            arpt.RecordApis(Target.Area, api);
+            string api = $"API/{GetType().Name}/{MethodBase.GetCurrentMethod().Name}";
+            arpt.RecordApis(Target.Area, api, postParams);
 
             return arpt.SetSelectedQuarters(selectedQuarters);
         }

@@ -96,8 +96,8 @@ namespace QUALANIX.API
             ProviderLevelReport PLReport = ProviderLevelReport.GetInstance();
             // The posted key is "Years", even though the values are stored as selected quarters.
             List<JToken> quarters = postParams.GetValue("Years").ToList();
-            String nameSpace = "API/" + "ProviderLevelReportService/SelectAllQuarters";
-            PLReport.RecordApis(Target.Provider, nameSpace);
+            String nameSpace = "API/" + GetType().Name + "/" + MethodBase.GetCurrentMethod().Name;
+            PLReport.RecordApis(Target.Provider, nameSpace, postParams);
             return PLReport.SetSelectedQuarters(quarters);
         }
 
