@@ -8,7 +8,6 @@ namespace CefSharp
 {
     public class CefSettings
     {
-        public int RemoteDebuggingPort { get; set; }
     }
 
     public static class Cef

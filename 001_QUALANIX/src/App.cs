@@ -131,7 +131,8 @@ namespace QUALANIX
                 string iniName = (args.Length > 1) ? args[1] : "";
 
                 Console.WriteLine("WinQI Automation Mode");
-                if (app.RunAutomationScript(iniName) == ReturnCode.Success)
+                bool succeeded = app.RunAutomationScript(iniName) == ReturnCode.Success;
+                if (succeeded)
                 {
                     global.Logger.Log("-----Automation Process completed successfully.-----\n\n");
                     Console.WriteLine("Automation Process completed successfully.");
@@ -144,9 +145,9 @@ namespace QUALANIX
                     Console.ForegroundColor = ConsoleColor.White;
                 }
                 try { Win32.FreeConsole(); } catch (Exception) { }
-                // Exit code is 0 even when automation fails. Callers can only tell the result from
-                // the console text and the log.
-                Environment.Exit(0);
+                // Exit code is 0 on success and 1 when automation fails, so callers can tell the
+                // result without reading the console text or the log.
+                Environment.Exit(succeeded ? 0 : 1);
             }
             #endregion //end of type determination
         }
@@ -163,7 +164,7 @@ namespace QUALANIX
         {
             // CEF must be initialized once per process, before any browser control is created,
             // which is why it comes before the WebViewport is built.
-            Cef.Initialize(new CefSettings { RemoteDebuggingPort = 8090 });
+            Cef.Initialize(new CefSettings());
             // If the Welcome page is not specificly called, then start the application with the normal results layout
             global.startPage = (args == null || args.Length == 0) ? "welcome" : "";
 

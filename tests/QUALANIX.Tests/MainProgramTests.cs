@@ -51,20 +51,21 @@ namespace QUALANIX.Tests
         {
             string script = Path.Combine(program.Home, "two.qualanix");
             File.WriteAllText(script, "{\"apiServices\":[{\"apiurl\":\"api/KeepAliveService/KeepAlive\",\"apiparam\":null},{\"apiurl\":\"api/DocumentationService/GetServices\",\"apiparam\":{}}]}");
-            Assert.Contains("Automation Process completed successfully.", RunAutomation(script));
+            Assert.Contains("Automation Process completed successfully.", RunAutomation(script, 0));
 
             File.WriteAllText(script, "{\"apiServices\":[{\"apiurl\":\"api/NoSuchService/Run\",\"apiparam\":null}]}");
-            string output = RunAutomation(script);
+            string output = RunAutomation(script, 1);
             Assert.Contains("Service not found", output);
             Assert.Contains("Automation Process Failed.", output);
         }
 
-        private string RunAutomation(string script)
+        private string RunAutomation(string script, int exitCode)
         {
             string log = Path.Combine(program.Home, "automation.log");
             using (Process process = ProgramFixture.Start(program.Home, $"-automationfile \"{script}\"", log))
             {
                 Assert.True(process.WaitForExit(120000), "automation did not end");
+                Assert.Equal(exitCode, process.ExitCode);
             }
             return File.ReadAllText(log);
         }
