@@ -384,12 +384,9 @@ namespace QUALANIX
                      });
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
-            // Spins until the dialog thread sets Export_res, which is cleared to null first so
-            // that a result left over from an earlier export is not read.
-            while (!Export_res.HasValue)
-            {
-                
-            }
+            // Waits until the dialog thread has set Export_res and finished, which is cleared to
+            // null first so that a result left over from an earlier export is not read.
+            t.Join();
             if (Export_res == DialogResult.Cancel)
             {
                 return false;
