@@ -45,6 +45,8 @@ namespace QUALANIX
                 global.Logger.Log(opt.WebSaveAsDir);
                 ShowStatus.Text = "Error creating directory.  See Session Log.";
                 global.Logger.ShowError("Exiting without creating website.");
+                SpinStop();
+                return;
             }
 
             // These routines build specific pieces of the website.
@@ -269,6 +271,13 @@ namespace QUALANIX
                 global.Logger.ShowError(ex);
                 return false;
             }
+            finally
+            {
+                if (con != null && con.State == ConnectionState.Open)
+                {
+                    con.Close();
+                }
+            }
             return true;
         } // end of CreateHospitalFiles
 
@@ -356,7 +365,7 @@ namespace QUALANIX
                     f.WriteLine(index + "['rates_per'] = " + ind.scale + ";");
                     f.WriteLine(index + "['type'] = '" + ind.indType + "';");
                     f.WriteLine(index + "['desire'] = '" + ind.desire + "';");
-                    f.WriteLine(index + "['winqi_description'] = '" + ind.name + "';");
+                    f.WriteLine(index + "['winqi_description'] = '" + ("" + ind.name).Replace("\\", "\\\\").Replace("'", "\\'") + "';");
 
                     // For Volume indicators the benchmark written is the midpoint of the two
                     // thresholds, for example 100 and 250 give 175.
