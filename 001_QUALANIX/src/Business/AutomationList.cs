@@ -309,7 +309,7 @@ namespace QUALANIX.Business
                         if (api["apiurl"].Value<string>().Equals(selectInputFileApi, StringComparison.OrdinalIgnoreCase))
                         {
                             var apiParam = (api["apiparam"] != null) ? api["apiparam"].Value<JObject>() : null;
-                            inputfile = (apiParam != null && apiParam["selectFile"] != null) ? apiParam["selectFile"].Value<String>() : null;
+                            inputfile = (apiParam != null && apiParam["selectFile"] != null) ? apiParam["selectFile"].Value<String>() ?? "" : "";
                         }
                     }
                 }
