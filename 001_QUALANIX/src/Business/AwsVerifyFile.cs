@@ -96,8 +96,8 @@ namespace QUALANIX.Business
         /// </summary>
         protected override void UpdateReadProgress(int rowsRead, int fileRowCount, long fileSizeInBytes)
         {
-            // A zero fileRowCount makes the decimal division throw DivideByZeroException.
-            percentProcessed = (int)((Convert.ToDecimal(rowsRead) / Convert.ToDecimal(fileRowCount)) * 100);
+            // A zero fileRowCount gives 0 percent rather than a division by zero.
+            percentProcessed = fileRowCount > 0 ? (int)((Convert.ToDecimal(rowsRead) / Convert.ToDecimal(fileRowCount)) * 100) : 0;
             bytesProcessed = (long)(fileSizeInBytes * (percentProcessed / 100.0));
         }
     }
@@ -114,11 +114,11 @@ namespace QUALANIX.Business
         }
 
         /// <summary>
-        /// Same row-based estimate as the Excel reader; a zero row count also throws here.
+        /// Same row-based estimate as the Excel reader; a zero row count also gives 0 percent here.
         /// </summary>
         protected override void UpdateReadProgress(int rowsRead, int fileRowCount, long fileSizeInBytes)
         {
-            percentProcessed = (int)((Convert.ToDecimal(rowsRead) / Convert.ToDecimal(fileRowCount)) * 100);
+            percentProcessed = fileRowCount > 0 ? (int)((Convert.ToDecimal(rowsRead) / Convert.ToDecimal(fileRowCount)) * 100) : 0;
             bytesProcessed = (long)(fileSizeInBytes * (percentProcessed / 100.0));
         }
     }
