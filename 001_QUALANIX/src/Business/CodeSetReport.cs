@@ -28,26 +28,29 @@ namespace QUALANIX.Business
 
         public object GetCodeSetReport(string setType, string setName, int page)
         {
-            if (_codeSetModel == null || string.Compare(_currentSet, setName, System.StringComparison.OrdinalIgnoreCase) != 0)
+            lock (_lock)
             {
-                int logMsgLastIndex = logHandler.logMsgCount();
-                WCodeset wCodeset = new WCodeset(setType, setName);
-                if (logHandler.isErrorLog(logMsgLastIndex))
+                if (_codeSetModel == null || string.Compare(_currentSet, setName, System.StringComparison.OrdinalIgnoreCase) != 0)
                 {
-                    _codeSetModel = null;
-                    _currentSet = "";
-                    return new object[] { false, global.logMsg[global.logMsg.Count - 1].logTxt };
+                    int logMsgLastIndex = logHandler.logMsgCount();
+                    WCodeset wCodeset = new WCodeset(setType, setName);
+                    if (logHandler.isErrorLog(logMsgLastIndex))
+                    {
+                        _codeSetModel = null;
+                        _currentSet = "";
+                        return new object[] { false, global.logMsg[global.logMsg.Count - 1].logTxt };
+                    }
+                    _currentSet = setName;
+                    _codeSetModel = wCodeset.getCodeSetList();
                 }
-                _currentSet = setName;
-                _codeSetModel = wCodeset.getCodeSetList();
-            }
-            CodeSetModel codeSetRange = GetCodeSetRange(page);
+                CodeSetModel codeSetRange = GetCodeSetRange(page);
 
-            if (codeSetRange == null)
-            {
-                return new object[] { false, "No codes are found." };
+                if (codeSetRange == null)
+                {
+                    return new object[] { false, "No codes are found." };
+                }
+                return new object[] { true, codeSetRange };
             }
-            return new object[] { true, codeSetRange };
         }
 
         private CodeSetModel GetCodeSetRange(int page)
