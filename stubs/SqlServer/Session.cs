@@ -159,9 +159,10 @@ namespace SqlServerStandIn
                         case Tds.SqlBatch: Batch(r, w); break;
                         case Tds.Rpc: Rpc(r, w); break;
                         case Tds.BulkLoad: BulkLoad(r, w); break;
+                        case Tds.TransMgr: Transaction(r, w); break;
                         default:
                             var ex = new Exec(this, w, false);
-                            ex.Error(new TdsError(40000, $"The stand-in does not support TDS request type 0x{m.Type:X2} (transactions)."));
+                            ex.Error(new TdsError(40000, $"The stand-in does not support TDS request type 0x{m.Type:X2}."));
                             ex.Finish(); break;
                     }
                     if (Interlocked.Exchange(ref attention, 0) == 1) w.Done(Tds.Done, Tds.DoneAttn, 0, 0);
@@ -253,6 +254,26 @@ namespace SqlServerStandIn
         }
 
         public static string ServerName => Environment.MachineName;
+
+        // ---- transaction manager request: begin, commit or rollback of a local transaction ----
+
+        static readonly byte[] TranDescriptor = { 8, 1, 0, 0, 0, 0, 0, 0, 0 }, NoDescriptor = { 0 };
+
+        void Transaction(TdsReader r, TdsWriter w)
+        {
+            SkipAllHeaders(r);
+            int request = r.UShort();   // 5 begin, 7 commit, 8 rollback
+            var ex = new Exec(this, w, false);
+            try
+            {
+                if (request != 5 && request != 7 && request != 8) throw new TdsError(40000, $"The stand-in does not support transaction request {request}.");
+                using (var cmd = new NpgsqlCommand(request == 5 ? "begin" : request == 7 ? "commit" : "rollback", Pg_())) cmd.ExecuteNonQuery();
+                // ENVCHANGE 8 hands out the transaction's descriptor; 9 (commit) and 10 (rollback) end it.
+                if (ex.Begin()) w.EnvChange((byte)(request == 5 ? 8 : request + 2), request == 5 ? TranDescriptor : NoDescriptor, request == 5 ? NoDescriptor : TranDescriptor);
+            }
+            catch (Exception e) when (!(e is IOException)) { ex.Error(e); }
+            ex.Finish();
+        }
 
         // ---- SQL batch ----
 

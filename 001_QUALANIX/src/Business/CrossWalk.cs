@@ -108,6 +108,7 @@ namespace QUALANIX.Business
         {
             SqlConnection cnn = new SqlConnection(@global.ExtractStringFromSS(@global.dbSecureConnString));
             SqlCommand dbcmd = null;
+            SqlTransaction tran = null;
             int i;
 
             //need to reset the data first
@@ -116,12 +117,14 @@ namespace QUALANIX.Business
             try
             {
                 cnn.Open();
+                tran = cnn.BeginTransaction();
+                dbcmd.Transaction = tran;
                 // The reset must run first so that mappings left out of vars do not keep their old
                 // id.
                 dbcmd.ExecuteNonQuery();   //run the reset
 
                 //Then we need to UPDATE
-                dbcmd = new SqlCommand("UPDATE STAGE_VALUES  set dataset_value_id = @tg  WHERE target_column = @col  AND (value = @val OR value IS NULL AND @val IS NULL)",cnn);
+                dbcmd = new SqlCommand("UPDATE STAGE_VALUES  set dataset_value_id = @tg  WHERE target_column = @col  AND (value = @val OR value IS NULL AND @val IS NULL)",cnn, tran);
                 dbcmd.Prepare();
                 SqlParameter colParam = new SqlParameter("@col", System.Data.SqlDbType.VarChar, 50);
                 SqlParameter tgParam = new SqlParameter("@tg", System.Data.SqlDbType.SmallInt, 4);
@@ -150,12 +153,13 @@ namespace QUALANIX.Business
                         dbcmd.ExecuteNonQuery();   //run the update
                     }
                 }
+                tran.Commit();
             }
             catch (SqlException caught)
             {
                 @global.Logger.ShowError("SQL exception error in SQL Command: " + dbcmd.CommandText, caught);
-                // No transaction wraps the reset and the updates, so statements that ran before
-                // the failure stay applied.
+                // The reset and the updates run in one transaction, which is rolled back when it
+                // was not committed.
                 return;
             }
             catch (System.Exception caught)
@@ -165,6 +169,10 @@ namespace QUALANIX.Business
             }
             finally
             {
+                if (tran != null && tran.Connection != null)
+                {
+                    tran.Rollback();
+                }
                 if (cnn != null)
                 {
                     cnn.Close();
