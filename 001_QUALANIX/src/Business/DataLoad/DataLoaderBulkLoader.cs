@@ -443,10 +443,9 @@ namespace QUALANIX.Business.DataLoad
                 bool success = false;
                 try
                 {
-                    // The lock serialises use of this SqlBulkCopy. The four bulk copies still
-                    // share one connection, which can have writes from different tables running at
-                    // the same time.
-                    lock (copyOperation)
+                    // The lock serialises use of the one connection that the four bulk copies
+                    // share, so writes from different tables never run at the same time.
+                    lock (connectionWriteLock)
                     {
                         copyOperation.WriteToServer(toCopy);
                     }
@@ -468,5 +467,7 @@ namespace QUALANIX.Business.DataLoad
         }
 
         private short n = 0;
+
+        private readonly object connectionWriteLock = new object();
     }
 }
