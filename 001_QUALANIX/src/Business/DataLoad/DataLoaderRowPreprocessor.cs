@@ -136,7 +136,7 @@ SELECT mdc FROM lookup_mdc ORDER BY mdc", conn))
 			            icdVersion = 35;
 			            break;
 		            default:
-			            icdVersion = 35;
+			            if (dYear > 2018) icdVersion = 35;
 			            break;
 				}
 			}
@@ -289,16 +289,15 @@ SELECT mdc FROM lookup_mdc ORDER BY mdc", conn))
 					// Grab the input value
 					int valueIndex = col.columnNumber - 1;
 
-					// POA columns are read through columnNumber - 1, while the other columns are
-					// read at colPos, their position in the configuration.
+					// POA columns and the other columns are both read through columnNumber - 1.
 					if (col.dxPOANum > 0) {                                     // map all POA columns to standard terms Big!!!!!!!!
 						ProcessMappedValues_POA(row, col, valueIndex);
 					}
 					else {
 						string val = null;						//get human readable string value
-						if (row.Values != null && colPos < row.Values.Length && row.Values[colPos] != null && row.Values[colPos].Length > 0) {
+						if (row.Values != null && valueIndex < row.Values.Length && row.Values[valueIndex] != null && row.Values[valueIndex].Length > 0) {
 							// Trim human read value before mapping.
-							val = row.Values[colPos].Trim();
+							val = row.Values[valueIndex].Trim();
 						}
 
 						// get null value inverstion
