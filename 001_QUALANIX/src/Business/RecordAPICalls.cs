@@ -111,9 +111,13 @@ namespace QUALANIX.Business
                         }
                         else
                         {
-                            File.Delete(_filePath);
+                            Object _saveResult = SaveToFile(_template, _reportTempFilePath);
+                            if ((bool)JObject.FromObject(_saveResult)["success"])
+                            {
+                                File.Delete(_filePath);
+                            }
 
-                            return SaveToFile(_template, _reportTempFilePath);
+                            return _saveResult;
                         }
                     }
                 }
