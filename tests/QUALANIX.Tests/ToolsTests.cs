@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -25,6 +27,20 @@ namespace QUALANIX.Tests
             string folder = Path.Combine(program.Home, name + "_" + Guid.NewGuid().ToString("N").Substring(0, 6));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        [Fact]
+        public void AScriptGeneratesTheSasProgramsWithTheSettingsItGives()
+        {
+            // a new run that generates at once, without reading the settings first
+            string target = NewFolder("sas_script");
+            string script = Path.Combine(target, "sas.qualanix");
+            File.WriteAllText(script, JsonConvert.SerializeObject(new { apiServices = new object[] {
+                new { apiurl = "api/LandingService/loadPage", apiparam = new { } },
+                new { apiurl = "api/SASGeneratorService/GenerateFiles", apiparam = new { config = new { iqi = "True", pdi = "false", inputFile = Path.Combine(target, "discharges.csv"), targetLocation = target, year = "2017", popOption = "0" } } } } }));
+            using (Process process = ProgramFixture.Start(program.Home, $"-automationfile \"{script}\"", Path.Combine(target, "run.log")))
+                Assert.True(process.WaitForExit(120000), "automation did not end");
+            Assert.Contains("%LET YEAR = 2017;", File.ReadAllText(Path.Combine(target, "IQI", "CONTROL_IQI.sas")));
         }
 
         [Fact]

@@ -269,8 +269,10 @@ namespace QUALANIX.Business
                 }
 
                 var tempMsg = "";
-                // The log shows the values held before this update. A missing listed key throws,
-                // and configDict is then left unchanged.
+                // The log shows the values held before this update. A missing listed key ends the
+                // log message early.
+                try
+                {
                 tempMsg += string.Format("iqi  = {0}\n", configDict["iqi"].ToString());
                 tempMsg += string.Format("pdi  = {0}\n", configDict["pdi"].ToString());
                 tempMsg += string.Format("psi  = {0}\n", configDict["psi"].ToString());
@@ -308,6 +310,11 @@ namespace QUALANIX.Business
                 tempMsg += string.Format("PQItitle  = {0}\n", configDict["PQItitle"].ToString());
                 tempMsg += string.Format("PSI17title  = {0}\n", configDict["PSI17title"].ToString());
                 tempMsg += string.Format("PQI09title  = {0}", configDict["PQI09title"].ToString());
+                }
+                catch (KeyNotFoundException)
+                {
+                    // Log whatever was gathered.
+                }
                 global.Logger.Log(tempMsg);
                 configDict.Clear();
                 configDict = tempConfigDict;
@@ -329,15 +336,27 @@ namespace QUALANIX.Business
         }
 
         /// <summary>
-        /// Generation continues with whatever configDict holds after the update call, whether or
-        /// not that call succeeded.
+        /// An empty configDict is first filled from the default config. Generation stops when the
+        /// update call fails or no settings are loaded.
         /// </summary>
         public object GenerateFiles(JObject _Config)
         {
 
 
             //Update variable before generating files
-            UpdateSASConfig(_Config);
+            if (configDict.Count == 0)
+            {
+                GetSASConfig();
+            }
+            var updateResult = UpdateSASConfig(_Config);
+            if (!(bool)updateResult.GetType().GetProperty("success").GetValue(updateResult, null))
+            {
+                return updateResult;
+            }
+            if (configDict.Count == 0)
+            {
+                return (new { success = false, message = "No settings are loaded." });
+            }
 
             string source = "SASCODE\\";
             string target = configDict.ContainsKey("targetLocation") ? configDict["targetLocation"] : @"c:\temp\SASQI\";
