@@ -56,7 +56,7 @@ namespace QUALANIX.Business
                 optionModel.LoadAPRDRGFromFile = wSelectFileOptions.APRDRGFile.Checked;
                 optionModel.UnknownFormatOption = wSelectFileOptions.UnknownFormatOption.Checked;
                 optionModel.UseMappingFile = wSelectFileOptions.UseMappingFile.Checked;
-                optionModel.SkipMappingScreens = false;
+                optionModel.SkipMappingScreens = wSelectFileOptions.SkipMappingScreens.Checked;
                 optionModel.selectedFileTable = (isCSV) ? "" :  wSelectFileOptions.GetSelectedTable();
                 optionModel.SelectedFileTables= (isCSV) ? null : wSelectFileOptions.TableSelector.Items.Cast<string>().ToList();
                 optionModel.MappingFilename = wSelectFileOptions.MappingFile.Text;
