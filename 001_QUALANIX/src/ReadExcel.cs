@@ -53,6 +53,7 @@ namespace QUALANIX
                     officeVersion = "Not supported";
                     break;
             }
+            ExcelApp.Quit();
             return officeVersion;
         }
 
@@ -66,16 +67,16 @@ namespace QUALANIX
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(global.options.SelectedInputFilename);
 
             string strConn = OLEDBProvider.GetOLEDBProvider();
-            // The extension test is case-sensitive, and a name ending in neither extension gets no
-            // Data Source.
-            if (fileInfo.Name.EndsWith(".xls"))
+            // The extension test ignores case, and a name ending in neither extension gets no Data
+            // Source.
+            if (fileInfo.Name.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 // IMEX=1 makes the provider read mixed-type columns as text. HDR=NO keeps the
                 // first row as data instead of field names. Excel 8.0 selects the older binary
                 // format and Excel 12.0 the newer one.
                 strConn = strConn + "Data Source=" + global.options.SelectedInputFilename + ";" + "Extended Properties=\"Excel 8.0;IMEX=1;HDR=NO;\"";
             }
-            else if (fileInfo.Name.EndsWith(".xlsx"))
+            else if (fileInfo.Name.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 strConn = strConn + "Data Source=" + global.options.SelectedInputFilename + ";" + "Extended Properties=\"Excel 12.0;IMEX=1;HDR=NO;\"";
             }
@@ -144,11 +145,11 @@ namespace QUALANIX
 
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(global.options.SelectedInputFilename);
 
-            if (fileInfo.Name.EndsWith(".xls"))
+            if (fileInfo.Name.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 strConn = strConn + "Data Source=" + global.options.SelectedInputFilename + ";" + "Extended Properties=\"Excel 8.0;IMEX=1;HDR=NO;\"";
             }
-            else if (fileInfo.Name.EndsWith(".xlsx"))
+            else if (fileInfo.Name.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 strConn = strConn + "Data Source=" + global.options.SelectedInputFilename + ";" + "Extended Properties=\"Excel 12.0;IMEX=1;HDR=NO;\"";
             }

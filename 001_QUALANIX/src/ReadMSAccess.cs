@@ -48,6 +48,7 @@ namespace QUALANIX
                     officeVersion = "Not supported";
                     break;
             }
+            ExcelApp.Quit();
             return officeVersion;
         }
 

@@ -48,6 +48,9 @@ namespace QUALANIX.FileImportProcess.FileFormats
                     break;
             }
 
+            appInst.Quit();
+            Marshal.ReleaseComObject(appInst);
+
             return ver;
         }
         /// <summary>
@@ -62,12 +65,12 @@ namespace QUALANIX.FileImportProcess.FileFormats
 
             // Neither branch matches other extensions, so strCon then lacks a data source and Open
             // fails.
-            if (fi1.Name.EndsWith(".xls"))
+            if (fi1.Name.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 strCon = strCon + "Data Source=" + global.options.SelectedInputFilename + ";" +
                 "Extended Properties=\"Excel 8.0;IMEX=1;HDR=NO;\"";
             }
-            else if (fi1.Name.EndsWith(".xlsx"))
+            else if (fi1.Name.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 strCon = strCon + "Data Source=" + global.options.SelectedInputFilename + ";" +
                 "Extended Properties=\"Excel 12.0;IMEX=1;HDR=NO;\"";
@@ -142,12 +145,12 @@ namespace QUALANIX.FileImportProcess.FileFormats
 
             FileInfo fi1 = new FileInfo(global.options.SelectedInputFilename);
 
-            if (fi1.Name.EndsWith(".xls"))
+            if (fi1.Name.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 strCon = strCon + "Data Source=" + global.options.SelectedInputFilename + ";" +
                 "Extended Properties=\"Excel 8.0;IMEX=1;HDR=NO;\"";
             }
-            else if (fi1.Name.EndsWith(".xlsx"))
+            else if (fi1.Name.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 strCon = strCon + "Data Source=" + global.options.SelectedInputFilename + ";" +
                 "Extended Properties=\"Excel 12.0;IMEX=1;HDR=NO;\"";
