@@ -30,9 +30,19 @@ namespace QUALANIX.FileImportProcess.FileFormats
             Microsoft.Office.Interop.Excel.Application appInst
                 = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(appType);
 
-            appInst.Visible = false;
+            string appVersion;
+            try
+            {
+                appInst.Visible = false;
+                appVersion = appInst.Version.ToString();
+            }
+            finally
+            {
+                appInst.Quit();
+                Marshal.ReleaseComObject(appInst);
+            }
 
-            switch (appInst.Version.ToString())
+            switch (appVersion)
             {
                 case "11.0":
                     ver = "2003";
