@@ -446,6 +446,7 @@ namespace QUALANIX.FileImportProcess
             {
                 global.SetError(e);
                 global.Logger.ShowError(e);
+                Reader.ImportCanceled -= ReaderImportCanceled;
 
                 // The abort is wrapped in its own try because dataLoader may be null, or partly
                 // initialized, when Initialize is what failed.
@@ -462,10 +463,6 @@ namespace QUALANIX.FileImportProcess
                 // A startup failure is counted as one exception so the stats and the display
                 // report it.
                 progress.ExceptionCount = 1;
-            }
-            finally
-            {
-                Reader.ImportCanceled -= ReaderImportCanceled;
             }
         }
 
@@ -529,6 +526,7 @@ namespace QUALANIX.FileImportProcess
         {
             try
             {
+                Reader.ImportCanceled -= ReaderImportCanceled;
                 global.Logger.Log("Saving remaining rows");
                 dataLoader.Finish();
                 progress.PrintStatus();
@@ -609,6 +607,11 @@ namespace QUALANIX.FileImportProcess
 
         public override void UpdateStatsDisplay(long numrows)
         {
+            if (this.progress != null)
+            {
+                totalRowsNotLoaded = progress.InputRowsRejected;
+                totalExceptions = progress.ExceptionCount;
+            }
             this.ShowNotLoaded.Text = totalRowsNotLoaded + "";
             this.ShowLoaded.Text = (this.TotalRowsLoaded).ToString("n0");
             // The percentage is shown only once rows have loaded, which also avoids dividing by
@@ -721,7 +724,7 @@ namespace QUALANIX.FileImportProcess
 
                 severity.Value = 1;
 
-                if (totalExceptions > 0)
+                if (progress.ExceptionCount > 0)
                 {
                     message.Value = "Records not loaded due to database errors";
                     num_rows.Value = progress.ExceptionCount;
