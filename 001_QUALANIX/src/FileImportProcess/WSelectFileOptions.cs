@@ -352,11 +352,11 @@ namespace QUALANIX.FileImportProcess {
 			try {
 				string connString;
 				connString = OLEDBProvider.GetOLEDBProvider() + "Data Source=" + fn;
-				// The extension match is case-sensitive, so a name ending in ".XLS" gets no Excel
-				// property and is listed as if it were Access, with MSys names filtered out.
-				if (fn.EndsWith(".xls")) {
+				// The extension match ignores case, so a name ending in ".XLS" also gets the Excel
+				// property.
+				if (fn.EndsWith(".xls", StringComparison.OrdinalIgnoreCase)) {
 					connString += ";" + "Extended Properties=Excel 8.0;";
-				} else if (fn.EndsWith(".xlsx")) {
+				} else if (fn.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase)) {
 					connString += ";" + "Extended Properties=Excel 12.0;";
 				}
 				dbContents = new OleDbConnection(connString);
@@ -369,7 +369,7 @@ namespace QUALANIX.FileImportProcess {
 				}
 				foreach (DataRow row in tableContents.Rows) {
 					string name = row["TABLE_NAME"].ToString();
-					if (fn.EndsWith(".xls") || fn.EndsWith(".xlsx")) {
+					if (fn.EndsWith(".xls", StringComparison.OrdinalIgnoreCase) || fn.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase)) {
 						TableSelector.Items.Add(name);
 					} else {
 						// Access system tables start with "MSys" and are hidden from the user.
