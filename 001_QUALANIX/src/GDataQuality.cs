@@ -9,7 +9,7 @@ namespace QUALANIX {
 
 	/// <summary>
 	///   A wizard screen which writes a data quality report into a rich text box.
-	///   The report is produced on a worker thread when the screen is created.
+	///   The report is produced on the UI thread once the screen's handle is created.
 	/// </summary>
 	public class GDataQuality : GWizardScreen {
 		#region internal storage
@@ -37,8 +37,8 @@ namespace QUALANIX {
 		#region constructor
 
 		/// <summary>
-		/// The report is written on a new thread started here, so ShowReport runs after the
-		/// constructor has returned and not on the thread that created the form.
+		/// The report is queued here once the handle exists, so ShowReport runs after the
+		/// constructor has returned and on the thread that created the form.
 		/// </summary>
 		public GDataQuality() {
 			//
@@ -48,8 +48,12 @@ namespace QUALANIX {
 			// These tab stops are in pixels and apply to text appended from now on. ShowWarnings
 			// and ShowAllColumns replace them with their own stops.
 			ReportBox.SelectionTabs = new int[] {15, 250, 400};
-			Thread worker = new Thread(new ThreadStart(callreport));
-			worker.Start();
+			this.HandleCreated += new EventHandler(StartReport);
+		}
+
+		private void StartReport(object sender, EventArgs e) {
+			this.HandleCreated -= new EventHandler(StartReport);
+			this.BeginInvoke(new MethodInvoker(callreport));
 		}
 
 		private void callreport() {
