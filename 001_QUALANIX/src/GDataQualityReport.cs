@@ -55,7 +55,7 @@ namespace QUALANIX
             // A background thread does not keep the process alive after the UI exits.
             System.Threading.Thread MyThread = new System.Threading.Thread(new System.Threading.ThreadStart(callreport));
             MyThread.IsBackground = true;
-            MyThread.Start();
+            this.Load += delegate { MyThread.Start(); };
 
 		}
         /// <summary>
@@ -131,7 +131,10 @@ namespace QUALANIX
 		}
        public void callreport()
         {
-            ShowReport();
+            if (InvokeRequired)
+            { Invoke(new MethodInvoker(ShowReport)); }
+            else
+            { ShowReport(); }
         }
 		protected virtual void ShowReport()
 		{
