@@ -785,10 +785,10 @@ namespace QUALANIX
                 global.Logger.ShowError(e);
                 return;
             }
-            OleDbCommand comm = new OleDbCommand(strSQL, conn);
-            OleDbDataReader rdr = comm.ExecuteReader();
             try
             {
+                OleDbCommand comm = new OleDbCommand(strSQL, conn);
+                OleDbDataReader rdr = comm.ExecuteReader();
                 FileInfo finfo = new FileInfo(FileOptions.filename);
                 FileSizeDisplay.Text = (finfo.Length / 1024) + " KB";
 
@@ -823,7 +823,7 @@ namespace QUALANIX
             }
             catch (OleDbException e)
             {
-                global.Logger.Log(e.ToString());
+                global.Logger.ShowError(e);
                 return;
             }
             finally
@@ -841,19 +841,25 @@ namespace QUALANIX
                 @"Data Source=" + FileOptions.filename;
             OleDbConnection conn = new OleDbConnection(strConnection);
             conn.Open();
-            OleDbCommand comm = new OleDbCommand("SELECT * FROM [" + (FileOptions.AccessTableName ?? "").Replace("]", "]]") + "]", conn);
-            OleDbDataReader rdr = comm.ExecuteReader();
-            SpinStop();
-            // Access tables supply named columns, so headers come from the schema and every row
-            // read is data.
-            string[] headers = new string[rdr.FieldCount];
-            for (int i = 0; i < rdr.FieldCount; i++)
+            try
             {
-                headers[i] = rdr.GetName(i);
+                OleDbCommand comm = new OleDbCommand("SELECT * FROM [" + (FileOptions.AccessTableName ?? "").Replace("]", "]]") + "]", conn);
+                OleDbDataReader rdr = comm.ExecuteReader();
+                SpinStop();
+                // Access tables supply named columns, so headers come from the schema and every row
+                // read is data.
+                string[] headers = new string[rdr.FieldCount];
+                for (int i = 0; i < rdr.FieldCount; i++)
+                {
+                    headers[i] = rdr.GetName(i);
+                }
+                ReadColumnHeaders(headers, headers.Length);
+                ReadOleDbFile(rdr);
             }
-            ReadColumnHeaders(headers, headers.Length);
-            ReadOleDbFile(rdr);
-            conn.Close();
+            finally
+            {
+                conn.Close();
+            }
         }
         public override void CleanupScreen()
         {
