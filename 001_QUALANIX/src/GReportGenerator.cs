@@ -49,6 +49,7 @@ namespace QUALANIX
 
     private int defx = global.MAXSTRATS;
     private String allStrats = "";
+    private int annualizedReportId = -1;
     public int totalSteps = 4;
 
     public GReportGenerator()
@@ -516,6 +517,7 @@ FROM report_list ORDER BY date_generated, id
     protected void CalcAllRates(System.Data.SqlClient.SqlConnection conn, int reportId)
     {
       string query;
+      annualizedReportId = -1;
 
       try
       {
@@ -744,6 +746,11 @@ WHERE report_id = " + reportId
       // clamped at all. For example, 0.8 becomes 0.2.
       if (allStrats == "Quarter, " && colname == "expected_rate")
       {
+        if (annualizedReportId == reportId)
+        {
+          return;
+        }
+        annualizedReportId = reportId;
         rows = new SqlCommand("UPDATE report_data "
           + " SET " + colname + " = " + colname + "/4.0 "
           + " WHERE report_id = " + reportId + " AND " + colname + " > 0"
