@@ -46,8 +46,8 @@ namespace QUALANIX
             }
 
             // originalHospstco must use the same encoding as HospstcoNum. A blank box gives -1, so
-            // an unset value passed in as 0 still counts as changed.
-            originalHospstco = stco;
+            // an unset value passed in as 0 or below is stored as -1.
+            originalHospstco = (stco > 0) ? stco : -1;
             originalName = HospName.Text;
             NumDischarges.Text = numDischarges.ToString();
 
