@@ -199,7 +199,9 @@ namespace QUALANIX
 		}
 		try
 		{
-				Directory.CreateDirectory(Path.GetDirectoryName(@global.LogFilename));
+				string logDir = Path.GetDirectoryName(@global.LogFilename);
+				if (!String.IsNullOrEmpty(logDir))
+					Directory.CreateDirectory(logDir);
 				logfile = File.AppendText(@global.LogFilename);
 			// This runs after logfile is set, so it is the first line written into the file.
 			Log("\n\nStarting log file at " + System.DateTime.Now.ToString());
@@ -322,6 +324,11 @@ namespace QUALANIX
 		try
 		{
 			System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
+			if (tb.InvokeRequired)
+			{
+				tb.BeginInvoke(new MethodInvoker(delegate { Log(message); }));
+				return;
+			}
 			if (!@global.isConsole)
 			{
 				if (tb.SelectionFont!=myfont)
