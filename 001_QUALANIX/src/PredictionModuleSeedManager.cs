@@ -75,7 +75,7 @@ namespace QUALANIX
 			string _seed2 = seed2.ToString();
 			// Both seeds go into Element nodes under this path, read from the document element.
 			// The first match gets seed1 and the second gets seed2.
-			string tagElement = "Mcmc/Seed/Seed/Element";
+			string tagElement = "Seed/Seed/Element";
 
 			try
 			{
