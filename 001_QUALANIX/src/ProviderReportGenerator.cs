@@ -175,6 +175,7 @@ namespace QUALANIX
 						|| (tableName == null && actualStratTextCol != null) ) // non-enum field
 				    {
 						global.Logger.Log("Error in stratifiers table - name = \"" + stratName + "\" column = \"" + lut_col + "\"");
+						stratifierNames.RemoveAt(stratifierNames.Count - 1);
 					} else if (tableName == null && actualStratTextCol == null) {
 						hospColumns += ( lut_col  + ", " );
 					} else if (tableName != null && actualStratTextCol == null) { //  use the enum field for the lut
@@ -196,8 +197,8 @@ namespace QUALANIX
 				rdr.Close();
 				ShowStratifiers.Text = stratifierList;
 
-				// hasStrats depends on valid columns, but the strat target list below counts every
-				// stratifier row. A row that was logged as an error makes the two lists differ in
+				// hasStrats depends on valid columns, and the strat target list below counts only
+				// the stratifier rows that were not logged as an error, so the two lists match in
 				// length.
 				bool hasStrats = !hospColumns.Equals("");
 
