@@ -190,11 +190,11 @@ namespace RARates
                        " IsNull(pdi11_risk_cat, 0) As GPPD11, " +
                        " IsNull(pdi12_risk_cat, 0) As GPPD12, " +
                        " IsNull(rachs_multiple, 0) As MULTIPL, " +
-                       " Case dm.payer   " + //equiv of ResAdjmt_PAYCAT"
+                       " Case IsNull(dm.payer, 0)   " + //equiv of ResAdjmt_PAYCAT"
                        "        when null Then 6   " +
                        "        When 0 Then 6   " +
                        "        Else dm.payer End as PAYCAT,  " +
-                       " Case dm.race   " + //<-> ResAdjmt_RACECAT"
+                       " Case IsNull(dm.race, 0)   " + //<-> ResAdjmt_RACECAT"
                        "        when null Then 6   " +
                        "        When 0 Then 6   " +
                        "        Else dm.race End as RACECAT,  " +
@@ -699,13 +699,17 @@ namespace RARates
 					    XCV[3] = 0.5;
 					    break;
 				    case 6:	 // PDI 06
-					    if (this.CCS217) { XCV[5] = 1; }
+					    if (this.XCCS217) { XCV[5] = 1; }
 					    if (this.TRNSFER) { XCV[6] = 1; }
 					    if (this.HPPD06 == 2) { XCV[7] = 1; }  //"INTRATE-1"
 					    if (this.HPPD06 == 3) { XCV[8] = 1; }  //"INTRATE1"
 					    if (this.HPPD06 == 4) { XCV[9] = 1; }  //"INTRATE2"
 					    if (this.HPPD06 == 5 || this.HPPD06 == 6) { XCV[10] = 1; }  //"INTRATE3"
 					    if (this.MULTIPL) { XCV[11] = 1; }
+					    break;
+				    case 8:	 // PDI 08
+					    if (this.MDC == 5) { XCV[1] = 1; }
+					    XCV[2] = UNIFORM.NextDouble() <= 0.5 ? 1 : 0;  //From StataMatrixRandomGen.BASENORMAL
 					    break;
 				    case 9:	 // PDI 09
 				        if (this.PAGECAT == 5) { XCV[1] = 1; }
