@@ -202,8 +202,8 @@ namespace RARates
             KEY = "";
 
             query = "Select dm.row_number as [KEY],  dm.HOSPID,  lka.age_cat_id as POPCAT,   lka.age_cat_id as AGECAT,  sex as SEXCAT,  "
-                + "  Case dm.payer     when null Then 6     When 0 Then 6     Else dm.payer End as PAYCAT,   "
-                + "Case dm.race     when null Then 6     When 0 Then 6     Else dm.race End as RACECAT,   " + indicator + " as QIValue,  "
+                + "  Case IsNull(dm.payer, 0)     when null Then 6     When 0 Then 6     Else dm.payer End as PAYCAT,   "
+                + "Case IsNull(dm.race, 0)     when null Then 6     When 0 Then 6     Else dm.race End as RACECAT,   " + indicator + " as QIValue,  "
                 + "IsNull(apr_drg, 0) as APRDRG, "
                 + "IsNull(riskmort, 0) AS RISKMORT, "
                 + "IsNull(xriskmort, 0) AS XRISKMORT,  1 as DISCWT, IsNull(no_poa,  1) as NOPOA,  MDRG,  "

@@ -178,11 +178,11 @@ namespace RARates
 				  + "lka.age_cat_id as POPCAT, "
 				  + "lka.age_cat_id as AGECAT, "
 				  + "sex as SEXCAT, "
-				  + "Case dm.payer "
+				  + "Case IsNull(dm.payer, 0) "
 				  + "	when null Then 6 "
 				  + "	When 0 Then 6 "
 				  + "	Else dm.payer End as PAYCAT, "
-				  + "Case dm.race "
+				  + "Case IsNull(dm.race, 0) "
 				  + "	when null Then 6 "
 				  + "	When 0 Then 6 "
 				  + "	Else dm.race End as RACECAT, "
@@ -1384,7 +1384,7 @@ namespace RARates
                         if (XWGHTLOSS) XCV[82] = 1.0;
                         if (XBLDLOSS) XCV[83] = 1.0;
                         if (XANEMDEF) XCV[84] = 1.0;
-                        if (XCHRNLUNG) XCV[85] = 1.0;
+                        if (XDRUG) XCV[85] = 1.0;
                         if (XPSYCH) XCV[86] = 1.0;
                         if (XDEPRESS) XCV[87] = 1.0;
                         break;
