@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using ZENVITRA.DataApplicationBlock;
 
 namespace RARates
@@ -364,9 +365,9 @@ namespace RARates
             foreach (QUALANIX.riskadj.BufferDataItem b in buffer)
             {
                 // All buffered rows are joined into one batch of INSERT statements and sent in a
-                // single round trip. The values are formatted with the current culture, so the
-                // numbers go into the SQL text as they are formatted.
-                sb.AppendFormat(@"INSERT INTO discharge_expected (
+                // single round trip. The values are formatted with the invariant culture, so the
+                // numbers go into the SQL text with a period as the decimal separator.
+                sb.AppendFormat(CultureInfo.InvariantCulture, @"INSERT INTO discharge_expected (
                                                             indicator_id, row_number, 
                                                             wtd_num, rate, weight,
                                                             wtd_num_wopoa, rate_wopoa, weight_wopoa) 
