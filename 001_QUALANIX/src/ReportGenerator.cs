@@ -825,6 +825,10 @@ namespace QUALANIX
                                 Query(conn, "Risk adjust squared error", "UPDATE area_population_temp  SET expected_dse = expected_rate * (1 - expected_rate) * pop");
                             }
                         }
+                        else
+                        {
+                            Query(conn, "Risk adjust clear", "UPDATE area_population_temp SET expected_rate = null, expected_dse = null ");
+                        }
 
                         // The census population is stratified only when the denominator is not
                         // summarized from the discharges.
@@ -1372,13 +1376,13 @@ namespace QUALANIX
                     // Several UPDATE statements are sent as one batch. The string is never empty
                     // here, because the method returns earlier when neither observed nor
                     // risk-adjusted rates are requested.
-                    q += " UPDATE report_data SET observed_ci_low = 0 WHERE observed_ci_low < 0 \n" +
-                        " UPDATE report_data SET observed_ci_high = 1 WHERE observed_ci_high > 1 \n";
+                    q += " UPDATE report_data SET observed_ci_low = 0 WHERE report_id = " + reportId + " AND observed_ci_low < 0 \n" +
+                        " UPDATE report_data SET observed_ci_high = 1 WHERE report_id = " + reportId + " AND observed_ci_high > 1 \n";
                 }
                 if (riskAdjusted)
                 {
-                    q += " UPDATE report_data SET risk_adj_ci_low = 0 WHERE risk_adj_ci_low < 0 \n" +
-                        " UPDATE report_data SET risk_adj_ci_high = 1 WHERE risk_adj_ci_high > 1 \n";
+                    q += " UPDATE report_data SET risk_adj_ci_low = 0 WHERE report_id = " + reportId + " AND risk_adj_ci_low < 0 \n" +
+                        " UPDATE report_data SET risk_adj_ci_high = 1 WHERE report_id = " + reportId + " AND risk_adj_ci_high > 1 \n";
                 }
 
                 comm = new SqlCommand(q, conn);
