@@ -317,10 +317,6 @@ namespace Itenso.Rtf.Converter.Html
         private readonly IRtfDocument document;
         private readonly RtfHtmlConvertSettings settings;
 
-        public RtfHtmlConverter(IRtfDocument document) : this(document, new RtfHtmlConvertSettings())
-        {
-        }
-
         public RtfHtmlConverter(IRtfDocument document, RtfHtmlConvertSettings settings)
         {
             this.document = document;

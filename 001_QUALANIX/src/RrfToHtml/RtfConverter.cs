@@ -50,7 +50,7 @@ namespace QUALANIX.RrfToHtml
             // you can convert the entire document as well as smaller sections, like a single word for example
             RtfHtmlConvertSettings convertSettings = new RtfHtmlConvertSettings();
             convertSettings.ConvertScope = RtfHtmlConvertScope.Content;
-            RtfHtmlConverter htmlConverter = new RtfHtmlConverter(rtfDocument);
+            RtfHtmlConverter htmlConverter = new RtfHtmlConverter(rtfDocument, convertSettings);
             string html = htmlConverter.Convert();
             return html;
         }
