@@ -171,9 +171,9 @@ namespace QUALANIX
                 if (NumberOfIndicators > 0)
                     percentCompleted = (CurrentQueryNumber / NumberOfIndicators) * 100;
 
-                // Modules are marked generated only when the run was not cancelled and reached 100
-                // percent. Otherwise the stored status keeps its previous setting.
-                if (CancelPressed == false && percentCompleted == 100)
+                // Modules are marked generated only when the run was not cancelled, reached 100
+                // percent and had no query errors. Otherwise the stored status keeps its previous setting.
+                if (CancelPressed == false && percentCompleted == 100 && CurrentNumberOfErrors == 0)
                 {
                     if (global.options.IQIModuleSelected)
                         global.options.IQIModuleGenerated = global.options.IQIModuleSelected;
@@ -550,6 +550,7 @@ namespace QUALANIX
                         global.Logger.ShowError("SQL Error with rule # " + q.ruleId + " (" + q.module +
                                     q.indicator_number + " " + q.ShowClause + ") : " + se.Message);
                         numberOfErrors++;
+                        ExceptionCount++;
                     }
                     // The counter rises for failed queries too, so it counts attempts rather than
                     // successes.
