@@ -79,7 +79,7 @@ namespace QUALANIX
 
         private short myYear = -1;
         /// <summary>
-        /// A null year becomes 0, which is shown as the missing-year group and is also the value
+        /// A null year becomes -1, which is shown as the missing-year group and is also the value
         /// matched against ISNULL(year, -1) in the quarter query. Building the box runs database
         /// queries, so conn must already be open.
         /// </summary>
@@ -88,11 +88,11 @@ namespace QUALANIX
 
             // The unboxing cast requires the boxed year to be a short. Any other boxed numeric
             // type throws InvalidCastException here.
-            myYear = (year == null)? (short) 0 : (short) year;
+            myYear = (year == null)? (short) -1 : (short) year;
             myTarget = target;
             thereIsOnlyOneYearQuarter = onlyOneYearQuarter;
 
-            if (myYear == 0)
+            if (myYear == -1)
             {
                 Text = "Discharges With Missing Year";
             }
