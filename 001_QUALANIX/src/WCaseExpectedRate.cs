@@ -568,9 +568,9 @@ namespace QUALANIX
 						"  OR discharge_var = 'comorb_flag3' AND flag3_bit & @COMORB_FLAG3 > 0)";
 					cmd = new SqlCommand(sqltext, conn);
 					cmd.Parameters.AddWithValue("@INDID", indId);
-					cmd.Parameters.AddWithValue("@COMORB_FLAG1", comorb_flag1);
-					cmd.Parameters.AddWithValue("@COMORB_FLAG2", comorb_flag2);
-					cmd.Parameters.AddWithValue("@COMORB_FLAG3", comorb_flag3);
+					cmd.Parameters.AddWithValue("@COMORB_FLAG1", comorb_flag1 == -1 ? 0 : comorb_flag1);
+					cmd.Parameters.AddWithValue("@COMORB_FLAG2", comorb_flag2 == -1 ? 0 : comorb_flag2);
+					cmd.Parameters.AddWithValue("@COMORB_FLAG3", comorb_flag3 == -1 ? 0 : comorb_flag3);
 					cmd.CommandTimeout = global.options.QueryShortTimeout;
 					rdr = cmd.ExecuteReader();
 					while (rdr.Read()) {
