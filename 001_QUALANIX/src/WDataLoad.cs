@@ -768,7 +768,7 @@ namespace QUALANIX
                 {
                     // A special character blanks the input before any other check, so it then
                     // follows the missing-value rules below.
-                    if (global.options.HasSpecialChar(vals[poaCnt]))
+                    if (poaCnt < vals.Length && global.options.HasSpecialChar(vals[poaCnt]))
                     {
                         column.SpecialCharacter_Found_In_String++;
                         vals[poaCnt] = null;
@@ -777,7 +777,7 @@ namespace QUALANIX
                     // with this prefix are treated as POA columns.
                     if (column.targetColumn.Length > 20 && column.targetColumn.Substring(0, 20) == "Present on Admission")
                     {
-                        if (vals[column.columnNumber - 1] != null)
+                        if (column.columnNumber - 1 < vals.Length && vals[column.columnNumber - 1] != null)
                         {
                             // The raw POA code is kept in retainedParmValue and written to
                             // poa_original. The converted "1"/"0" goes to poa.
