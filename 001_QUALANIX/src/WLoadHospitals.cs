@@ -310,7 +310,7 @@ namespace QUALANIX
                                 stco = buffer.Trim();
 
                             }
-                            else if (stcoFldNum < 0) { stco = ""; } //If stco field empty
+                            else if (stcoFldNum < 0 && column != fhospnameFldNum) { stco = ""; } //If stco field empty
                             else if (fhospnameFldNum >= 0 && column == fhospnameFldNum)
                             {
                                 hospname = buffer.Trim();

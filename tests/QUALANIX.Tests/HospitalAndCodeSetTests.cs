@@ -54,6 +54,10 @@ namespace QUALANIX.Tests
                 Assert.Equal("Valley Medical Center", (string)valley["name"]);
                 Assert.Equal(99003, (int)valley["hospstco"]);
                 Assert.Equal("Birch County", (string)valley["county_desc"]);
+
+                // a file without a county column still gives each hospital its name
+                JToken noCounty = Load("hospid,hospname\n9703,Lakeside Hospital\n", true);
+                Assert.Equal("Lakeside Hospital", (string)Hospital(noCounty, "9703")["name"]);
             }
             finally
             {
