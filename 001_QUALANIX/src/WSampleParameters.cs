@@ -601,6 +601,7 @@ namespace QUALANIX
         {
             string module = (string)this.SelectModule.SelectedItem;
             string ind = (string)this.SelectIndicator.SelectedItem;
+            if (ind == null) return;
             // The cast to int relies on indicatorNumbers holding a boxed int for every name in the
             // list.
             int indicatorNumber = (int)indicatorNumbers[ind];
