@@ -108,7 +108,7 @@ namespace QUALANIX
                  + " LEFT OUTER JOIN lookup_county lc "
                  + "ON lc.fips_stco = hosp.hospstco "
                  + " WHERE num_discharges > 0 " +
-                " ORDER BY county_desc ", dbConn) { CommandTimeout = global.options.QueryShortTimeout }.ExecuteReader();
+                " ORDER BY lc.state_long_desc, county_desc ", dbConn) { CommandTimeout = global.options.QueryShortTimeout }.ExecuteReader();
 
                     string prevState = null;
                     ArrayList stateArray = null;
