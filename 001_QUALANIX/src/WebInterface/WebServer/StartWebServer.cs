@@ -28,9 +28,8 @@ namespace QUALANIX.WebInterface.WebServer
             {
                 try
                 {
-                    // The server is built only once, so it stays bound to the port in effect on
-                    // the first try. Later tries raise PortNumber and call Run again on the same
-                    // instance.
+                    // A failed server is dropped, so each try builds a new instance bound to the
+                    // PortNumber in effect for that try.
                     if (simpleWebServer == null)
                         simpleWebServer = new SimpleWebServer(SimpleRouter.HandelRequest, new[] { "http://localhost:" + global.options.PortNumber + "/" });
                     simpleWebServer.Run();
@@ -41,6 +40,7 @@ namespace QUALANIX.WebInterface.WebServer
                 {
                     // Any exception from construction or Run is treated as a busy port. The shared
                     // options value is raised so callers see the port that was finally used.
+                    simpleWebServer = null;
                     global.options.PortNumber += 1;
                     // Ports are tried upward to 8090 at most. Starting at 8080 gives eleven tries
                     // (8080 to 8090), then the exception is rethrown to the background worker.
