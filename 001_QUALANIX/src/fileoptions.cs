@@ -90,8 +90,8 @@ namespace QUALANIX
 				// without a message.
 				if(line.IndexOf("=")>-1)
 				{
-					string beforeEquals= line.Substring(0,line.IndexOf("="));
-					string afterEquals = line.Substring(line.IndexOf("=")+1);
+					string beforeEquals= line.Substring(0,line.IndexOf("=")).Trim();
+					string afterEquals = line.Substring(line.IndexOf("=")+1).Trim();
 					switch(beforeEquals.ToUpper())
 					{
 						case "FILETYPE":
