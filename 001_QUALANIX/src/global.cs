@@ -190,6 +190,7 @@ namespace QUALANIX {
             ReleaseVersionLabel = String.Format("{0}{1}{2}{3}", "v2018.0.1", "", " " + QUALANIX.WinQI.Common.Global.OSBitVersion, (AprEnabled ? "/apr" : ""));
             ErrorMessages = "";
             WarningMessages = "";
+            DefaultMappingFileDirectory = WorkingDirectory;
         }
 
         /// <summary>
