@@ -293,13 +293,11 @@ namespace QUALANIX
                                     dt.Rows.Add(parser.ReadFields());
                                     chunkCounter += 1;
 
-                                    // When the row counter reaches a multiple of chunkSize, the
-                                    // connection is closed and reading stops. The rest of the file
-                                    // is not loaded, and later files that need cn will fail.
+                                    // When the row counter reaches a multiple of chunkSize, a
+                                    // progress line is logged and reading goes on.
                                     if (chunkCounter % chunkSize == 0)
                                     {
-                                        cn.Close();
-                                        break;
+                                        Log("\n\t" + chunkCounter + "\t rows loaded");
                                     }
 
                                     // Each row is written to the server and the table cleared on
@@ -539,7 +537,7 @@ namespace QUALANIX
 
         /// <summary>
         /// Reads the CSV at path into a list of field arrays, skipping the first line. A parse
-        /// error shows a message box and returns the rows read so far.
+        /// error shows a message box and is then passed on to the caller.
         /// </summary>
         public List<string[]> ParseCSV(string path)
         {
@@ -564,6 +562,7 @@ namespace QUALANIX
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                    throw;
                 }
             }
 
