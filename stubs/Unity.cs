@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Practices.Unity (the served Unity 5 has no such namespace): only the type
-// that 003's actions take as a parameter.
+// that the database loader's actions take as a parameter.
 namespace Microsoft.Practices.Unity
 {
     public class UnityContainer

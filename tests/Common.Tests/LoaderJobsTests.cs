@@ -23,7 +23,7 @@ namespace QUALANIX.Tests
         public LoaderJobsTests()
         {
             Directory.CreateDirectory(work);
-            string scripts = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "001_QUALANIX", "DB");
+            string scripts = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "QUALANIX", "DB");
             using (SqlConnection cn = db.Open())
             {
                 foreach (string file in new[] { "01 Tables.sql", "02 Procedures.sql" })
