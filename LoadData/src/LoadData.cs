@@ -27,9 +27,8 @@ namespace QUALANIX
             // Required for Windows Form Designer support
             //
             InitializeComponent();
-			// Turning off cross-thread checks lets the loader thread write to LogWindow directly;
-			// without it every Log call from RunLoad would throw and be swallowed by Log's empty
-			// catch.
+			// Log and LogBold hand their text to the window's thread; the check stays off for the
+			// other window calls that the loader thread makes.
 			Control.CheckForIllegalCrossThreadCalls = false;  // needed, the load runs on its own thread
 
             // cols is a copy of columns taken once here, so changing columns after construction
@@ -260,7 +259,7 @@ namespace QUALANIX
                     // "X_Set_Name_Description.csv" matches as well.
                     if (Strings.Right(fileName, 24) == "Set_Name_Description.csv")
                     {
-                        String logtxt = "TRUNCATE TABLE lookup_setname_description";
+                        String truncateSql = "TRUNCATE TABLE lookup_setname_description";
 
                         int chunkSize = 100000;
                         int chunkCounter = 0;
@@ -276,7 +275,7 @@ namespace QUALANIX
                             
                                 // This lookup table is emptied here on its own, because the
                                 // TRUNCATE of target_table above does not touch it.
-                                using (SqlCommand cmdDeleteData = new SqlCommand(logtxt, cn))
+                                using (SqlCommand cmdDeleteData = new SqlCommand(truncateSql, cn))
                                 {
                                     cmdDeleteData.ExecuteNonQuery();
                                 }
@@ -384,11 +383,11 @@ namespace QUALANIX
                     var l = ParseCSV(fileName);
                     #endregion
                     #region Load File
-                    // Skips the first 10 parsed records, which is the 11th and later physical
-                    // lines, taking the header line ParseCSV already dropped into account.
+                    // Skips the first 10 parsed records, which are physical lines 2 to 11 (ParseCSV
+                    // already dropped the header line), so the data starts on line 12.
                     var dataStartRow = 10;
 
-                    foreach (var w in l.ToList().Skip(dataStartRow).ToList())
+                    foreach (var w in l.Skip(dataStartRow))
                     {
                             count++;
                             
@@ -554,9 +553,7 @@ namespace QUALANIX
                     while (!parser.EndOfData)
                     {
                         //Processing row
-                        string[] fields;
-                        fields = parser.ReadFields();
-                        parsedData.Add(fields);
+                        parsedData.Add(parser.ReadFields());
                     }
                 }
                 catch (Exception ex)

@@ -34,9 +34,8 @@ namespace QUALANIX
         {
            
             InitializeComponent();
-            // The load runs on a worker thread that writes to LogWindow directly, so cross-thread
-            // checking is switched off; without this, Log would throw and the catch in Log would
-            // drop every message.
+            // The load runs on a worker thread. Log hands its text to the window's thread; the
+            // check stays off for the other window calls that the worker makes.
             Control.CheckForIllegalCrossThreadCalls = false;
 
            
