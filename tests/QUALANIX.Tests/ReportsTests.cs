@@ -143,7 +143,7 @@ namespace QUALANIX.Tests
         {
             var columns = report["Columns"].Select(c => (string)c).ToList();
             return report["Rows"].Select(r => $"{r[0]}{r[1]} {r[2]}: {r[columns.IndexOf("observed_numerator")]}/{r[columns.IndexOf("observed_denominator")]} " +
-                Convert.ToDouble((object)((JValue)r[columns.IndexOf(rate)]).Value ?? double.NaN).ToString("0.####", System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                Convert.ToDouble(((JValue)r[columns.IndexOf(rate)]).Value ?? double.NaN).ToString("0.####", System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         }
 
         [Fact]

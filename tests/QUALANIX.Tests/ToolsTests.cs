@@ -72,11 +72,11 @@ namespace QUALANIX.Tests
         [Fact]
         public void StratifiersComeFromTheFileOfTheReportTypeAndModule()
         {
-            JToken pdi = program.Post("api/SASGeneratorService/GetStratifiers", new { type = "provider", module = "psi17" });
+            JToken provider = program.Post("api/SASGeneratorService/GetStratifiers", new { type = "provider", module = "psi17" });
             JToken area = program.Post("api/SASGeneratorService/GetStratifiers", new { type = "area", module = "IQI" });
 
-            Assert.Equal(new[] { "Hospital", "Age In Days" }, pdi["result"]["stratifiers"].Select(s => (string)s["label"]));
-            Assert.False((bool)pdi["result"]["stratifiers"][1]["enable"]);
+            Assert.Equal(new[] { "Hospital", "Age In Days" }, provider["result"]["stratifiers"].Select(s => (string)s["label"]));
+            Assert.False((bool)provider["result"]["stratifiers"][1]["enable"]);
             Assert.Equal("Area And Sex", (string)area["result"]["stratifiers"][1]["label"]);
             Assert.False((bool)program.Post("api/SASGeneratorService/GetStratifiers", new { type = "area" })["success"]);
         }
