@@ -183,7 +183,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>The session's PostgreSQL connection, in the connection's current database.</summary>
-        NpgsqlConnection Pg_()
+        NpgsqlConnection PgConnection()
         {
             if (pg != null && pgDb == Conn.Database && pg.FullState == System.Data.ConnectionState.Open && !killed) return pg;
             ClosePg();
@@ -230,7 +230,7 @@ namespace SqlServerStandIn
                     return false;
                 }
             Conn.Database = Conn.LoginDatabase = pgName;
-            try { Pg_(); }
+            try { PgConnection(); }
             catch (Exception e)
             {
                 ex.Error(new TdsError(4060, $"Cannot open database \"{db}\" requested by the login: {e.Message}", 11));
@@ -241,7 +241,7 @@ namespace SqlServerStandIn
             w.EnvChange(1, pgName, "master");
             w.Message(false, 5701, 2, 0, $"Changed database context to '{pgName}'.", ServerName);
             w.EnvChange(2, "us_english", "");
-            w.EnvChange(7, new byte[] { 5, 0x09, 0x04, 0xD0, 0x00, 0x34 }, new byte[] { 0 });
+            w.EnvChange(7, new[] { (byte)Tds.Collation.Length }.Concat(Tds.Collation).ToArray(), new byte[] { 0 });
             var ack = new MemoryStream(); var aw = new BinaryWriter(ack);
             aw.Write((byte)1); aw.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
             TdsWriter.WriteB(aw, "Microsoft SQL Server"); aw.Write(new byte[] { 15, 0, 0x07, 0xD0 });
@@ -267,7 +267,7 @@ namespace SqlServerStandIn
             try
             {
                 if (request != 5 && request != 7 && request != 8) throw new TdsError(40000, $"The stand-in does not support transaction request {request}.");
-                using (var cmd = new NpgsqlCommand(request == 5 ? "begin" : request == 7 ? "commit" : "rollback", Pg_())) cmd.ExecuteNonQuery();
+                using (var cmd = new NpgsqlCommand(request == 5 ? "begin" : request == 7 ? "commit" : "rollback", PgConnection())) cmd.ExecuteNonQuery();
                 // ENVCHANGE 8 hands out the transaction's descriptor; 9 (commit) and 10 (rollback) end it.
                 if (ex.Begin()) w.EnvChange((byte)(request == 5 ? 8 : request + 2), request == 5 ? TranDescriptor : NoDescriptor, request == 5 ? NoDescriptor : TranDescriptor);
             }
@@ -366,7 +366,7 @@ namespace SqlServerStandIn
         {
             string sql = TSqlTranslator.Rewrite(tsql);
             if (string.IsNullOrWhiteSpace(sql)) { ex.Done(0, 0, 0); return; }
-            var c = Pg_();
+            var c = PgConnection();
             var declared = Pg.Columns(pgDb, c);
             using var cmd = new NpgsqlCommand(sql, c);
             if (ps != null) foreach (var p in ps) cmd.Parameters.Add(p.ToNpgsql());
@@ -422,7 +422,7 @@ namespace SqlServerStandIn
         void UseDatabase(string name, Exec ex)
         {
             string db = Pg.DbName(name);
-            if (!Pg.Exists(Pg_(), db)) throw new TdsError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
+            if (!Pg.Exists(PgConnection(), db)) throw new TdsError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
             string old = Conn.Database;
             Conn.Database = db;
             if (!ex.Begin()) return;

@@ -35,7 +35,7 @@ namespace SqlServerStandIn
                 case "sp_tablecollations_100": case "sp_tablecollations_90": case "sp_tablecollations":
                     TableCollations(Arg("object", 0)?.ToString() ?? "", ex); return;
             }
-            var c = Pg_();
+            var c = PgConnection();
             string body, decl;
             using (var cmd = new NpgsqlCommand("SELECT body, params FROM tsql_procedures WHERE name = @n", c))
             {
@@ -58,7 +58,7 @@ namespace SqlServerStandIn
             if (be.Success) body = be.Groups["b"].Value;
             string decl = m.Groups["params"].Value.Trim().TrimStart('(').TrimEnd(')');
             using var cmd = new NpgsqlCommand(@"INSERT INTO tsql_procedures (name, params, body) VALUES (@n, @p, @b)
-                ON CONFLICT (name) DO UPDATE SET params = excluded.params, body = excluded.body", Pg_());
+                ON CONFLICT (name) DO UPDATE SET params = excluded.params, body = excluded.body", PgConnection());
             cmd.Parameters.AddWithValue("n", name); cmd.Parameters.AddWithValue("p", decl); cmd.Parameters.AddWithValue("b", body);
             cmd.ExecuteNonQuery();
             ex.Done(0, 0, 0);
@@ -66,7 +66,7 @@ namespace SqlServerStandIn
 
         void DropProcedure(string name, bool ifExists, Exec ex)
         {
-            using var cmd = new NpgsqlCommand("DELETE FROM tsql_procedures WHERE name = @n", Pg_());
+            using var cmd = new NpgsqlCommand("DELETE FROM tsql_procedures WHERE name = @n", PgConnection());
             cmd.Parameters.AddWithValue("n", name.ToLowerInvariant());
             if (cmd.ExecuteNonQuery() == 0 && !ifExists)
                 throw new TdsError(3701, $"Cannot drop the procedure '{name}', because it does not exist or you do not have permission.", 11);
@@ -93,14 +93,14 @@ namespace SqlServerStandIn
             items.Add(cur.ToString());
             var names = items.Select(i => Regex.Match(i, @"^\s*(\[(?<n>[^\]]*)\]|""(?<n>[^""]*)""|(?<n>[\w#$@]+))"))
                 .Where(x => x.Success && !notColumns.Contains(x.Groups["n"].Value)).Select(x => x.Groups["n"].Value).ToList();
-            using (var del = new NpgsqlCommand("DELETE FROM tsql_columns WHERE table_name = @t", Pg_()))
+            using (var del = new NpgsqlCommand("DELETE FROM tsql_columns WHERE table_name = @t", PgConnection()))
             {
                 del.Parameters.AddWithValue("t", table);
                 del.ExecuteNonQuery();
             }
             foreach (var n in names.Where(n => n != n.ToLowerInvariant()).Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                using var ins = new NpgsqlCommand("INSERT INTO tsql_columns VALUES (@t, @c, @d) ON CONFLICT DO NOTHING", Pg_());
+                using var ins = new NpgsqlCommand("INSERT INTO tsql_columns VALUES (@t, @c, @d) ON CONFLICT DO NOTHING", PgConnection());
                 ins.Parameters.AddWithValue("t", table); ins.Parameters.AddWithValue("c", n.ToLowerInvariant()); ins.Parameters.AddWithValue("d", n);
                 ins.ExecuteNonQuery();
             }
@@ -112,7 +112,7 @@ namespace SqlServerStandIn
         void DatabaseDdl(string verb, string name, bool ifExists, Exec ex)
         {
             string db = Pg.DbName(name);
-            var c = Pg_();
+            var c = PgConnection();
             bool exists = Pg.Exists(c, db);
             switch (verb)
             {
@@ -154,7 +154,7 @@ namespace SqlServerStandIn
 
         bool Terminate(int pid)
         {
-            using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@p)", Pg_());
+            using var cmd = new NpgsqlCommand("SELECT pg_terminate_backend(@p)", PgConnection());
             cmd.Parameters.AddWithValue("p", pid);
             return cmd.ExecuteScalar() is true;
         }
@@ -166,7 +166,7 @@ namespace SqlServerStandIn
             var rows = new List<object[]>();
             using (var cmd = new NpgsqlCommand(@"SELECT pid, coalesce(state, ''), coalesce(usename::text, ''), coalesce(client_addr::text, '.'),
                     coalesce(datname::text, ''), to_char(coalesce(query_start, backend_start), 'MM/DD HH24:MI:SS'), coalesce(application_name, '')
-                FROM pg_stat_activity WHERE backend_type = 'client backend' ORDER BY pid", Pg_()))
+                FROM pg_stat_activity WHERE backend_type = 'client backend' ORDER BY pid", PgConnection()))
             using (var rd = cmd.ExecuteReader())
                 while (rd.Read())
                 {
@@ -188,7 +188,7 @@ namespace SqlServerStandIn
             using var cmd = new NpgsqlCommand(@"SELECT c.oid::bigint, quote_ident(n.nspname) || '.' || quote_ident(c.relname) FROM pg_class c
                 JOIN pg_namespace n ON n.oid = c.relnamespace
                 WHERE lower(c.relname) = lower(@t) AND c.relkind IN ('r', 'p', 'v') AND pg_table_is_visible(c.oid)
-                ORDER BY (c.relname = @t) DESC LIMIT 1", Pg_());
+                ORDER BY (c.relname = @t) DESC LIMIT 1", PgConnection());
             cmd.Parameters.AddWithValue("t", table);
             long oid; string quoted;
             using (var rd = cmd.ExecuteReader())
@@ -199,7 +199,7 @@ namespace SqlServerStandIn
             var cols = new List<(string, string)>();
             using var cc = new NpgsqlCommand(@"SELECT a.attname::text, format_type(coalesce(nullif(t.typbasetype, 0), a.atttypid), NULL)
                 FROM pg_attribute a JOIN pg_type t ON t.oid = a.atttypid
-                WHERE a.attrelid = @o AND a.attnum > 0 AND NOT a.attisdropped ORDER BY a.attnum", Pg_());
+                WHERE a.attrelid = @o AND a.attnum > 0 AND NOT a.attisdropped ORDER BY a.attnum", PgConnection());
             cc.Parameters.AddWithValue("o", NpgsqlTypes.NpgsqlDbType.Oid, (uint)oid);
             using (var rd = cc.ExecuteReader()) while (rd.Read()) cols.Add((rd.GetString(0), rd.GetString(1)));
             return (quoted, cols);
@@ -221,7 +221,7 @@ namespace SqlServerStandIn
 
         void SpaceUsed(string obj, Exec ex)
         {
-            var c = Pg_();
+            var c = PgConnection();
             if (obj == null)
             {
                 using var dc = new NpgsqlCommand("SELECT pg_database_size(current_database())", c);
@@ -247,7 +247,7 @@ namespace SqlServerStandIn
         void HelpFile(Exec ex)
         {
             using var cmd = new NpgsqlCommand(@"SELECT pg_database_size(current_database()), current_setting('data_directory') || '/base/' || d.oid
-                FROM pg_database d WHERE d.datname = current_database()", Pg_());
+                FROM pg_database d WHERE d.datname = current_database()", PgConnection());
             long size; string file;
             using (var rd = cmd.ExecuteReader()) { rd.Read(); size = rd.GetInt64(0); file = rd.GetString(1); }
             var cols = new[] { new ColDesc("name", NVar128), new ColDesc("fileid", new SqlType(SqlKind.SmallInt)), new ColDesc("filename", new SqlType(SqlKind.NVarChar, 260)),
@@ -277,7 +277,7 @@ namespace SqlServerStandIn
                     ?? throw new TdsError(207, $"Invalid column name '{col}'.");
                 string copy = $"COPY {quoted} ({string.Join(", ", names.Select(x => "\"" + Actual(x).Replace("\"", "\"\"") + "\""))}) FROM STDIN";
                 long rows = 0;
-                var c = Pg_();
+                var c = PgConnection();
                 using (var tw = c.BeginTextImport(copy))
                 {
                     var line = new StringBuilder();
