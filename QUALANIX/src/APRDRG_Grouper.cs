@@ -296,12 +296,12 @@ namespace QUALANIX {
 		{
 			String diags ="";
 			int numdiags = 0;
-			int grouper_type=9;
+			int icdVersion=9;
 			if (ADType == APRDRGType.Standard) {
 				for (int i=0;i<diagnoses.Length;i++) {
 					if (diagnoses[i].myStr != null) {
 						numdiags++;
-						diags += diagnoses[i].myStr.PadRight(5);
+						diags += diagnoses[i].myStr.PadRight(@global.DXWIDTH);
 					}
 				}
 			} else {
@@ -311,7 +311,7 @@ namespace QUALANIX {
 						if (i != 0 && (diag_poa[i] == null || diag_poa[i].myStr=="0") ) {							
 							diags += "PPPPP";
 						} else {
-							diags += diagnoses[i].myStr.PadRight(5);
+							diags += diagnoses[i].myStr.PadRight(@global.DXWIDTH);
 						}
 					}
 				}
@@ -323,7 +323,7 @@ namespace QUALANIX {
 				foreach (Column c in procedures) {
 					if (c.myStr != null) {
 						numpr++;
-						pr += c.myStr.PadRight(4);
+						pr += c.myStr.PadRight(@global.PRWIDTH);
 					}
 				}
 				int drg=-1,severity=-1,mort=-1;
@@ -334,9 +334,9 @@ namespace QUALANIX {
 				int result;
 				try {
 				result = AprLimGroup(aprHandle, 
-					codeYear.myNum,codeQtr.myNum, SelectVersion(codeYear.myNum,codeQtr.myNum),grouper_type,
-					numdiags,5,diags,
-					numpr,4,pr,
+					codeYear.myNum,codeQtr.myNum, SelectVersion(codeYear.myNum,codeQtr.myNum),icdVersion,
+					numdiags,@global.DXWIDTH,diags,
+					numpr,@global.PRWIDTH,pr,
 					ageYears.myNum,ageDaysAdmit.myNum,disch_ageday,
 					sex.myNum,dischStatus.myNum,
 					bwoption,birthWeight.myNum,DMV.myNum,

@@ -320,9 +320,9 @@ namespace QUALANIX
 
 
             global.UseOptionsFileAndSkipScreens = true;
-            // Step numbers 7, 6 and 5 choose which wizard flow runs; the outcome is read back from
-            // the global flags after construction.
-            Wizard wizard = new Wizard(global.MainWindow, 7);
+            // The wizard runs inside its constructor; the outcome is read back from the global flags
+            // after construction.
+            Wizard wizard = new Wizard(global.MainWindow, Wizard.BatchDataLoad);
             global.Logger.iAmAt("At end of CommandLineProcesor.Import.  Global.Err: " + global.WizardErrorOccurred.ToString() + ", Global.cancelled: " + global.WizardCancelled.ToString());
             bool retVal = !global.WizardErrorOccurred && !global.WizardCancelled;
             global.Logger.iAmAt("Return value from import: " + retVal);
@@ -331,13 +331,13 @@ namespace QUALANIX
         bool AreaReport(string filename)
         {
             global.options.BatchFilename=filename;
-            Wizard wizard = new Wizard(global.MainWindow, 6);
+            Wizard wizard = new Wizard(global.MainWindow, Wizard.BatchAreaReport);
             return (!global.WizardErrorOccurred && !global.WizardCancelled);
         }
         bool ProviderReport(string filename)
         {
             global.options.BatchFilename = filename;
-            Wizard wizard = new Wizard(global.MainWindow, 5);
+            Wizard wizard = new Wizard(global.MainWindow, Wizard.BatchProviderReport);
             return (!global.WizardErrorOccurred && !global.WizardCancelled);
         }
 

@@ -39,7 +39,7 @@ namespace QUALANIX
 
 		}
 
-		 private void RunReportWizard_Click(object sender, System.EventArgs e)
+		 private void OpenFolder_Click(object sender, System.EventArgs e)
 		{
 			try 
 			{
@@ -133,7 +133,7 @@ namespace QUALANIX
 			this.OpenFolder.TabIndex = 14;
 			this.OpenFolder.Text = "Open Root Folder";
 			this.OpenFolder.TextAlign = System.Drawing.ContentAlignment.TopCenter;
-			this.OpenFolder.Click += new System.EventHandler(this.RunReportWizard_Click);
+			this.OpenFolder.Click += new System.EventHandler(this.OpenFolder_Click);
 			// 
 			// TitleLabel
 			// 

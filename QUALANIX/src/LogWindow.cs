@@ -640,27 +640,27 @@ namespace QUALANIX
 			this.Log("\tTable\tRows\tData\tIndexes\tTotal");
 			// Each name is passed as @objname. If a table is missing, sp_spaceused raises an
 			// SqlException, which ends the loop and skips the remaining tables.
-			string[] tabs2 = {"discharge_main", "discharge_patient_id", "discharge_diagnoses",
+			string[] tableNames = {"discharge_main", "discharge_patient_id", "discharge_diagnoses",
 								 "discharge_procedures", 
 								 "discharge_expected", 
 								 "sum_provider_keys", "sum_provider_numerator", "sum_provider_w_denominator",
 								 "sum_area_keys", "sum_area_numerator", "sum_area_w_denominator", 
 								 "report_data", "discharge_matching_sets"};
-			foreach (string tab in tabs2)
+			foreach (string table in tableNames)
 			{
 				SqlCommand sumcmd2 = new SqlCommand("sp_spaceused", conn);
 				sumcmd2.CommandType = CommandType.StoredProcedure;
-				sumcmd2.Parameters.AddWithValue("@objname", tab);
+				sumcmd2.Parameters.AddWithValue("@objname", table);
 				dr = sumcmd2.ExecuteReader();
 				if (dr.Read())
 				{
 					// The reserved size is shown under the Total column.
-					this.Log("\t" + tab + "\t" + dr["rows"].ToString() + "\t" + dr["data"].ToString() +
+					this.Log("\t" + table + "\t" + dr["rows"].ToString() + "\t" + dr["data"].ToString() +
 						"\t" + dr["index_size"].ToString() + "\t" + dr["reserved"].ToString());
 				}
 				else
 				{
-					this.ShowError("Error getting disk space usage for " + tab);
+					this.ShowError("Error getting disk space usage for " + table);
 				}
 				dr.Close();
 		        

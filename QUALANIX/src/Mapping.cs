@@ -258,12 +258,12 @@ namespace QUALANIX
                     // database as DBNull.
                     if (v.inputValue.Equals("")) v.inputValue = null;
 
-                    int br;
-                    if (!int.TryParse(v.targetValue, out br))
+                    int targetValue;
+                    if (!int.TryParse(v.targetValue, out targetValue))
                         Logger.ShowError("Invalid mapping file crosswalk entry: " + v.inputValue + " -> " + v.targetValue + ". Target value must be a number.");
-                    else if (br < -1)
+                    else if (targetValue < -1)
                         Logger.ShowError("Invalid mapping file crosswalk: " + v.inputValue + " -> " + v.targetValue + ". Target value must be -1 or higher.  Perhaps this is an old mapping file?");
-                    else if (br > 255 && br != 1099)
+                    else if (targetValue > 255 && targetValue != 1099)
                         Logger.ShowError("Invalid mapping file crosswalk entry: " + v.inputValue + " -> " + v.targetValue + ". Target value cannot exceed 255.  Perhaps this is an old mapping file?");
                     else vals.Add(v);
                 }

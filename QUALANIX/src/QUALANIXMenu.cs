@@ -176,9 +176,7 @@ namespace QUALANIX
             switch (text)
             {
                 case ImportData:
-                    // The number picks the wizard: 1 for import, 2 for the area report, 3 for the
-                    // provider report and 4 for the web report.
-                    new Wizard(mainWindow, 1);
+                    new Wizard(mainWindow, Wizard.DataLoad);
                     break;
 
                 case ExportData:
@@ -187,15 +185,15 @@ namespace QUALANIX
 
                 case AreaReport:
                     // This displays the area report wizard form.
-                    new Wizard(mainWindow, 2);
+                    new Wizard(mainWindow, Wizard.AreaReport);
                     break;
 
                 case ProviderReport:
-                    new Wizard(mainWindow, 3);
+                    new Wizard(mainWindow, Wizard.ProviderReport);
                     break;
 
                 case WebReport:
-                    new Wizard(mainWindow, 4);
+                    new Wizard(mainWindow, Wizard.WebReport);
                     break;
 
                 case ViewReport:

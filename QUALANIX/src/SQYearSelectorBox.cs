@@ -77,7 +77,7 @@ namespace QUALANIX
             }
         }
 
-        private short myYear = -1;
+        private short myYear = DQuarter.NULLYEAR;
         /// <summary>
         /// A null year becomes -1, which is shown as the missing-year group and is also the value
         /// matched against ISNULL(year, -1) in the quarter query. Building the box runs database
@@ -88,11 +88,11 @@ namespace QUALANIX
 
             // The unboxing cast requires the boxed year to be a short. Any other boxed numeric
             // type throws InvalidCastException here.
-            myYear = (year == null)? (short) -1 : (short) year;
+            myYear = (year == null)? DQuarter.NULLYEAR : (short) year;
             myTarget = target;
             thereIsOnlyOneYearQuarter = onlyOneYearQuarter;
 
-            if (myYear == -1)
+            if (myYear == DQuarter.NULLYEAR)
             {
                 Text = "Discharges With Missing Year";
             }
@@ -368,8 +368,8 @@ namespace QUALANIX
                     query = query + "is_selected_area = @sel";
                 }
                 // Quarter rows whose dqtr is NULL are matched through the ISNULL substitute value.
-                query = query + " WHERE ISNULL(dqtr, " + 132 + ") = @qq";
-                if (myYear == -1)
+                query = query + " WHERE ISNULL(dqtr, " + DQuarter.NULLQTR + ") = @qq";
+                if (myYear == DQuarter.NULLYEAR)
                 {
                     query += " AND year IS NULL";
                 }
@@ -429,7 +429,7 @@ namespace QUALANIX
                     query = "UPDATE lookup_year_quarter SET "
                       + "population_multiplier = @scale, "
                       + "census_pop_year = @census ";
-                    if (myYear == -1)
+                    if (myYear == DQuarter.NULLYEAR)
                     {
                         query += " WHERE year IS NULL";
                     }

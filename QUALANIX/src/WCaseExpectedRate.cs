@@ -585,24 +585,24 @@ namespace QUALANIX
 
 		private void showTotal() {
 			// do the sums
-			double sum = Math.Exp(totalCoef) / (Math.Exp(totalCoef) + 1);
+			double probability = Math.Exp(totalCoef) / (Math.Exp(totalCoef) + 1);
 
 			SubsectionHeader("Formula");
 
 			// show the formula
 			box.AppendText("\tEXP(Total) / (EXP(Total) + 1)\n");
 			box.AppendText("\t= EXP(" + totalCoef + ") / (EXP(" + totalCoef + ") + 1)\n");
-			box.AppendText("\t= " + sum + "\n\n");
+			box.AppendText("\t= " + probability + "\n\n");
 
 			// compare for a match with discharge expected rate
 			double delta = -1.0;
 			// A zero sum of the two values leaves delta at -1, which passes the under-0.5 test
 			// below, so that case is reported as a match.
-			if (sum + dischargeExp != 0) {
-				// The percent difference is relative to the sum of the two values. Example: sum
-				// 0.0210 and stored 0.0200 give 0.0010 / 0.0410 * 100, about 2.44, which is
-				// reported as a mismatch.
-				delta = Math.Abs(((sum - dischargeExp)/(sum + dischargeExp)) * 100);
+			if (probability + dischargeExp != 0) {
+				// The percent difference is relative to the sum of the two values. Example:
+				// probability 0.0210 and stored 0.0200 give 0.0010 / 0.0410 * 100, about 2.44,
+				// which is reported as a mismatch.
+				delta = Math.Abs(((probability - dischargeExp)/(probability + dischargeExp)) * 100);
 			}
 			if (delta < 0.5) {
 				box.AppendText("(This matches the predicted probability reported above)");

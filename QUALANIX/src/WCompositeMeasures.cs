@@ -331,14 +331,15 @@ namespace QUALANIX
 		/// <summary>
 		/// Builds a comma-separated list of the selected Provider stratifiers that forbid
 		/// risk-adjusted rates. It leaves prohibitedStrats null when there are none or when the
-		/// target is 0. On an error it only logs, and the value from before the error stays.
+		/// target is the area target. On an error it only logs, and the value from before the
+		/// error stays.
 		/// </summary>
 		public void DisallowControlsDueToStrats( SqlConnection conn )
 		{
 			string qs = null;
 			SqlDataReader rdr = null;
 
-			if ( global.Target == 0 ) // We are in PPS - done.
+			if ( global.Target == Target.Area ) // We are in PPS - done.
 				return;
 
 			global.Logger.iAmAt("In CompositeMeasures.DisalllowControlsDueToStrats()");
@@ -523,7 +524,7 @@ namespace QUALANIX
                     {
                         // Choosing PDI also brings in NQI, whose composites have no screen of
                         // their own.
-                        if (moduleList[i] == "PDI") foundPDI = true; //for 481, necessary to iitialize composites for NQI second, since it doesn't have a UI component.
+                        if (moduleList[i] == "PDI") foundPDI = true;
 
                         string moduleParam = "@module" + i;
                         // Each module is sent as a separate parameter (@module0, @module1, ...). A

@@ -188,8 +188,8 @@ namespace QUALANIX
                 SqlParameter hospstcoParen = new SqlParameter("@hospstco", SqlDbType.Int);
                 // SqlParameter cuts string values longer than the declared size, here 50
                 // characters for names and 12 for IDs.
-                SqlParameter hospitalNameParam = new SqlParameter("@name", SqlDbType.VarChar, 50);
-                SqlParameter hospitalIdParam = new SqlParameter("@hospid", SqlDbType.VarChar, 12);
+                SqlParameter hospitalNameParam = new SqlParameter("@name", SqlDbType.VarChar, @global.MAXHOSPNAME);
+                SqlParameter hospitalIdParam = new SqlParameter("@hospid", SqlDbType.VarChar, @global.MAXHOSPID);
 
                 updateCommand.Parameters.Add(hospitalIdParam);
                 updateCommand.Parameters.Add(hospitalNameParam);

@@ -159,8 +159,6 @@ namespace QUALANIX
 
             const char DELIM = ',';
             bool delimited = false;
-            const int HOSPID = 12;
-            const int HOSPNAMELEN = 50;
 
             try
             {
@@ -192,7 +190,7 @@ namespace QUALANIX
                 selectCmd.CommandTimeout = @global.options.QueryShortTimeout;
                 // Each command and its parameters are built once and reused for every line. Only
                 // the parameter values change from line to line.
-                SqlParameter selectHospid = new SqlParameter("@hospid", SqlDbType.VarChar, HOSPID);
+                SqlParameter selectHospid = new SqlParameter("@hospid", SqlDbType.VarChar, @global.MAXHOSPID);
                 selectCmd.Parameters.Add(selectHospid);
 
                 // New rows always start with zero discharges and are neither user edited nor
@@ -201,9 +199,9 @@ namespace QUALANIX
                         + " VALUES (@hospid, @hospstco, @name, 0, 'N', 'N')";
                 SqlCommand insertCmd = new SqlCommand(insertStmt, tmpConnection);
                 insertCmd.CommandTimeout = @global.options.QueryShortTimeout;
-                SqlParameter insertHospid = new SqlParameter("@hospid", SqlDbType.VarChar, HOSPID);
+                SqlParameter insertHospid = new SqlParameter("@hospid", SqlDbType.VarChar, @global.MAXHOSPID);
                 SqlParameter insertStco = new SqlParameter("@hospstco", SqlDbType.Int);
-                SqlParameter insertName = new SqlParameter("@name", SqlDbType.VarChar, HOSPNAMELEN);
+                SqlParameter insertName = new SqlParameter("@name", SqlDbType.VarChar, @global.MAXHOSPNAME);
                 insertCmd.Parameters.Add(insertHospid);
                 insertCmd.Parameters.Add(insertStco);
                 insertCmd.Parameters.Add(insertName);
@@ -217,9 +215,9 @@ namespace QUALANIX
                     updateStmt += " AND user_edited = 'N' ";
                 SqlCommand updateCmd = new SqlCommand(updateStmt, tmpConnection);
                 updateCmd.CommandTimeout = @global.options.QueryShortTimeout;
-                SqlParameter updateHospid = new SqlParameter("@hospid", SqlDbType.VarChar, HOSPID);
+                SqlParameter updateHospid = new SqlParameter("@hospid", SqlDbType.VarChar, @global.MAXHOSPID);
                 SqlParameter updateStco = new SqlParameter("@hospstco", SqlDbType.Int);
-                SqlParameter updateName = new SqlParameter("@name", SqlDbType.VarChar, HOSPNAMELEN);
+                SqlParameter updateName = new SqlParameter("@name", SqlDbType.VarChar, @global.MAXHOSPNAME);
                 updateCmd.Parameters.Add(updateHospid);
                 updateCmd.Parameters.Add(updateStco);
                 updateCmd.Parameters.Add(updateName);
@@ -348,9 +346,9 @@ namespace QUALANIX
                         hasNoError = false;
                         badlines++;
                     }
-                    else if (hospid != null && hospid.Length > HOSPID)
+                    else if (hospid != null && hospid.Length > @global.MAXHOSPID)
                     {
-                        @global.Logger.ShowError("Maximum hospital id length (" + HOSPID + ") exceed for id = " + hospid);
+                        @global.Logger.ShowError("Maximum hospital id length (" + @global.MAXHOSPID + ") exceed for id = " + hospid);
                         hasNoError = false;
                         badlines++;
                     }
@@ -364,10 +362,10 @@ namespace QUALANIX
                     {
                         // Names longer than 50 characters are cut to 50 and counted as a warning,
                         // so a 60-character name keeps its first 50.
-                        if ((hospname != null) && (hospname.Length > HOSPNAMELEN))
+                        if ((hospname != null) && (hospname.Length > @global.MAXHOSPNAME))
                         {
                             nWarnings++;
-                            hospname = hospname.Substring(0, HOSPNAMELEN);
+                            hospname = hospname.Substring(0, @global.MAXHOSPNAME);
                         }
                         // An empty name is stored as NULL rather than as an empty string.
                         if (hospname == "") { hospname = null; }
@@ -388,10 +386,10 @@ namespace QUALANIX
                         SqlDataReader dr = selectCmd.ExecuteReader();
                         // An existing row is updated. A new id is inserted only when "Load entire
                         // file" is checked; otherwise the line is neither stored nor counted.
-                        bool toBeAdded = dr.Read();
+                        bool rowExists = dr.Read();
                         dr.Close();
 
-                        if (toBeAdded == false && LoadEntireFile.Checked == true)
+                        if (rowExists == false && LoadEntireFile.Checked == true)
                         {
                             insertHospid.Value = hospid;
                             // A county code of zero or less, including the -1 used for unreadable
@@ -403,7 +401,7 @@ namespace QUALANIX
                             nDiscInserted++;
                         }
 
-                        if (toBeAdded == true)
+                        if (rowExists == true)
                         {
                             updateHospid.Value = hospid;
                             updateStco.Value = stcoNum > 0 ? stcoNum : System.DBNull.Value;

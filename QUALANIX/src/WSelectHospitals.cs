@@ -360,7 +360,7 @@ namespace QUALANIX
                     sqlCommandText = "UPDATE lookup_hospital SET is_selected='N' WHERE ISNULL(hospid, '-nullval-') = ISNULL(@hospid, '-nullval-')";
                     dbCommand = new SqlCommand(sqlCommandText, dbConn);
                     dbCommand.CommandTimeout = global.options.QueryShortTimeout;
-                    SqlParameter hospParam = new SqlParameter("@hospid", SqlDbType.VarChar, 12);
+                    SqlParameter hospParam = new SqlParameter("@hospid", SqlDbType.VarChar, global.MAXHOSPID);
                     dbCommand.Parameters.Add(hospParam);
 
                     // Now loop through checkboxes and modify unchecked values.

@@ -125,9 +125,9 @@ namespace QUALANIX
 						.ToShortDateString();
 					string dischargeDate = myReader["discharge_date"] == DBNull.Value ? null : ((DateTime) myReader["discharge_date"])
 						.ToShortDateString();
-					string zipcode = myReader["patient_id"].ToString();
+					string patientId = myReader["patient_id"].ToString();
 
-					Data("\t" + sampleId + "\t" + zipcode + "\t" + birthDate + "\t" + admitDate + "\t" +
+					Data("\t" + sampleId + "\t" + patientId + "\t" + birthDate + "\t" + admitDate + "\t" +
 					    dischargeDate + "\n");
 				}
 					

@@ -63,7 +63,7 @@ namespace QUALANIX {
 
         #region System Constants 
         public static bool BatchMode = false;
-        public static bool WizardErrorOccurred = false; // Flag set in ChartType.ucs if screenSetup fails
+        public static bool WizardErrorOccurred = false; // Set by Wizard when a screen fails, errors or times out.
         public static bool WizardCancelled = false;
         public const int DefaultQueryFlagTimeout = 43200; // 12 hour query timeout when flagging a batch!
         public const int DefaultQueryShortTimeout = 60; // 1 minute

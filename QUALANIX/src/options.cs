@@ -67,9 +67,9 @@ namespace QUALANIX
 
 		// see notes in query.cs QueryFlagTimeout=-1 means no timeout. QueryShortTimeout=0 means use the default timeout specified on the connection.
 		// QI 3.2.1B Changed - QueryShortTimeout now defaults to 60 seconds.
-		public int QueryFlagTimeout = 3600 * 12;	// 12 hours = 3600 * 12 seconds
-		public int QueryShortTimeout = 60;			// 1 minute = 60 seconds
-		public int QueryLongTimeout = 60 * 10;		// 10 minutes (10 minutes * 60 seconds)
+		public int QueryFlagTimeout = global.DefaultQueryFlagTimeout;	// 12 hours = 3600 * 12 seconds
+		public int QueryShortTimeout = global.DefaultQueryShortTimeout;			// 1 minute = 60 seconds
+		public int QueryLongTimeout = global.DefaultQueryLongTimeout;		// 10 minutes (10 minutes * 60 seconds)
 
 		public int MaxLogFileSizeBytes = 200000;
 
