@@ -301,11 +301,8 @@ namespace QUALANIX
                                     // ISNULL falls back to the county code when the county has no
                                     // value for this geography, so those rows stay in as their own
                                     // group.
-                                    string col1 = "CAST(ISNULL(lookup_county." + geoID + ", area_population_temp.stco) AS varchar(" + geoLength + "))";
-                                    string col2 = "CAST(ISNULL(lookup_county." + geoID + ", pstco) AS varchar(" + geoLength + "))";
-
-                                    string popCol = col1;
-                                    string dischCol = col2;
+                                    string popCol = "CAST(ISNULL(lookup_county." + geoID + ", area_population_temp.stco) AS varchar(" + geoLength + "))";
+                                    string dischCol = "CAST(ISNULL(lookup_county." + geoID + ", pstco) AS varchar(" + geoLength + "))";
 
                                     populationStrats += ", " + popCol;
                                     dischargeStrats += ", " + dischCol;
@@ -780,10 +777,10 @@ namespace QUALANIX
                                 // ordering only. For example, "601" sorts as "00601". The stored
                                 // value stays unpadded.
                                 stratDigits = 5;
-                                string newLine = "COALESCE(area_stratified_discharges." + strat_N + ", area_stratified_populations." + strat_N + ")";
-                                string replace = "ISNULL(replicate('0', " + stratDigits + " - len(" + newLine + ")) + " + newLine + ", " + newLine + ")";
+                                string stratExpr = "COALESCE(area_stratified_discharges." + strat_N + ", area_stratified_populations." + strat_N + ")";
+                                string paddedStratExpr = "ISNULL(replicate('0', " + stratDigits + " - len(" + stratExpr + ")) + " + stratExpr + ", " + stratExpr + ")";
 
-                                strat_name_order += replace;
+                                strat_name_order += paddedStratExpr;
 
                             }
 

@@ -52,7 +52,7 @@ namespace QUALANIX
 		protected override void ShowReport()
 		{
 			SqlDataReader sqldr = null;
-			SqlConnection cxb = null;
+			SqlConnection conn = null;
 			string sql = null;
 
 			try
@@ -60,13 +60,13 @@ namespace QUALANIX
 				ReportBox.SelectionTabs = new int [] {5, 300};
 				// Each report opens its own connection, and ClearEmptyStrats opens a second one
 				// while this one is still open.
-				cxb = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
-				cxb.Open();
+				conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
+				conn.Open();
 
 				//Abort and warn the user if they want more than three levels of stratification - they must reduce the stratifications and rerun the Providers report
 				sql = "Select count(*) from report_data " +
 					"where strat4 is not null or strat5 is not null  or strat6 is not null or strat7 is not null  or strat8 is not null or strat9 is not null  or strat10 is not null";
-				SqlCommand cmdStrats = new SqlCommand(sql, cxb);
+				SqlCommand cmdStrats = new SqlCommand(sql, conn);
 				// The count is of report_data rows with any of strat4..strat10 set, not of
 				// stratification levels; up to three such rows still pass, and the dialog is only
 				// a warning before returning with the connection closed by finally.
@@ -90,7 +90,7 @@ namespace QUALANIX
 					+ " where cmp.is_selected = 'Y'"
 					+ " Order by ci.composite_id";
 
-				SqlCommand cmdComposite = new SqlCommand(sql,cxb);
+				SqlCommand cmdComposite = new SqlCommand(sql,conn);
 				sqldr = cmdComposite.ExecuteReader();
 
 				while(sqldr.Read())
@@ -137,8 +137,8 @@ namespace QUALANIX
 			}
 			finally
 			{
-				if (cxb != null && cxb.State == System.Data.ConnectionState.Open)
-					cxb.Close();
+				if (conn != null && conn.State == System.Data.ConnectionState.Open)
+					conn.Close();
 			}
 		}
 
@@ -177,8 +177,7 @@ namespace QUALANIX
 						}
 					}
 
-					string strFileName = fileName;
-					saveReportToFile(strFileName);
+					saveReportToFile(fileName);
 				}
 				else
 				{
@@ -260,48 +259,48 @@ namespace QUALANIX
 			int strat9 = 0;
 			int strat10 = 0;
 
-            foreach (DataRow header in dtComposites.Rows)
+            foreach (DataRow row in dtComposites.Rows)
             {
                 // A column counts as used if any row has a non-empty value; DBNull and missing
                 // merged values both give "" here, so an all-null column is removed. Every
                 // strat1..strat10 column must exist in the merged table, or indexing throws.
-                if (header["strat10"].ToString() != "")
+                if (row["strat10"].ToString() != "")
                 {
 					strat10 = 1;
                 }
-                if (header["strat9"].ToString() != "")
+                if (row["strat9"].ToString() != "")
                 {
 					strat9 = 1;
 				}
-                if (header["strat8"].ToString() != "")
+                if (row["strat8"].ToString() != "")
                 {
 					strat8 = 1;
 				}
-                if (header["strat7"].ToString() != "")
+                if (row["strat7"].ToString() != "")
                 {
 					strat7 = 1;
 				}
-                if (header["strat6"].ToString() != "")
+                if (row["strat6"].ToString() != "")
                 {
 					strat6 = 1;
 				}
-                if (header["strat5"].ToString() != "")
+                if (row["strat5"].ToString() != "")
                 {
 					strat5 = 1;
 				}
-                if (header["strat4"].ToString() != "")
+                if (row["strat4"].ToString() != "")
                 {
 					strat4 = 1;
 				}
-                if (header["strat3"].ToString() != "")
+                if (row["strat3"].ToString() != "")
                 {
 					strat3 = 1;
 				}
-                if (header["strat2"].ToString() != "")
+                if (row["strat2"].ToString() != "")
                 {
 					strat2 = 1;
 				}
-                if (header["strat1"].ToString() != "")
+                if (row["strat1"].ToString() != "")
                 {
 					strat1 = 1;
 				}

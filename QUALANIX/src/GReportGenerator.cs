@@ -47,7 +47,7 @@ namespace QUALANIX
     }
     protected char[] commaspace = { ',', ' ' };
 
-    private int defx = global.MAXSTRATS;
+    private int maxStrats = global.MAXSTRATS;
     private String allStrats = "";
     private int annualizedReportId = -1;
     public int totalSteps = 4;
@@ -74,7 +74,7 @@ namespace QUALANIX
         SqlCommand COMM = new SqlCommand(query, conn);
         COMM.ExecuteNonQuery();
 
-        if (defx == 0)
+        if (maxStrats == 0)
         {
           global.Logger.ShowError("Error - max strats = 10 assumed in summarize()");
         }
@@ -258,7 +258,7 @@ namespace QUALANIX
         }
 
         String query;
-        String tmp = null;
+        String indicatorFilter = null;
         ArrayList moduleParams = new ArrayList();
         query = "SELECT DISTINCT module, indicator_number FROM report_data"
             + " WHERE report_id = " + rep.id
@@ -271,10 +271,10 @@ namespace QUALANIX
           String module = dr.GetString(0);
           int indNum = dr.GetInt16(1);
           string paramName = "@module" + moduleParams.Count;
-          // tmp starts as null, and concatenating null with a string in C# yields the string. Each
+          // indicatorFilter starts as null, and concatenating null with a string in C# yields the string. Each
           // indicator adds "OR (...)" after "WHERE 1 = 2". With no indicators, the query matches
           // nothing and an empty list results.
-          tmp += "OR (module = " + paramName + " AND indicator_number = " + indNum + ") ";
+          indicatorFilter += "OR (module = " + paramName + " AND indicator_number = " + indNum + ") ";
           // Module names go in as parameters @module0, @module1, ... numbered by insertion order.
           // The indicator number comes from GetInt16 and is embedded as a number.
           moduleParams.Add(new SqlParameter(paramName, (object)module));
@@ -287,7 +287,7 @@ namespace QUALANIX
             + " has_rates, risk_adjust_discharge, risk_adjust_pop"
             + " FROM indicators"
             + " WHERE 1 = 2"
-            + " " + tmp
+            + " " + indicatorFilter
             + " ORDER BY 1, 2";
 
         SqlCommand COMM2 = new SqlCommand(query, conn);
@@ -335,9 +335,9 @@ namespace QUALANIX
       try
       {
         string stratq = "strat_1_name";
-        // Builds "strat_1_name, strat_2_name, ..." up to defx (global.MAXSTRATS). This requires defx
+        // Builds "strat_1_name, strat_2_name, ..." up to maxStrats (global.MAXSTRATS). This requires maxStrats
         // >= 1, and the column index 19 + i below relies on this order.
-        for (int x = 2; x <= defx; x++)
+        for (int x = 2; x <= maxStrats; x++)
         {
           stratq += ", strat_" + x + "_name";
         }
@@ -386,9 +386,9 @@ FROM report_list ORDER BY date_generated, id
 
 
           int colloc = 19;
-          // The array has a fixed size of 10, the number of stratifier columns (defx).
-          String[] strats = new String[10];
-          for (int i = 0; i < defx; i++)
+          // The array has a fixed size of 10, the number of stratifier columns (maxStrats).
+          String[] strats = new String[global.MAXSTRATS];
+          for (int i = 0; i < maxStrats; i++)
           {
             if (dr.IsDBNull(colloc + i))
             {
@@ -652,7 +652,7 @@ WHERE report_id = " + reportId
     protected void NumberRows(System.Data.SqlClient.SqlConnection conn, int reportId)
     {
       string strats = "", same = "";
-      for (int i = 1; i <= 10; i++)
+      for (int i = 1; i <= global.MAXSTRATS; i++)
       {
         strats += ", strat" + i;
         same += " AND COALESCE(report_data.strat" + i + ", '@!') = COALESCE(n.strat" + i + ", '@!')";
@@ -1226,7 +1226,7 @@ SET smoothed_rate = risk_adjusted_rate *
       }
 
       // Any percentage other than 90 uses the 95% multiplier.
-      double percentCI =
+      double zValue =
           (global.options.ConfidenceIntervalPercent == 90)
               ? global.ConfInterval_90Pct
               : global.ConfInterval_95Pct;
@@ -1313,15 +1313,15 @@ SET smoothed_rate = risk_adjusted_rate *
         if (obs)
         {
           // For example, rate 0.10, SE 0.03 and a multiplier near 1.96 give about [0.041, 0.159].
-          query += " observed_ci_low = observed_rate - observed_se * " + percentCI
-                        + ",  observed_ci_high = observed_rate + observed_se * " + percentCI;
+          query += " observed_ci_low = observed_rate - observed_se * " + zValue
+                        + ",  observed_ci_high = observed_rate + observed_se * " + zValue;
         }
 
         if (rar)
         {
           query += (obs ? ", " : "")
-            + " risk_adj_ci_low = risk_adjusted_rate - expected_se * " + percentCI
-                        + ",  risk_adj_ci_high = risk_adjusted_rate + expected_se * " + percentCI;
+            + " risk_adj_ci_low = risk_adjusted_rate - expected_se * " + zValue
+                        + ",  risk_adj_ci_high = risk_adjusted_rate + expected_se * " + zValue;
 
 
         }

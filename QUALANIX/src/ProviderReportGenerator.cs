@@ -222,8 +222,8 @@ namespace QUALANIX
 
 				Spin();
 
-				// The value returned here is used as report_id for each insert.
-				int	numStrats = SetupHeader(conn, "Provider", stratifierNames);
+				// Adds the report's row to report_list.
+				int	reportId = SetupHeader(conn, "Provider", stratifierNames);
 
 				string updateQuery;
 
@@ -252,7 +252,7 @@ namespace QUALANIX
 							+ (ind.riskAdjustDischarge ? ", expected_numerator " : "" )
 							+ (ind.riskAdjustDischarge ? ", expected_dse " : "" )
 							+ ")"
-							+ " SELECT " + numStrats + ", '" + ind.module 
+							+ " SELECT " + reportId + ", '" + ind.module 
 							+ "', " + ind.indicatorNumber + ","
 							+ " 'N', "
 							+ (hasStrats ? hospColumns + ", " : "")
@@ -291,12 +291,12 @@ namespace QUALANIX
 					// Total rows are added for each indicator only when there are stratifiers to
 					// total over.
 					if (global.options.CalculateTotals && hasStrats)
-						CalcTotalRow(conn, numStrats, ind);
+						CalcTotalRow(conn, reportId, ind);
 				}
 				// For now, all denominator summing thingies need to be in the
 				// indicator loop, but not the rates calculation ones
-				CalcAllRates( conn, numStrats );
-				NumberRows( conn, numStrats );
+				CalcAllRates( conn, reportId );
+				NumberRows( conn, reportId );
 
 				// IF we get here, we are done!
 				return;

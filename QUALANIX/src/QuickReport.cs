@@ -102,10 +102,10 @@ namespace QUALANIX
                         " AND ic.has_poa in ('X', @has_poa) "+
                         " WHERE target = 'Provider' and is_visible = 'Y' "+ GetModuleFilterWhereStatement() +
                         " ORDER BY ind.module ";
-                    SqlCommand totalX4cmd = new SqlCommand(sqlQuery, conn);
-                    totalX4cmd.Parameters.AddWithValue("@has_poa", has_poa_flags ?? "");
+                    SqlCommand providerCmd = new SqlCommand(sqlQuery, conn);
+                    providerCmd.Parameters.AddWithValue("@has_poa", has_poa_flags ?? "");
                 
-                    rdr = totalX4cmd.ExecuteReader();
+                    rdr = providerCmd.ExecuteReader();
                 
                     while(rdr.Read())
                     {
@@ -177,10 +177,10 @@ namespace QUALANIX
                         " ORDER BY ind.module ";
                     global.Logger.ShowQuery("Get area level quick report", sqlQuery);
                     
-                    SqlCommand ARcmd = new SqlCommand(sqlQuery, conn);
-                    ARcmd.Parameters.AddWithValue("@has_poa", has_poa_flags ?? "");
+                    SqlCommand areaCmd = new SqlCommand(sqlQuery, conn);
+                    areaCmd.Parameters.AddWithValue("@has_poa", has_poa_flags ?? "");
                 
-                    rdr = ARcmd.ExecuteReader();
+                    rdr = areaCmd.ExecuteReader();
                 
                     while(rdr.Read())
                     {

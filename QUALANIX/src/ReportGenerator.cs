@@ -138,7 +138,7 @@ namespace QUALANIX
             Buttons.NextBtn.Enabled = true;
 
             // In batch mode the screen closes itself with Yes once generation ends.
-            if ((bool)global.BatchMode)
+            if (global.BatchMode)
             {
                 DialogResult = DialogResult.Yes;
                 Close();
@@ -234,7 +234,7 @@ namespace QUALANIX
                 {
                     Indicator ind = new Indicator(
                         dr.GetString(0),
-                        (int) dr.GetInt16(1),
+                        dr.GetInt16(1),
                         dr.GetInt32(2),
                         dr.GetString(3),
                         dr.GetString(4),
@@ -755,7 +755,7 @@ namespace QUALANIX
 
                     // Under this option, a discharge year absent from lookup_area_year contributes
                     // no population rows.
-                    if(inData == false && (int)global.options.YearOption == (int)YearOption.UseDischargeAndExcludeNulls) {
+                    if(inData == false && global.options.YearOption == YearOption.UseDischargeAndExcludeNulls) {
                         global.Logger.Log("Excluding year value " + year + " due to year option selection");
                         continue;
                     }
@@ -1021,8 +1021,7 @@ namespace QUALANIX
 
             SqlCommand comm = new SqlCommand(query, conn);
             comm.CommandTimeout = global.options.QueryShortTimeout;
-            int n = comm.ExecuteNonQuery();
-            return n;
+            return comm.ExecuteNonQuery();
         }
 
         private void CalculateAllRates(SqlConnection conn, int reportId)

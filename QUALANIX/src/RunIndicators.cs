@@ -262,7 +262,7 @@ namespace QUALANIX
 
         private bool CheckModuleExecution()
         {
-            int c1 = 0;
+            int generatedModuleCount = 0;
             using (SqlConnection DBconn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString)))
             {
                 DBconn.Open();
@@ -272,12 +272,12 @@ namespace QUALANIX
                     db.CommandType = CommandType.Text;
 
                     // count(*) comes back as int, so the cast matches ExecuteScalar's boxed value.
-                    c1 = (int)db.ExecuteScalar();
+                    generatedModuleCount = (int)db.ExecuteScalar();
                 }
             }
 
             // A count of zero means no module's Generated option is 'Y'.
-            if (c1 == 0)
+            if (generatedModuleCount == 0)
             {
                 return true;
             }

@@ -110,8 +110,8 @@ namespace QUALANIX
                     report.indicatorsAsColumns = Yes(dr["indicators_as_columns"]);
                     report.showIndicatorNames = Yes(dr["show_indicator_names"]);
                     report.ratesPer = dr["rates_per"] == DBNull.Value ? 1 : Convert.ToInt32(dr["rates_per"]);
-                    report.strats = new string[10];
-                    for (int i = 0; i < 10; i++)
+                    report.strats = new string[global.MAXSTRATS];
+                    for (int i = 0; i < global.MAXSTRATS; i++)
                     {
                         report.strats[i] = dr.IsDBNull(14 + i) ? null : dr.GetString(14 + i);
                     }
@@ -202,7 +202,7 @@ namespace QUALANIX
         /// </summary>
         private string StratFilter(SqlCommand cmd, string alias)
         {
-            if (filter == null || filter.stratNo < 1 || filter.stratNo > 10)
+            if (filter == null || filter.stratNo < 1 || filter.stratNo > global.MAXSTRATS)
             {
                 return "";
             }
@@ -231,7 +231,7 @@ namespace QUALANIX
                 headers["name"] = "Indicator Name";
             }
             string order = "rd.module, rd.indicator_number, rd.is_total_row";
-            for (int i = 1; i <= report.numStrats && i <= 10; i++)
+            for (int i = 1; i <= report.numStrats && i <= global.MAXSTRATS; i++)
             {
                 columns += ", rd.strat" + i;
                 headers["strat" + i] = report.strats[i - 1] ?? ("Stratifier " + i);
@@ -280,7 +280,7 @@ namespace QUALANIX
             cmd.Connection = conn;
             cmd.Parameters.AddWithValue("@id", report.id);
             string order = "is_total_row";
-            for (int i = 1; i <= report.numStrats && i <= 10; i++)
+            for (int i = 1; i <= report.numStrats && i <= global.MAXSTRATS; i++)
             {
                 headers["strat" + i] = report.strats[i - 1] ?? ("Stratifier " + i);
                 order += ", strat" + i;

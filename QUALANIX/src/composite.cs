@@ -221,14 +221,14 @@ namespace QUALANIX
 			SqlConnection cn = null;
 			SqlDataReader rdr = null;
 			string strIndSelect = null;
-			double signal_vigirity = 0.0;
-			double rarr = 0.0;
-			double rubuhi = 0.0;
+			double riskAdjustedRate = 0.0;
+			double observedRate = 0.0;
+			double expectedRate = 0.0;
 			double ci_hi = 0.0;
 			int denominator = 0;
 			int numerator = 0;
 			double expected_num = 0.0;
-			double expected_rate = 0.0;
+			double expectedDse = 0.0;
 
 			//Create SQL DML to populate array
 			cn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
@@ -308,7 +308,7 @@ namespace QUALANIX
 					denominator = (rdr_c["observed_denominator"] == System.DBNull.Value ? 0 : (int)rdr_c["observed_denominator"]);
 					numerator = (rdr_c["observed_numerator"] == System.DBNull.Value ? 0 : (int)rdr_c["observed_numerator"]);
 					expected_num = (rdr_c["expected_numerator"] == System.DBNull.Value ? 0.0 : (double)rdr_c["expected_numerator"]);
-					expected_rate = (rdr_c["expected_dse"] == System.DBNull.Value ? 0.0 : (double)rdr_c["expected_dse"]);
+					expectedDse = (rdr_c["expected_dse"] == System.DBNull.Value ? 0.0 : (double)rdr_c["expected_dse"]);
 
 					double adjusted_rate = (rdr_c["rd_risk_adjusted_rate"] == System.DBNull.Value ? 0.0 : (double)rdr_c["rd_risk_adjusted_rate"]);
 
@@ -317,30 +317,30 @@ namespace QUALANIX
 
 
 					//Compute Comp indicators - formerly the composite sub
-					rarr = 0;
-					rubuhi = 0;
-					signal_vigirity = 0;
+					observedRate = 0;
+					expectedRate = 0;
+					riskAdjustedRate = 0;
 
 					if (denominator != 0)
 					{
 						// Example: 12 observed of 400 gives 0.03; an expected numerator of 10 over
 						// 400 gives 0.025.
-						rarr = 1.0 * numerator / denominator;
-						rubuhi = 1.0 * expected_num / denominator;
+						observedRate = 1.0 * numerator / denominator;
+						expectedRate = 1.0 * expected_num / denominator;
 					}
 
-					if (rubuhi != 0)
+					if (expectedRate != 0)
 					{
 						// Scales the observed/expected ratio by the population rate; with
 						// 0.03/0.025 and pop_rate 0.02 this gives 0.024.
-						signal_vigirity = rarr / rubuhi * comp_indicator.pop_rate;
+						riskAdjustedRate = observedRate / expectedRate * comp_indicator.pop_rate;
 					}
 
-					if ((denominator > 0) && (rubuhi > 0))
+					if ((denominator > 0) && (expectedRate > 0))
 					{
 						// Upper bound as rate plus 1.96 times the expected_dse-based standard
 						// error, rescaled by pop_rate over the expected rate.
-						ci_hi = signal_vigirity + 1.96 * ((Math.Sqrt(expected_rate) / denominator * comp_indicator.pop_rate) / rubuhi);
+						ci_hi = riskAdjustedRate + global.ConfInterval_95Pct * ((Math.Sqrt(expectedDse) / denominator * comp_indicator.pop_rate) / expectedRate);
 					}
 					else
 					{
@@ -349,7 +349,7 @@ namespace QUALANIX
 
 					comp_indicator.risk_adj_ci_high = ci_hi;
 					comp_indicator.observed_denominator = denominator;
-					comp_indicator.risk_adjusted_rate = signal_vigirity;
+					comp_indicator.risk_adjusted_rate = riskAdjustedRate;
 
 					this.compute_indicator_rates(comp_indicator);
 				} //while
@@ -535,7 +535,7 @@ namespace QUALANIX
 			//'error in rounding risk_adj_rt;
 			comp_indicator.risk_adjusted_rate = Math.Round(comp_indicator.risk_adjusted_rate, 7);
 			//'Compute Noise variance
-			comp_indicator.noise_varience = Math.Round(Math.Round(this.square((comp_indicator.risk_adj_ci_high - comp_indicator.risk_adjusted_rate)/1.96),12) / this.square(comp_indicator.pop_rate),7);
+			comp_indicator.noise_varience = Math.Round(Math.Round(this.square((comp_indicator.risk_adj_ci_high - comp_indicator.risk_adjusted_rate)/global.ConfInterval_95Pct),12) / this.square(comp_indicator.pop_rate),7);
 			//'RARR denominator minimal count
 			if (comp_indicator.observed_denominator > 2)
 			{
@@ -609,8 +609,8 @@ namespace QUALANIX
 			COMP1SE = Math.Sqrt(COMP1VAR);
 
 			// 95% normal bounds: COMP1 1.1 with SE 0.05 gives 1.002 to 1.198.
-			COMP1LB = COMP1 - 1.96 * COMP1SE;
-			COMP1UB = COMP1 + 1.96 * COMP1SE;
+			COMP1LB = COMP1 - global.ConfInterval_95Pct * COMP1SE;
+			COMP1UB = COMP1 + global.ConfInterval_95Pct * COMP1SE;
 			
 			return true;
 		}
