@@ -68,7 +68,7 @@ namespace QUALANIX.FileImportProcess
 		public Column drgverColumn;
 		public Column mdcColumn;
 		public Column icdverColumn;
-		private int processRow;
+		private int recordsReadCount;
 		
 		private int spinnerIndex = 0;
 		private string[] spinnerChars = new string[] {"-", "\\", "|", "/"};
@@ -196,7 +196,7 @@ namespace QUALANIX.FileImportProcess
 
 		public void SetRecordsReadSoFar(int rowsRead) {
 			RecordsRead.Text = " " + rowsRead.ToString("n0");
-			processRow = rowsRead;
+			recordsReadCount = rowsRead;
 		}
 		
 		public void ShowError(string message)
@@ -274,7 +274,7 @@ namespace QUALANIX.FileImportProcess
 
 		public void SetRecordsRead(int recordsRead){
 			RecordsRead.Text = " " + recordsRead.ToString("n0");
-			processRow = recordsRead;
+			recordsReadCount = recordsRead;
 		}
 
 		protected void WriteColumnStats(SqlConnection conn, int passNumber)
@@ -702,7 +702,7 @@ ORDER BY sc.column_number", conn);
 
 		public int GetRowRead()
 		{
-			return this.processRow;
+			return this.recordsReadCount;
 		}
 
 
@@ -712,7 +712,7 @@ ORDER BY sc.column_number", conn);
 		/// </summary>
 		virtual public ProcessStatus GetProcessStatus() {
 
-			int rows_read = this.processRow;
+			int rows_read = this.recordsReadCount;
 			long kbs_read = 0;
 			long file_size = this.fileSizeKb;
 

@@ -162,7 +162,7 @@ namespace QUALANIX.FileImportProcess
         /// </summary>
         private void GetMappingForColumn(int columnIndex)
         {
-            SqlDataReader otherDataReader;
+            SqlDataReader valueReader;
             SqlCommand colCmd;
             Column curColumn = this.columns[columnIndex];
 
@@ -182,17 +182,17 @@ namespace QUALANIX.FileImportProcess
                 colCmd.Parameters.Add("@column_number", SqlDbType.Int).Value = columnIndex + 1;
 
                 // Get all the input values for this column					   
-                otherDataReader = colCmd.ExecuteReader();
+                valueReader = colCmd.ExecuteReader();
 
                 // Create a mapping collection for this column
                 curColumn.mapping = new Hashtable();
-                while (otherDataReader.Read())
+                while (valueReader.Read())
                 {
                     string key = null;
                     int newval;
 
                     // Get the key value
-                    if (otherDataReader.IsDBNull(0))
+                    if (valueReader.IsDBNull(0))
                     {
                         // A database NULL can't be a Hashtable key, so it is stored under the
                         // marker "-NULL-". Lookups of missing input values have to use the same
@@ -201,11 +201,11 @@ namespace QUALANIX.FileImportProcess
                     }
                     else
                     {
-                        key = otherDataReader.GetString(0);
+                        key = valueReader.GetString(0);
                     }
 
                     // Get the mapped value
-                    if (otherDataReader.IsDBNull(1))
+                    if (valueReader.IsDBNull(1))
                     {
                         // A NULL dataset_value_id maps to 0.
                         newval = 0;
@@ -215,7 +215,7 @@ namespace QUALANIX.FileImportProcess
                         // GetInt16 needs the second column to come back as smallint. Any other
                         // type throws an InvalidCastException, which the SqlException handler does
                         // not catch.
-                        newval = otherDataReader.GetInt16(1);
+                        newval = valueReader.GetInt16(1);
                     }
                     // Hashtable.Add throws on a duplicate key. Two stage values with the same text
                     // for one column would stop the mapping load.
@@ -229,7 +229,7 @@ namespace QUALANIX.FileImportProcess
                 }
 
                 // Close the data reader
-                otherDataReader.Close();
+                valueReader.Close();
             }
             catch (SqlException e)
             {
@@ -1101,7 +1101,7 @@ namespace QUALANIX.FileImportProcess
         private void ShowInputMapping(Column[] columns)
         {
             int i;
-            string S;
+            string line;
             int colsPerLine = 3;
 
             global.Logger.LogHeading("Input Column Mapping");
@@ -1112,33 +1112,33 @@ namespace QUALANIX.FileImportProcess
             tabs[1] = 220;
             tabs[2] = 440;
             global.Logger.SetTabs(tabs);
-            S = "";
+            line = "";
 
             for (i = 0; i < columns.Length; i++)
             {
                 Column column = columns[i];
 
                 // Build a string containing the column number and input column name
-                var s = (i + 1) + ":" + column.sourceColumnHeading;
-                if (s.Length > 22)
+                var entry = (i + 1) + ":" + column.sourceColumnHeading;
+                if (entry.Length > 22)
                 {
-                    s = s.Remove(19) + "...";
+                    entry = entry.Remove(19) + "...";
                 }
-                S += "\t" + s + " -> " + (columns[i].hasMapping ? columns[i].targetColumn : "Not Used");
+                line += "\t" + entry + " -> " + (columns[i].hasMapping ? columns[i].targetColumn : "Not Used");
 
                 // Three mapping entries go on each log line. The line is written after indexes 2,
                 // 5, 8 and so on, and the last partial line is written after the loop.
                 if (i % colsPerLine == colsPerLine - 1)
                 {
-                    global.Logger.Log(S);
-                    S = "";
+                    global.Logger.Log(line);
+                    line = "";
                 }
             }
             // Display the unprinted columns
-            global.Logger.Log(S);
+            global.Logger.Log(line);
 
             global.Logger.LogHeading("Variables with no input:");
-            S = "\t";
+            line = "\t";
             int count = 0;
             var columnList = new string[datasetColumns.Keys.Count];
             var listIter = 0;
@@ -1156,12 +1156,12 @@ namespace QUALANIX.FileImportProcess
 
                 if (!((Column)this.datasetColumns[columnName]).hasMapping)
                 {
-                    S += columnName + ",   ";
+                    line += columnName + ",   ";
                     count++;
                     if (count % 6 == 6 - 1)
                     {
-                        global.Logger.Log(S);
-                        S = "\t";
+                        global.Logger.Log(line);
+                        line = "\t";
                     }
                 }
             }

@@ -84,17 +84,17 @@ namespace QUALANIX.FileImportProcess
                 // skipped for this row.
                 int iyear = -1;
                 int iquarter = -1;
-                Boolean success1 = false;
-                Boolean success2 = false;
+                Boolean yearParsed = false;
+                Boolean quarterParsed = false;
 
                 //Check ICD10 date range, needs to be at lease 2015 4th Quarter.
                 if(vals[dyearColumn] != null && vals[dqtrColumn] != null)
                 {
-                    success1 = int.TryParse(vals[dyearColumn], out iyear);
-                    success2 = int.TryParse(vals[dqtrColumn], out iquarter);
+                    yearParsed = int.TryParse(vals[dyearColumn], out iyear);
+                    quarterParsed = int.TryParse(vals[dqtrColumn], out iquarter);
                 }
 
-                if (success1 && success2)
+                if (yearParsed && quarterParsed)
                 {
                     // Flags years before 2015 and quarters 1 to 3 of 2015. For example, 2014 Q4
                     // and 2015 Q3 are flagged, while 2015 Q4 and 2016 Q1 pass.
@@ -127,10 +127,10 @@ namespace QUALANIX.FileImportProcess
 
                 // Stays 0 when there is no version column or its text does not parse. Then a drg
                 // value is checked against its own column limits, not the MS-DRG ones.
-                int iver = 0;
+                int drgVersion = 0;
                 if (drgverColumnNum >= 0)
                 {
-                    int.TryParse(vals[drgverColumnNum], out iver);
+                    int.TryParse(vals[drgverColumnNum], out drgVersion);
                 }
                
 
@@ -191,7 +191,7 @@ namespace QUALANIX.FileImportProcess
                         {
 				            // Versions above 24 are checked against the MS-DRG column's limits,
 				            // and the counts go to msdrgColumn rather than this column.
-				            if ((col.databaseColumn == "drg") && (iver > 24))
+				            if ((col.databaseColumn == "drg") && (drgVersion > 24))
                             {
 					            if(col.myNum > msdrgColumn.maxAllowedValue)
                                 {
@@ -451,16 +451,16 @@ namespace QUALANIX.FileImportProcess
 			    cmd.ExecuteNonQuery();
 
 			    string str = "INSERT INTO stage_values (target_column, value, num_occurrences) VALUES (@target_column, @value, @num_occurrences)";
-			    SqlParameter sqlParm1 = new SqlParameter("@target_column", SqlDbType.VarChar, 50);
-			    SqlParameter sqlParm2 = new SqlParameter("@value", SqlDbType.VarChar, 100);
-			    SqlParameter sqlParm3 = new SqlParameter("@num_occurrences", SqlDbType.Int);
+			    SqlParameter targetColumnParm = new SqlParameter("@target_column", SqlDbType.VarChar, 50);
+			    SqlParameter valueParm = new SqlParameter("@value", SqlDbType.VarChar, 100);
+			    SqlParameter occurrencesParm = new SqlParameter("@num_occurrences", SqlDbType.Int);
 
 			    // One command is reused for every row. Only the parameter values change before
 			    // each ExecuteNonQuery.
 			    cmd = new SqlCommand(str,conn);
-			    cmd.Parameters.Add(sqlParm1);
-			    cmd.Parameters.Add(sqlParm3);
-			    cmd.Parameters.Add(sqlParm2);
+			    cmd.Parameters.Add(targetColumnParm);
+			    cmd.Parameters.Add(occurrencesParm);
+			    cmd.Parameters.Add(valueParm);
 
 
 			    for (int i = 0; i < columns.Length; i++)
@@ -468,20 +468,20 @@ namespace QUALANIX.FileImportProcess
 				    if (columns[i].isEnumType == false)
 					    continue;
 				    Column col = columns[i];
-				    sqlParm1.Value = columns[i].targetColumn;
+				    targetColumnParm.Value = columns[i].targetColumn;
 			
 				    // Nulls are written as their own histogram row, with a DB null value.
 				    if (col.Null_Value > 0)
 				    {
-					    sqlParm2.Value = System.DBNull.Value;
-					    sqlParm3.Value = col.Null_Value;
+					    valueParm.Value = System.DBNull.Value;
+					    occurrencesParm.Value = col.Null_Value;
 					    cmd.ExecuteNonQuery();
 				    }
 			
 				    foreach (string value in col.mapping.Keys)
 				    {
-					    sqlParm2.Value = value;
-					    sqlParm3.Value = (int)col.mapping[value];
+					    valueParm.Value = value;
+					    occurrencesParm.Value = (int)col.mapping[value];
 					    cmd.ExecuteNonQuery();
 				    }
 			    }
@@ -543,33 +543,33 @@ namespace QUALANIX.FileImportProcess
 				    + " (target_column, pass, severity, num_rows, message) "
 				    + " VALUES (@target_column, @pass, @severity, @num_rows, @message)";
 
-			    SqlParameter sqlParm1 = new SqlParameter("@target_column", SqlDbType.VarChar, 50);
-			    SqlParameter sqlParm2 = new SqlParameter("@pass", SqlDbType.SmallInt);
-			    SqlParameter sqlParm3 = new SqlParameter("@severity", SqlDbType.SmallInt);
-			    SqlParameter sqlParm4 = new SqlParameter("@num_rows", SqlDbType.Int);
-			    SqlParameter sqlParm5 = new SqlParameter("@message", SqlDbType.VarChar, 200);
+			    SqlParameter targetColumnParm = new SqlParameter("@target_column", SqlDbType.VarChar, 50);
+			    SqlParameter passParm = new SqlParameter("@pass", SqlDbType.SmallInt);
+			    SqlParameter severityParm = new SqlParameter("@severity", SqlDbType.SmallInt);
+			    SqlParameter numRowsParm = new SqlParameter("@num_rows", SqlDbType.Int);
+			    SqlParameter messageParm = new SqlParameter("@message", SqlDbType.VarChar, 200);
 
 			    cmd = new SqlCommand(str, conn);
-			    cmd.Parameters.Add(sqlParm1);
-			    cmd.Parameters.Add(sqlParm2);
-			    cmd.Parameters.Add(sqlParm3);
-			    cmd.Parameters.Add(sqlParm4);
-			    cmd.Parameters.Add(sqlParm5);
-			    sqlParm2.Value = global.DataValidationPass;
+			    cmd.Parameters.Add(targetColumnParm);
+			    cmd.Parameters.Add(passParm);
+			    cmd.Parameters.Add(severityParm);
+			    cmd.Parameters.Add(numRowsParm);
+			    cmd.Parameters.Add(messageParm);
+			    passParm.Value = global.DataValidationPass;
 
 
                 // Column statistics are written before this screen's own rows.
                 WriteColumnStats(conn, global.DataValidationPass);
-                // Each sqlParm3 assignment sets the severity for the group of rows that follows
+                // Each severityParm assignment sets the severity for the group of rows that follows
                 // it. Moving a row across an assignment changes its severity.
-                sqlParm3.Value = 3;
+                severityParm.Value = 3;
 
                 if (this.HasOutOfRange)
                 {
                     // Date range row has no target column because it applies to the whole file.
-                    sqlParm1.Value = System.DBNull.Value;
-                    sqlParm5.Value = "The date of records should be greater than Year 2015 4th Quater for ICD-10.";
-                    sqlParm4.Value = this.HasOutOfRangeCount;
+                    targetColumnParm.Value = System.DBNull.Value;
+                    messageParm.Value = "The date of records should be greater than Year 2015 4th Quater for ICD-10.";
+                    numRowsParm.Value = this.HasOutOfRangeCount;
                     cmd.ExecuteNonQuery();
                 }
 
@@ -581,48 +581,48 @@ namespace QUALANIX.FileImportProcess
                     Column col = columns[i];
 
 					    
-                    sqlParm1.Value = col.targetColumn;
+                    targetColumnParm.Value = col.targetColumn;
 
             
-                    sqlParm3.Value = 0;
+                    severityParm.Value = 0;
                     if (col.SpecialCharacter_Found_In_String > 0)
                     {
-                        sqlParm5.Value = "Illegitimate special character found in data."
+                        messageParm.Value = "Illegitimate special character found in data."
                                            + "<action>Value will be changed to 'Missing'";
-                        sqlParm4.Value = col.SpecialCharacter_Found_In_String;
+                        numRowsParm.Value = col.SpecialCharacter_Found_In_String;
                         cmd.ExecuteNonQuery();
                     }
 
-                    sqlParm3.Value = 1;
+                    severityParm.Value = 1;
                     if (col.Exclude_Due_To_Empty_Required_Value > 0)
                     {
-                        sqlParm5.Value = "Required Field Empty.<action>Record will not be loaded";
-                        sqlParm4.Value = col.Exclude_Due_To_Empty_Required_Value;
+                        messageParm.Value = "Required Field Empty.<action>Record will not be loaded";
+                        numRowsParm.Value = col.Exclude_Due_To_Empty_Required_Value;
                         cmd.ExecuteNonQuery();
                     }
 
                     if (col.Exclude_Due_To_Nonnumeric_Required_Value > 0)
                     {
-                        sqlParm5.Value = "Required numeric value is not a valid number."
+                        messageParm.Value = "Required numeric value is not a valid number."
                             + "<action>Record will not be loaded";
-                        sqlParm4.Value = col.Exclude_Due_To_Nonnumeric_Required_Value;
+                        numRowsParm.Value = col.Exclude_Due_To_Nonnumeric_Required_Value;
                         cmd.ExecuteNonQuery();
                     }
 
-                    sqlParm3.Value = 2;
+                    severityParm.Value = 2;
                     if (col.Both_Age_And_Ageday_Nonzero > 0)
                     {
-                        sqlParm5.Value = "Age is greater than zero.  Age in Days only applies for Age < 1.";
-                        sqlParm4.Value = col.Both_Age_And_Ageday_Nonzero;
+                        messageParm.Value = "Age is greater than zero.  Age in Days only applies for Age < 1.";
+                        numRowsParm.Value = col.Both_Age_And_Ageday_Nonzero;
                         cmd.ExecuteNonQuery();
                     }
 
 
                     if (col.Null_Due_To_Nonnumeric_Value > 0)
                     {
-                        sqlParm5.Value = "Numeric value is not a valid number."
+                        messageParm.Value = "Numeric value is not a valid number."
                                            + "<action>Value will be changed to 'Missing'";
-                        sqlParm4.Value = col.Null_Due_To_Nonnumeric_Value;
+                        numRowsParm.Value = col.Null_Due_To_Nonnumeric_Value;
                         cmd.ExecuteNonQuery();
                     }
 
@@ -630,13 +630,13 @@ namespace QUALANIX.FileImportProcess
                     {
                         if (col.setNullsToZero)
                         {
-                            sqlParm5.Value = "Value less than " + col.minAllowedValue + ".<action>Value will be changed 0";
+                            messageParm.Value = "Value less than " + col.minAllowedValue + ".<action>Value will be changed 0";
                         }
                         else
                         {
-                            sqlParm5.Value = "Value less than " + col.minAllowedValue + ".<action>Value will be changed to 'Missing'";
+                            messageParm.Value = "Value less than " + col.minAllowedValue + ".<action>Value will be changed to 'Missing'";
                         }
-                        sqlParm4.Value = col.Null_Due_To_Int_Value_Less_Than_Min;
+                        numRowsParm.Value = col.Null_Due_To_Int_Value_Less_Than_Min;
                         cmd.ExecuteNonQuery();
                     }
 
@@ -653,11 +653,11 @@ namespace QUALANIX.FileImportProcess
                             outputstr = "MS-DRG value greater than " + msdrgColumn.maxAllowedValue + ".<action>Value will be changed to 'Missing'";
                         }
 
-                        sqlParm5.Value = outputstr;
-                        sqlParm4.Value = msdrgColumn.Null_Due_To_Int_Value_Greater_Than_Max;
-                        sqlParm1.Value = msdrgColumn.targetColumn;
+                        messageParm.Value = outputstr;
+                        numRowsParm.Value = msdrgColumn.Null_Due_To_Int_Value_Greater_Than_Max;
+                        targetColumnParm.Value = msdrgColumn.targetColumn;
                         cmd.ExecuteNonQuery();
-                        sqlParm1.Value = col.targetColumn;
+                        targetColumnParm.Value = col.targetColumn;
                     }
 
                     if (col.Null_Due_To_Int_Value_Greater_Than_Max > 0)
@@ -672,15 +672,15 @@ namespace QUALANIX.FileImportProcess
                             outputstr = "Value greater than " + col.maxAllowedValue + ".<action>Value will be changed to 'Missing'";
                         }
 
-                        sqlParm5.Value = outputstr;
-                        sqlParm4.Value = col.Null_Due_To_Int_Value_Greater_Than_Max;
+                        messageParm.Value = outputstr;
+                        numRowsParm.Value = col.Null_Due_To_Int_Value_Greater_Than_Max;
                         cmd.ExecuteNonQuery();
                     }
 
                     if (col.Found_Decimal_In_Value > 0)
                     {
-                        sqlParm5.Value = "Value has decimal point and shouldn't";
-                        sqlParm4.Value = col.Found_Decimal_In_Value;
+                        messageParm.Value = "Value has decimal point and shouldn't";
+                        numRowsParm.Value = col.Found_Decimal_In_Value;
                         cmd.ExecuteNonQuery();
                     }
 
@@ -695,8 +695,8 @@ namespace QUALANIX.FileImportProcess
                         //make sure we do not have an ICD10 error make an error and this one isn't
                         if (!(col.Failed_To_MatchICD10))
                         {
-                            sqlParm5.Value = "Value is longer than " + col.maxStringLength + " characters.<action>Extra characters will be truncated";
-                            sqlParm4.Value = col.Truncated_Due_To_Data_length;
+                            messageParm.Value = "Value is longer than " + col.maxStringLength + " characters.<action>Extra characters will be truncated";
+                            numRowsParm.Value = col.Truncated_Due_To_Data_length;
                             cmd.ExecuteNonQuery();
                         }
                         else
@@ -711,8 +711,8 @@ namespace QUALANIX.FileImportProcess
                         //make sure we do not have an ICD10 error, if failed to match icd10 error will be shown separately
                         if (!(col.Failed_To_MatchICD10))
                         {
-                            sqlParm5.Value = "Invalid value.  Valid codes must be at least " + col.minStringLength + " characters";
-                            sqlParm4.Value = col.String_Less_Than_Min_Length;
+                            messageParm.Value = "Invalid value.  Valid codes must be at least " + col.minStringLength + " characters";
+                            numRowsParm.Value = col.String_Less_Than_Min_Length;
                             cmd.ExecuteNonQuery();
                         }
                     }
@@ -723,56 +723,56 @@ namespace QUALANIX.FileImportProcess
                     {
                         if (!(col.inputDataType == "DBTYPE_WCHAR" || col.inputDataType == "DBTYPE_WVARCHAR" || col.inputDataType == "DBTYPE_CHAR" || col.inputDataType == "DBTYPE_VARCHAR"))
                         {
-                            sqlParm5.Value = "Excel column is not a TEXT type (" + col.inputDataType + ")";
-                            sqlParm4.Value = System.DBNull.Value;
+                            messageParm.Value = "Excel column is not a TEXT type (" + col.inputDataType + ")";
+                            numRowsParm.Value = System.DBNull.Value;
                             cmd.ExecuteNonQuery();
                         }
                     }
 
 
-                    sqlParm3.Value = 3;
+                    severityParm.Value = 3;
                     if (col.Count_of_Null_With_NonNull_Predecesssors > 0)
                     {
-                        sqlParm5.Value = "Column has a value, but '" + columns[col.indexOfOtherColumnToCheckOnNotNull].targetColumn + "' column does not (warning)";
-                        sqlParm4.Value = col.Count_of_Null_With_NonNull_Predecesssors;
+                        messageParm.Value = "Column has a value, but '" + columns[col.indexOfOtherColumnToCheckOnNotNull].targetColumn + "' column does not (warning)";
+                        numRowsParm.Value = col.Count_of_Null_With_NonNull_Predecesssors;
                         cmd.ExecuteNonQuery();
                     }
 
                     if (col.Quote_Character_Found_In_String > 0)
                     {
-                        sqlParm5.Value = "Doublequote character (\") found in string.";
-                        sqlParm4.Value = col.Quote_Character_Found_In_String;
+                        messageParm.Value = "Doublequote character (\") found in string.";
+                        numRowsParm.Value = col.Quote_Character_Found_In_String;
                         cmd.ExecuteNonQuery();
                     }
 
                     if (col.Count_of_On_Null_Warnings > 0)
                     {
-                        sqlParm5.Value = "Null values (effects some indicators)";
-                        sqlParm4.Value = col.Count_of_On_Null_Warnings;
+                        messageParm.Value = "Null values (effects some indicators)";
+                        numRowsParm.Value = col.Count_of_On_Null_Warnings;
                         cmd.ExecuteNonQuery();
                     }
 
                     //Failed to match ICD10, show warning only if Has_Some_Values
                     if (col.Failed_To_MatchICD10 && col.Has_Some_Values && col.Count_of_Failed_ICD10 > 0)
                     {
-                        sqlParm5.Value = "Format of the code does not match valid format. Please see Software instructions document for additional details.";
-                        sqlParm4.Value = col.Count_of_Failed_ICD10;
+                        messageParm.Value = "Format of the code does not match valid format. Please see Software instructions document for additional details.";
+                        numRowsParm.Value = col.Count_of_Failed_ICD10;
                         cmd.ExecuteNonQuery();
                     }
 
-                    sqlParm3.Value = 0;
+                    severityParm.Value = 0;
                     if (col.isEnumType == true)
                     {
 				        if (col.Null_Due_To_Mapping > 0)
 				        {
-                            sqlParm5.Value = "Value mapped to null based on crosswalk (info)";
-					        sqlParm4.Value = col.Null_Due_To_Mapping;
+                            messageParm.Value = "Value mapped to null based on crosswalk (info)";
+					        numRowsParm.Value = col.Null_Due_To_Mapping;
 					        cmd.ExecuteNonQuery();
 				        }
 				        if (col.Exclude_Due_To_Mapping > 0)
 				        {
-                            sqlParm5.Value = "Rows excluded because the value a crosswalk selection";
-					        sqlParm4.Value = col.Exclude_Due_To_Mapping;
+                            messageParm.Value = "Rows excluded because the value a crosswalk selection";
+					        numRowsParm.Value = col.Exclude_Due_To_Mapping;
 					        cmd.ExecuteNonQuery();
                         }
                     }
@@ -782,10 +782,10 @@ namespace QUALANIX.FileImportProcess
 			    // Empty rows have no column, so this row is written once, after the column loop.
 			    if (emptyRowsRead > 0)
 			    {
-				    sqlParm1.Value = System.DBNull.Value;
-				    sqlParm3.Value = 0;
-				    sqlParm5.Value = "Empty rows skipped";
-				    sqlParm4.Value = emptyRowsRead;
+				    targetColumnParm.Value = System.DBNull.Value;
+				    severityParm.Value = 0;
+				    messageParm.Value = "Empty rows skipped";
+				    numRowsParm.Value = emptyRowsRead;
 				    cmd.ExecuteNonQuery();
 			    }
 		    }

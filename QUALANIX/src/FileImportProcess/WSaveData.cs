@@ -468,10 +468,10 @@ namespace QUALANIX.FileImportProcess
                 SqlDataReader mainRdr = null, procRdr = null, diagRdr = null, rdr2 = null, exp_rdr = null;
                 string queryString = null;
 
-                SqlCommand totalDiag = new SqlCommand("SELECT Count(*) from discharge_main", conn);
+                SqlCommand countDischargesCmd = new SqlCommand("SELECT Count(*) from discharge_main", conn);
                 // totalRecords counts all discharge_main rows and is the denominator of the
                 // progress percentage.
-                totalRecords = (int)totalDiag.ExecuteScalar();
+                totalRecords = (int)countDischargesCmd.ExecuteScalar();
 
                 // Begin Headings for main query
                 // First, the columns from discharge_main
@@ -659,7 +659,7 @@ namespace QUALANIX.FileImportProcess
                 }
 
                 // First get the list of visible indicators from the database, then write the query
-                ArrayList va = new ArrayList();
+                ArrayList riskAdjustedIndicatorIds = new ArrayList();
                 int indCount = 0;
                 int expCount = 0;
 
@@ -687,9 +687,9 @@ namespace QUALANIX.FileImportProcess
                     if (risk_adjust.Equals("Y"))
                     {
                         // Only risk-adjusted indicators get expected-rate columns. Their ids are
-                        // kept in va, in the same order as the rateFields headings, for the
-                        // matching loop below.
-                        va.Add(mainRdr.GetByte(0));
+                        // kept in riskAdjustedIndicatorIds, in the same order as the rateFields
+                        // headings, for the matching loop below.
+                        riskAdjustedIndicatorIds.Add(mainRdr.GetByte(0));
                         rateFields += "," + colname + "_WtdNum";
                         rateFields += "," + colname + "_expected";
                         rateFields += "," + colname + "_weight";
@@ -1001,15 +1001,16 @@ namespace QUALANIX.FileImportProcess
                                 {
                                     for (int i = 0; i < expCount; i++)
                                     {
-                                        // va holds the ids of the risk-adjusted indicators in
-                                        // ascending id order, and exp_query is ordered by
+                                        // riskAdjustedIndicatorIds holds the ids of the
+                                        // risk-adjusted indicators in ascending id order, and
+                                        // exp_query is ordered by
                                         // row_number then indicator_id. One ordered pass therefore
                                         // matches each expected row to its slot. A discharge with
                                         // no row for an indicator gets three empty fields and the
                                         // reader is not advanced.
                                         if (exp_have_more &&
                                            exp_rdr.GetInt32(0) == mainRdr.GetInt32(0) &&
-                                           exp_rdr.GetByte(1) == (byte)(va[i]))
+                                           exp_rdr.GetByte(1) == (byte)(riskAdjustedIndicatorIds[i]))
                                         {
                                             csv_writer.WriteField(exp_rdr[2]);
                                             csv_writer.WriteField(exp_rdr[3]);
@@ -1166,7 +1167,7 @@ namespace QUALANIX.FileImportProcess
                                 {
                                     if (exp_have_more &&
                                        exp_rdr.GetInt32(0) == mainRdr.GetInt32(0) &&
-                                       exp_rdr.GetByte(1) == (byte)(va[i]))
+                                       exp_rdr.GetByte(1) == (byte)(riskAdjustedIndicatorIds[i]))
                                     {
                                         row_data.Add(exp_rdr[2]);
                                         row_data.Add(exp_rdr[3]);
@@ -1356,7 +1357,7 @@ namespace QUALANIX.FileImportProcess
                                     {
                                         if (exp_have_more &&
                                            exp_rdr.GetInt32(0) == mainRdr.GetInt32(0) &&
-                                           exp_rdr.GetByte(1) == (byte)(va[i]))
+                                           exp_rdr.GetByte(1) == (byte)(riskAdjustedIndicatorIds[i]))
                                         {
                                             record += "\t" + exp_rdr[2];
                                             record += "\t" + exp_rdr[3];
@@ -1868,14 +1869,13 @@ namespace QUALANIX.FileImportProcess
         }
 
         public object GetExportDataStatus() {
-            bool running = isDataSavedComplete;
             string message = DataSaved.Text;
             // While running, progress is recordCount over totalRecords. Example: 250 of 1000 gives
             // 25, and a zero total gives 0. When not running it reports 100.
             int percentComplete =  !isDataSavedComplete ? (totalRecords==0? 0 : recordCount * 100 / totalRecords) : 100;
             // Any status text containing "error", in any case, marks the export as failed.
             bool hasError = DataSaved.Text.IndexOf("error", StringComparison.OrdinalIgnoreCase) >= 0;
-            return new { running, message, percentComplete, hasError } ;
+            return new { running = isDataSavedComplete, message, percentComplete, hasError } ;
         }
 
         /// <summary>

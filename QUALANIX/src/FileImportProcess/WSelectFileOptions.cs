@@ -346,7 +346,7 @@ namespace QUALANIX.FileImportProcess {
 			this.TableSelector.Visible = true;
 			this.TableSelector.Items.Clear();
 
-			OleDbConnection dbContents = null;
+			OleDbConnection connection = null;
 			System.Data.DataTable tableContents = null;
 
 			try {
@@ -359,9 +359,9 @@ namespace QUALANIX.FileImportProcess {
 				} else if (fn.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase)) {
 					connString += ";" + "Extended Properties=Excel 12.0;";
 				}
-				dbContents = new OleDbConnection(connString);
-				dbContents.Open();
-				tableContents = dbContents.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
+				connection = new OleDbConnection(connString);
+				connection.Open();
+				tableContents = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
 				// When no schema is returned, the finally block still closes the connection and
 				// the selector stays empty.
 				if (tableContents == null) {
@@ -384,9 +384,9 @@ namespace QUALANIX.FileImportProcess {
 			} catch (Exception err) {
 				global.Logger.ShowError(err);
 			} finally {
-				if (dbContents != null) {
-					dbContents.Close();
-					dbContents.Dispose();
+				if (connection != null) {
+					connection.Close();
+					connection.Dispose();
 				}
 				if (tableContents != null) {
 					tableContents.Dispose();

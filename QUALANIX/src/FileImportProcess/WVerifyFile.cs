@@ -210,10 +210,10 @@ namespace QUALANIX.FileImportProcess
  FROM stage_columns 
  JOIN stage_columns sc2 ON stage_columns.target_column = sc2.target_column 
  AND sc2.column_number < stage_columns.column_number ", conn);
-                int numMapped = cmd.ExecuteNonQuery();
-                if (numMapped > 0)
+                int numDuplicates = cmd.ExecuteNonQuery();
+                if (numDuplicates > 0)
                 {
-                    global.Logger.ShowError("Error: Found " + numMapped + " duplicate column " + (numMapped > 1 ? "names" : "name"));
+                    global.Logger.ShowError("Error: Found " + numDuplicates + " duplicate column " + (numDuplicates > 1 ? "names" : "name"));
                 }
 
             }

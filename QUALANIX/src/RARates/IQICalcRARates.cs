@@ -20,7 +20,7 @@ namespace RARates
         {
             if (QINotification != null)
             {
-                QINotification(this, (QINotificationEventArgs)e);
+                QINotification(this, e);
             }
         }
         private string _moduleName = "IQI";
@@ -280,10 +280,10 @@ namespace RARates
                 else { MIDX = int.Parse(drRA["ra_value"].ToString()); }
 
                 //need to append zeros and index properly
-                string str1 = ("000" + APRDRG.ToString()).Substring(APRDRG.Length, 3);
-                int i1 = int.Parse(RISKMORT);
-                string tempStrZ = str1 + i1.ToString();
-                drRA = dtRA.Rows.Find(new object[] { N, "APRDRG", tempStrZ });
+                string drgCode = ("000" + APRDRG).Substring(APRDRG.Length, 3);
+                int riskMortValue = int.Parse(RISKMORT);
+                string zLookupKey = drgCode + riskMortValue.ToString();
+                drRA = dtRA.Rows.Find(new object[] { N, "APRDRG", zLookupKey });
                 if (drRA == null)
                 {
                     drRA = dtRA.Rows.Find(new object[] { N, "APRDRG", "other" });
@@ -291,10 +291,10 @@ namespace RARates
                 // An ra_value of -1 means the MDC index takes the place of the DRG index below.
                 ZIDX = int.Parse(drRA["ra_value"].ToString());
 
-                string str2 = ("000" + APRDRG.ToString()).Substring(APRDRG.Length, 3);
-                int i2 = int.Parse(XRISKMORT);
-                string tempStrX = str2 + i2.ToString();
-                drRA = dtRA.Rows.Find(new object[] { N, "APRDRG", tempStrX });
+                string xDrgCode = ("000" + APRDRG).Substring(APRDRG.Length, 3);
+                int xRiskMortValue = int.Parse(XRISKMORT);
+                string xLookupKey = xDrgCode + xRiskMortValue.ToString();
+                drRA = dtRA.Rows.Find(new object[] { N, "APRDRG", xLookupKey });
                 if (drRA == null)
                 {
                     drRA = dtRA.Rows.Find(new object[] { N, "APRDRG", "other" });

@@ -15,7 +15,7 @@ namespace RARates
         {
             if (QINotification != null)
             {
-                QINotification(this, (QINotificationEventArgs)e);
+                QINotification(this, e);
             }
         }
         private string _moduleName = "NQI";

@@ -400,10 +400,10 @@ namespace RARates
             {
                 qualanixPrediction.Start();
                 qualanixPrediction.WaitForExit();
-                int checkit = qualanixPrediction.ExitCode;
+                int exitCode = qualanixPrediction.ExitCode;
                 // This throw is caught by the catch below and wrapped a second time, so the exit
                 // code ends up in the inner exception.
-                if (checkit != 0) { throw new Exception("QUALANIXPrediction returned an error of " + checkit.ToString() + " for " + SASMOD + ".  The latest Prediction Module may not be loaded - otherewise, please contact QUALANIX Quality Indicators Support at support@qualityindicators.example"); }
+                if (exitCode != 0) { throw new Exception("QUALANIXPrediction returned an error of " + exitCode.ToString() + " for " + SASMOD + ".  The latest Prediction Module may not be loaded - otherewise, please contact QUALANIX Quality Indicators Support at support@qualityindicators.example"); }
             }
             catch (Exception E)
             {
@@ -693,9 +693,8 @@ namespace RARates
                         // not inserted.
                         if (row_numberPrm.Value.ToString() != "")
                         {
-                            double age = double.Parse(data[2]);
+                            wtd_num_nopoa = double.Parse(data[2]);
                             wtd_num_poa = double.Parse(data[5]);
-                            wtd_num_nopoa = age;
 
                             //calculate probabilities
                             PWHT_NOPOA = pop_rate_wopoa / (pop_rate_wopoa - intercept_term_wopoa) * double.Parse(data[3]);

@@ -86,13 +86,13 @@ namespace QUALANIX.FileImportProcess.FileFormats
             global.Logger.Log("Reading column names from MS Access File [" + mapping.AccessTableName + "]");
             FileInfo fi1 = new FileInfo(global.options.SelectedInputFilename);
 
-            string contr = GetOfficeConnectionString();
+            string connectionString = GetOfficeConnectionString();
 
             OleDbConnection cnn;
             OleDbDataReader rdr = null;
             string sqlStr = "SELECT * FROM [" + (mapping.AccessTableName ?? "").Replace("]", "]]") + "]";
 
-            cnn = new OleDbConnection(contr);
+            cnn = new OleDbConnection(connectionString);
             try
             {
                 cnn.Open();
