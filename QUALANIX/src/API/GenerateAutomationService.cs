@@ -18,7 +18,6 @@ namespace QUALANIX.API
             // The "Options" key is case-sensitive and required; without it ToObject is called on
             // null.
             Dictionary<string, object> options = postParams["Options"].ToObject<Dictionary<string, object>>();
-            var FullFileName = postParams.GetValue("FullFileName", StringComparison.OrdinalIgnoreCase);
             return bz.RunGenerate(options);
         }
     }

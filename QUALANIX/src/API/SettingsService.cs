@@ -77,14 +77,14 @@ namespace QUALANIX.API
         {
             // Null, not an empty string, is passed when "sasui" is absent, so SaveShowSASUIOption
             // receives an unset value.
-            string _version = null;
+            string showSasUi = null;
 
             if (postParams != null)
             {
-                _version = postParams.GetValue("sasui", StringComparison.OrdinalIgnoreCase) != null ? postParams.GetValue("sasui", StringComparison.OrdinalIgnoreCase).Value<string>() : null;
+                showSasUi = postParams.GetValue("sasui", StringComparison.OrdinalIgnoreCase) != null ? postParams.GetValue("sasui", StringComparison.OrdinalIgnoreCase).Value<string>() : null;
             }
             Settings settings = new Settings();
-            settings.SaveShowSASUIOption(_version);
+            settings.SaveShowSASUIOption(showSasUi);
         }
 
 

@@ -25,8 +25,8 @@ namespace QUALANIX.Business
 
         public ReturnCode RunApisFromFile(string autofileLoc)
         {
-            string aipContent;
-            int returnCode;
+            string scriptJson;
+            ReturnCode returnCode;
             if (autofileLoc == "")
             {
                 Console.ForegroundColor = ConsoleColor.Red;
@@ -48,12 +48,12 @@ namespace QUALANIX.Business
             }
             Console.WriteLine("Starting Automation...");
             AutomationList.automationRunLog += "Starting Automation...<br/>";
-            aipContent = File.ReadAllText(autofileLoc);
+            scriptJson = File.ReadAllText(autofileLoc);
 
             try
             {
-                var apiServices = JObject.Parse(aipContent).GetValue("apiServices", StringComparison.OrdinalIgnoreCase).Value<JArray>();
-                returnCode = ExecuteAPIs2(apiServices) ? (int)ReturnCode.Success : (int)ReturnCode.UnspecifiedError;
+                var apiServices = JObject.Parse(scriptJson).GetValue("apiServices", StringComparison.OrdinalIgnoreCase).Value<JArray>();
+                returnCode = ExecuteAPIs2(apiServices) ? ReturnCode.Success : ReturnCode.UnspecifiedError;
             }
             catch (Exception ex)
             {
@@ -67,12 +67,12 @@ namespace QUALANIX.Business
             }
 
 
-            return (ReturnCode)returnCode;
+            return returnCode;
         }
 
-        private bool ExecuteAPIs2(JArray aipService)
+        private bool ExecuteAPIs2(JArray apiServices)
         {
-            foreach (JToken thisService in aipService.Children())
+            foreach (JToken thisService in apiServices.Children())
             {
                 string apiurl = thisService["apiurl"].ToString();
                 JObject apiparam = thisService["apiparam"] is JObject ? (JObject)thisService["apiparam"] : null;

@@ -295,27 +295,27 @@ namespace QUALANIX.Business
                 // are still to be checked.
                 for (int index3 = _param["Modules"].Value<JArray>().Count - 1; index3 >= 0; index3--)
                 {
-                    if (!SelectIQI && (String)_param["Modules"].Value<JArray>()[index3].Value<String>() == "IQI")
+                    if (!SelectIQI && _param["Modules"].Value<JArray>()[index3].Value<String>() == "IQI")
                     {
                         _param["Modules"].Value<JArray>().RemoveAt(index3);
                         continue;
                     }
-                    if (!SelectPSI && (String)_param["Modules"].Value<JArray>()[index3].Value<String>() == "PSI")
+                    if (!SelectPSI && _param["Modules"].Value<JArray>()[index3].Value<String>() == "PSI")
                     {
                         _param["Modules"].Value<JArray>().RemoveAt(index3);
                         continue;
                     }
-                    if (!SelectPQI && (String)_param["Modules"].Value<JArray>()[index3].Value<String>() == "PQI")
+                    if (!SelectPQI && _param["Modules"].Value<JArray>()[index3].Value<String>() == "PQI")
                     {
                         _param["Modules"].Value<JArray>().RemoveAt(index3);
                         continue;
                     }
-                    if (!SelectPDI && (String)_param["Modules"].Value<JArray>()[index3].Value<String>() == "PDI")
+                    if (!SelectPDI && _param["Modules"].Value<JArray>()[index3].Value<String>() == "PDI")
                     {
                         _param["Modules"].Value<JArray>().RemoveAt(index3);
                         continue;
                     }
-                    if (!SelectPDI && (String)_param["Modules"].Value<JArray>()[index3].Value<String>() == "NQI")
+                    if (!SelectPDI && _param["Modules"].Value<JArray>()[index3].Value<String>() == "NQI")
                     {
                         _param["Modules"].Value<JArray>().RemoveAt(index3);
                         continue;

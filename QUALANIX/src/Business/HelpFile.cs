@@ -99,11 +99,9 @@ namespace QUALANIX.Business
                 result.Message = "The help file " + @global.helpURL + " is not found; help page " + helpURL + " cannot be shown.";
                 return result;
             }
-            System.Windows.Forms.Control ascx = null;
             var handle = @global._currentWebView.Handle;
-            // The handle is narrowed to int before it becomes an IntPtr.
-            ascx = System.Windows.Forms.Control.FromHandle((IntPtr)(int)handle);
-            System.Windows.Forms.Help.ShowHelp(ascx, @global.helpURL, helpURL);
+            System.Windows.Forms.Control owner = System.Windows.Forms.Control.FromHandle(handle);
+            System.Windows.Forms.Help.ShowHelp(owner, @global.helpURL, helpURL);
             result.ResultCode = EResultCode.OK;
             return result;
         }

@@ -264,8 +264,8 @@ namespace QUALANIX.Business
                 dynamic returnResult = GetOptionsFromDB();
                 // Reads the result property by reflection because the step methods return dynamic
                 // wrappers.
-                bool isSave = (bool)returnResult.GetType().GetProperty("result").GetValue(returnResult, null);
-                if (!isSave)
+                bool optionsLoaded = (bool)returnResult.GetType().GetProperty("result").GetValue(returnResult, null);
+                if (!optionsLoaded)
                 {
                     needToExit = true;
                 }
@@ -387,41 +387,41 @@ namespace QUALANIX.Business
         /// <summary>
         /// Merge the saved export entries of the previous version into the current file
         /// </summary>
-        /// <param name="preV">Previous version</param>
-        /// <param name="curV">Current version</param>
-        private void UpdateMyExportFromPreVersion(string preV,string curV)
+        /// <param name="previousExportFile">Export file saved by the previous version</param>
+        /// <param name="currentExportFile">Export file of the current version</param>
+        private void UpdateMyExportFromPreVersion(string previousExportFile,string currentExportFile)
         {
             // Keeps every current entry and appends previous entries whose filePath, ignoring
             // case, is not already present. If the current file is empty, the previous list is
             // used whole.
-            List<dynamic> listObjs20171 = new List<dynamic>();
-            List<dynamic> listObjs20172 = new List<dynamic>();
+            List<dynamic> previousEntries = new List<dynamic>();
+            List<dynamic> currentEntries = new List<dynamic>();
             List<dynamic> listObjsFinal = new List<dynamic>();
 
             MyExport myExport = new MyExport();
-            listObjs20171 = myExport.GetAllObjsByFilePath(preV);
-            listObjs20172 = myExport.GetAllObjsByFilePath(curV);            
+            previousEntries = myExport.GetAllObjsByFilePath(previousExportFile);
+            currentEntries = myExport.GetAllObjsByFilePath(currentExportFile);            
 
-            if (listObjs20172.Count == 0)
+            if (currentEntries.Count == 0)
             {
-                listObjsFinal = listObjs20171;                
+                listObjsFinal = previousEntries;                
             }
             else
             {
-                listObjsFinal = listObjs20172;
-                foreach (var listObj in listObjs20171)
+                listObjsFinal = currentEntries;
+                foreach (var listObj in previousEntries)
                 {
                     Type objType = listObj.GetType();
                     string filePath = (string)objType.GetProperty("filePath").GetValue(listObj, null);
 
-                    if (listObjs20172.Exists(x => ((string)x.GetType().GetProperty("filePath").GetValue(x, null)).Equals(filePath, StringComparison.OrdinalIgnoreCase)) == false)
+                    if (currentEntries.Exists(x => ((string)x.GetType().GetProperty("filePath").GetValue(x, null)).Equals(filePath, StringComparison.OrdinalIgnoreCase)) == false)
                     {
                         listObjsFinal.Add(listObj);
                     }
                 }
             }
 
-            RecordAPICalls.SaveToFile(new { list = listObjsFinal },curV);
+            RecordAPICalls.SaveToFile(new { list = listObjsFinal },currentExportFile);
         }
     }
 }

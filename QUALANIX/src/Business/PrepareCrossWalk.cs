@@ -8,20 +8,20 @@ namespace QUALANIX.Business
     /// </summary>
     public class PrepareCrossWalk
     {
-        private static PrepareCrossWalk checker;
-        QUALANIX.FileImportProcess.WPrepareCrosswalk wdataChecker;
+        private static PrepareCrossWalk instance;
+        QUALANIX.FileImportProcess.WPrepareCrosswalk crosswalkPreparer;
         static int prelogcount = 0;
         static LogMsgHandler logHandler;
 
         public static PrepareCrossWalk GetInstance()
         {
-            if (checker == null)
+            if (instance == null)
             {
                 logHandler = new LogMsgHandler();
-                checker = new PrepareCrossWalk();    
+                instance = new PrepareCrossWalk();    
             }
 
-            return checker;
+            return instance;
         }
             
 
@@ -31,11 +31,11 @@ namespace QUALANIX.Business
         /// </summary>
         public bool StartPrepare()
         {
-            wdataChecker = new WPrepareCrosswalk();
+            crosswalkPreparer = new WPrepareCrosswalk();
             // Log count taken before the run starts.
             prelogcount = logHandler.logMsgCount();
 
-            wdataChecker.KickOffRunThread(null, null);
+            crosswalkPreparer.KickOffRunThread(null, null);
 
             return true;
         }
@@ -43,13 +43,13 @@ namespace QUALANIX.Business
 
         public object GetStatus()
         {
-            return wdataChecker.GetStatus();
+            return crosswalkPreparer.GetStatus();
         }
 
 
         public object Cancel()
         {
-            return new { result = true, resultData = wdataChecker.CancelThreadProcess() };
+            return new { result = true, resultData = crosswalkPreparer.CancelThreadProcess() };
         }
 
     }

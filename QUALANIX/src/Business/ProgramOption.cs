@@ -253,12 +253,12 @@ namespace QUALANIX.Business
             SecureString myPwd;
             myPwd = new SecureString();
             myPwd.Clear();
-            string passTmp = options["dbpassword"].ToString();
+            string password = options["dbpassword"].ToString();
             // The password is copied char by char into a SecureString because MakeSecureDsn takes
             // one; it is turned back into a plain string for the connection.
-            for (int k = 0; k < passTmp.Length; k++)
+            for (int k = 0; k < password.Length; k++)
             {
-                char c = passTmp[k];
+                char c = password[k];
                 myPwd.AppendChar(c);
             }
 
@@ -350,8 +350,8 @@ namespace QUALANIX.Business
             {
                 // The settings are saved quietly first so that DbLoader works against the new
                 // database; the reflection read throws if the result has no isSaved boolean.
-                Object el_load = TestAndSaveDBSetting(options, true);
-                if((bool)el_load.GetType().GetProperty("isSaved").GetValue(el_load, null))
+                Object saveResult = TestAndSaveDBSetting(options, true);
+                if((bool)saveResult.GetType().GetProperty("isSaved").GetValue(saveResult, null))
                 {
                     try
                     {
@@ -398,7 +398,7 @@ namespace QUALANIX.Business
                     {
                         isCreate = isCreate,
                         errorMessage = errorMessage,
-                        db = el_load
+                        db = saveResult
                     };
                 }
             }

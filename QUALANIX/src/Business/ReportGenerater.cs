@@ -85,8 +85,8 @@ namespace QUALANIX.Business
                 for (int i=0; i< SQYear.CheckBoxToQuarter.Keys.Count; i++)
                 {
                     iCBoxs.MoveNext();
-                    var qcb = (CheckBox)iCBoxs.Current;
-                    Quarters.Add(new { qName = qcb.Text, selected = qcb.Checked });
+                    var quarterCheckBox = (CheckBox)iCBoxs.Current;
+                    Quarters.Add(new { qName = quarterCheckBox.Text, selected = quarterCheckBox.Checked });
                 }
 
                 if (targetReport == Target.Area)
@@ -124,29 +124,29 @@ namespace QUALANIX.Business
             // Reordering the years or quarters on either side would silently map selections onto
             // the wrong quarters.
             IEnumerator iSQYears = SelectQuarters.years.GetEnumerator();
-            foreach (JToken yrs in Years)
+            foreach (JToken year in Years)
             {
                 // MoveNext's return value is ignored, so a template with more year entries than
                 // there are year boxes reaches Current past the end, which throws from a
                 // non-generic collection enumerator.
                 iSQYears.MoveNext();
-                var qDTO = (SQYearSelectorBox)iSQYears.Current;
-                iCBoxs = qDTO.CheckBoxToQuarter.Keys.GetEnumerator();
-                foreach (JToken qtrs in yrs["Quarters"])
+                var yearBox = (SQYearSelectorBox)iSQYears.Current;
+                iCBoxs = yearBox.CheckBoxToQuarter.Keys.GetEnumerator();
+                foreach (JToken quarter in year["Quarters"])
                 {
                     iCBoxs.MoveNext();
-                    ((CheckBox)iCBoxs.Current).Checked = (bool)qtrs["selected"];
+                    ((CheckBox)iCBoxs.Current).Checked = (bool)quarter["selected"];
                 }
 
                 //set Denominators (for Area Level indicators only)
                 if (targetReport == Target.Area)
                 {
-                    foreach (JToken den in yrs["Denominators"])
+                    foreach (JToken den in year["Denominators"])
                     {
                         if ((bool)den["selected"])
                         {
                             // Only the first entry marked selected is applied.
-                            qDTO.denominatorSelector.SelectedIndex = Convert.ToInt32(den["denom_index"]);
+                            yearBox.denominatorSelector.SelectedIndex = Convert.ToInt32(den["denom_index"]);
                             break;
                         }
                     }
@@ -161,9 +161,9 @@ namespace QUALANIX.Business
             IEnumerator iSQYears = SelectQuarters.years.GetEnumerator();
             while (iSQYears.MoveNext())
             {
-                SQYearSelectorBox qDTO = (SQYearSelectorBox)iSQYears.Current;
+                SQYearSelectorBox yearBox = (SQYearSelectorBox)iSQYears.Current;
 
-                IEnumerator iCBoxs = qDTO.CheckBoxToQuarter.Keys.GetEnumerator();
+                IEnumerator iCBoxs = yearBox.CheckBoxToQuarter.Keys.GetEnumerator();
                 while (iCBoxs.MoveNext())
                 {
                     ((CheckBox)iCBoxs.Current).Checked = true;
@@ -174,7 +174,7 @@ namespace QUALANIX.Business
                 {
                     // Index 0 is the first denominator entry, which is used as the default
                     // measure.
-                    qDTO.denominatorSelector.SelectedIndex = 0;
+                    yearBox.denominatorSelector.SelectedIndex = 0;
                 }                
             }
             SelectQuarters.CompleteScreen();
@@ -233,7 +233,7 @@ namespace QUALANIX.Business
                 usingAllIndicators = (!reader.IsDBNull(11)) ? "Y".Equals(reader.GetString(11)) : false;
                 // Columns 1 to 10 are strat_1_name through strat_10_name, so the ordinal i is also
                 // the stratifier number.
-                for (int i = 1; i <= 10; i++)
+                for (int i = 1; i <= global.MAXSTRATS; i++)
                 {
                     if (!reader.IsDBNull(i) && reader.GetString(i).Equals(stratifier, StringComparison.OrdinalIgnoreCase))
                     {
@@ -647,7 +647,7 @@ namespace QUALANIX.Business
             {
                 // The last report_list row that has a "County" stratifier decides which stratN
                 // column is read. If none has one, an empty list is returned.
-                for (int i = 1; i <= 10; i++)
+                for (int i = 1; i <= global.MAXSTRATS; i++)
                 {
                     if (!reader.IsDBNull(i) && reader.GetString(i).Equals("County", StringComparison.OrdinalIgnoreCase))
                     {
@@ -740,7 +740,7 @@ namespace QUALANIX.Business
             {
                 // This works the same way as the county lookup but matches "Hospital ID". With no
                 // match, an empty list is returned.
-                for (int i = 1; i <= 10; i++)
+                for (int i = 1; i <= global.MAXSTRATS; i++)
                 {
                     if (!reader.IsDBNull(i) && reader.GetString(i).Equals("Hospital ID", StringComparison.OrdinalIgnoreCase))
                     {

@@ -105,22 +105,22 @@ namespace QUALANIX.Business
                     // Key looked up in each download-url object: the OS bit version, plus "/apr"
                     // when APR is enabled.
                     string osplatform = string.Format("{0}{1}", Global.OSBitVersion, global.AprEnabled ? "/apr" : "");
-                    JObject auh = JObject.Parse(webClient.DownloadString("https://updates.example/upgrade.txt"));
+                    JObject upgradeInfo = JObject.Parse(webClient.DownloadString("https://updates.example/upgrade.txt"));
 
                     // Only the first entry with allow-upgrade "true" is used; the outer break
                     // stops the search there.
-                    foreach (JToken obj1 in auh.GetValue("AHRQQI"))
+                    foreach (JToken release in upgradeInfo.GetValue("AHRQQI"))
                     {
-                        if(obj1["allow-upgrade"].ToString().ToLower()=="true")
+                        if(release["allow-upgrade"].ToString().ToLower()=="true")
                         {
-                            newReleaseVersion = obj1["version"].ToString();
-                            upgradeMessage = obj1["message"].ToString();
+                            newReleaseVersion = release["version"].ToString();
+                            upgradeMessage = release["message"].ToString();
 
                             // Takes the URL from the first download-url object that has a key for
                             // this platform, matched case-insensitively. Stays "" if none has one.
-                            foreach (JObject apLinks in ((JArray)obj1["download-url"]).Value<JArray>())
+                            foreach (JObject downloadLinks in ((JArray)release["download-url"]).Value<JArray>())
                             {
-                                upgradeUrl = apLinks.GetValue(osplatform, StringComparison.OrdinalIgnoreCase) != null ? apLinks.GetValue(osplatform, StringComparison.OrdinalIgnoreCase).Value<string>() : "" ;
+                                upgradeUrl = downloadLinks.GetValue(osplatform, StringComparison.OrdinalIgnoreCase) != null ? downloadLinks.GetValue(osplatform, StringComparison.OrdinalIgnoreCase).Value<string>() : "" ;
                                 if (upgradeUrl != "")
                                 {
                                     break;

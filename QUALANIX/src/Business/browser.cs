@@ -94,11 +94,11 @@ namespace QUALANIX.Business
             try
             {
                 IEnumerable<DirectoryInfo> dirs;
-                IEnumerable<FileInfo> @dirss;                
-                DirectoryInfo dirs1 = new DirectoryInfo(path);
-                if(dirs1.Parent != null)
+                IEnumerable<FileInfo> files;                
+                DirectoryInfo currentDir = new DirectoryInfo(path);
+                if(currentDir.Parent != null)
                 {
-                    parentFolder = dirs1.Parent.FullName;
+                    parentFolder = currentDir.Parent.FullName;
                 }
                 
                 // Follows the Explorer "Hidden" setting, where 1 shows hidden items. If the value
@@ -107,12 +107,12 @@ namespace QUALANIX.Business
                 if ((int)Registry.GetValue("HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Advanced", "Hidden", 2) == 1) // Hidden = 1 (show hidden files)
                 {
                     dirs = (new DirectoryInfo(path)).EnumerateDirectories();
-                    @dirss = (new DirectoryInfo(path)).EnumerateFiles();
+                    files = (new DirectoryInfo(path)).EnumerateFiles();
                 }
                 else                     // Hidden = 2 (don't show hidden files)
                 {
                     dirs = (new DirectoryInfo(path)).EnumerateDirectories().Where(x => (x.Attributes & FileAttributes.Hidden) == 0);
-                    @dirss = (new DirectoryInfo(path)).EnumerateFiles().Where(x => (x.Attributes & FileAttributes.Hidden) == 0);
+                    files = (new DirectoryInfo(path)).EnumerateFiles().Where(x => (x.Attributes & FileAttributes.Hidden) == 0);
                 }
 
 
@@ -122,45 +122,45 @@ namespace QUALANIX.Business
                 {
                     case "NameAscent":
                         {
-                            @dirss = @dirss.OrderBy(x => x.Name);
+                            files = files.OrderBy(x => x.Name);
                             dirs = dirs.OrderBy(x => x.Name);
                         }
                         break;
                     case "NameDescent":
                         {
-                            @dirss = @dirss.OrderByDescending(x => x.Name);
+                            files = files.OrderByDescending(x => x.Name);
                             dirs = dirs.OrderByDescending(x => x.Name);
                         }
                         break;
                     case "SizeAscent":
                         {
-                            @dirss = @dirss.OrderBy(x => x.Length);
+                            files = files.OrderBy(x => x.Length);
                         }
                         break;
                     case "SizeDescent":
                         {
-                            @dirss = @dirss.OrderByDescending(x => x.Length);
+                            files = files.OrderByDescending(x => x.Length);
                         }
                         break;
                     case "DateModifiedAscent":
                         {
-                            @dirss = @dirss.OrderBy(x => File.GetLastWriteTime(x.FullName));
+                            files = files.OrderBy(x => File.GetLastWriteTime(x.FullName));
                             dirs = dirs.OrderBy(x => Directory.GetLastWriteTime(x.FullName));
                         }
                         break;
                     case "DateModifiedDescent":
                         {
-                            @dirss = @dirss.OrderByDescending(x => File.GetLastWriteTime(x.FullName));
+                            files = files.OrderByDescending(x => File.GetLastWriteTime(x.FullName));
                             dirs = dirs.OrderByDescending(x => Directory.GetLastWriteTime(x.FullName));
                         }
                         break;
                 }
 
                 BrowseredItem[] theFolders = ListAllFoldersInDir(path, dirs);
-                BrowseredItem[] theFiles = ListAllFilesInDir(path, @dirss);
+                BrowseredItem[] theFiles = ListAllFilesInDir(path, files);
 
                 List<BrowseredItem> theItems = new List<BrowseredItem>();
-                returnModel.curFullPath =( dirs1.Parent == null)?System.IO.Path.GetPathRoot(path):System.IO.Path.GetDirectoryName(path) + "\\";
+                returnModel.curFullPath =( currentDir.Parent == null)?System.IO.Path.GetPathRoot(path):System.IO.Path.GetDirectoryName(path) + "\\";
                 returnModel.curDirName = (Path.GetFileName(thepath) != "") ? Path.GetFileName(thepath):thepath;
                 returnModel.parentFullPath = parentFolder;
 

@@ -134,8 +134,8 @@ namespace QUALANIX.Business.DataLoad
             }
 
             // This presizes the buffers for the flush threshold of 10000 rows in CheckFlush.
-            mainDt.MinimumCapacity = 10000;
-            mainDt2.MinimumCapacity = 10000;
+            mainDt.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
+            mainDt2.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
         }
 
         private void InitPatientId(SqlConnection conn)
@@ -182,8 +182,8 @@ namespace QUALANIX.Business.DataLoad
                 idBcp.ColumnMappings.Add(dataColumn.ColumnName, dataColumn.ColumnName);
             }
 
-            idDt.MinimumCapacity = 10000;
-            idDt2.MinimumCapacity = 10000;
+            idDt.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
+            idDt2.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
             // BeginLoadData suspends constraint checks and index upkeep while rows are added.
             // FlushTable turns it off with EndLoadData after a swap and turns it back on for the
             // buffer that is about to be filled.
@@ -216,8 +216,8 @@ namespace QUALANIX.Business.DataLoad
             procsBcp.ColumnMappings.Add(new SqlBulkCopyColumnMapping("code", "code"));
             procsBcp.ColumnMappings.Add(new SqlBulkCopyColumnMapping("prday", "prday"));
 
-            procsDt.MinimumCapacity = 10000;
-            procsDt2.MinimumCapacity = 10000;
+            procsDt.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
+            procsDt2.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
             procsDt.BeginLoadData();
             procsDt2.BeginLoadData();
         }
@@ -246,8 +246,8 @@ namespace QUALANIX.Business.DataLoad
             diagsBcp.ColumnMappings.Add(new SqlBulkCopyColumnMapping("code", "code"));
             diagsBcp.ColumnMappings.Add(new SqlBulkCopyColumnMapping("poa", "poa"));
 
-            diagsDt.MinimumCapacity = 10000;
-            diagsDt2.MinimumCapacity = 10000;
+            diagsDt.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
+            diagsDt2.MinimumCapacity = global.NumberOfRowsToUpdateAtAtime;
             diagsDt.BeginLoadData();
             diagsDt2.BeginLoadData();
         }
@@ -273,10 +273,10 @@ namespace QUALANIX.Business.DataLoad
         {
             PrepareRowForDataImport(row);
 
-            // This tests buffer sizes only every 100 rows. n is a short and can overflow to
+            // This tests buffer sizes only every 100 rows. processedRowCount is a short and can overflow to
             // negative values, but a negative remainder is still 0 at every multiple of 100, so
             // the check continues to fire.
-            if (++n % 100 == 0)
+            if (++processedRowCount % 100 == 0)
                 CheckFlush(false);
         }
 
@@ -375,7 +375,7 @@ namespace QUALANIX.Business.DataLoad
         /// </summary>
         private void CheckFlush(bool demand)
         {
-            if (demand || mainDt.Rows.Count > 10000)
+            if (demand || mainDt.Rows.Count > global.NumberOfRowsToUpdateAtAtime)
             {
                 FlushTable(demand, ref mainDt, ref mainDt2, ref mainBcp, ref mainWriteTask,
                     c => Interlocked.Add(ref progress.OutputRowsSaved_Main, c));
@@ -383,20 +383,20 @@ namespace QUALANIX.Business.DataLoad
 
             if (idBcp != null)
             {
-                if (demand || idDt.Rows.Count > 10000)
+                if (demand || idDt.Rows.Count > global.NumberOfRowsToUpdateAtAtime)
                 {
                     FlushTable(demand, ref idDt, ref idDt2, ref idBcp, ref idWriteTask,
                         c => { });
                 }
             }
 
-            if (demand || procsDt.Rows.Count > 10000)
+            if (demand || procsDt.Rows.Count > global.NumberOfRowsToUpdateAtAtime)
             {
                 FlushTable(demand, ref procsDt, ref procsDt2, ref procsBcp, ref procsWriteTask,
                     c => Interlocked.Add(ref progress.OutputRowsSaved_Procedures, c));
             }
 
-            if (demand || diagsDt.Rows.Count > 10000)
+            if (demand || diagsDt.Rows.Count > global.NumberOfRowsToUpdateAtAtime)
             {
                 FlushTable(demand, ref diagsDt, ref diagsDt2, ref diagsBcp, ref diagsWriteTask,
                     c => Interlocked.Add(ref progress.OutputRowsSaved_Diagnoses, c));
@@ -466,7 +466,7 @@ namespace QUALANIX.Business.DataLoad
             }).ContinueWith(t => global.Logger.ShowError($"Error saving {tableName} data to database: {t.Exception.Flatten()}"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        private short n = 0;
+        private short processedRowCount = 0;
 
         private readonly object connectionWriteLock = new object();
     }

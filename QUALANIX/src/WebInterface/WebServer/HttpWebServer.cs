@@ -201,20 +201,20 @@ namespace QUALANIX.WebInterface.WebServer
                 {
                     case "ui":
                         buf = ReadBinaryFile(System.Web.HttpUtility.UrlDecode(request.RawUrl), resourcePath);
-                        context.Response.ContentType = getFileExtension(request.RawUrl);
+                        context.Response.ContentType = GetContentType(request.RawUrl);
                         break;
 
                     case "testapp":
                         buf = ReadBinaryFile(System.Web.HttpUtility.UrlDecode(request.RawUrl), resourcePath + "\\TestFramework");
-                        context.Response.ContentType = getFileExtension(request.RawUrl);
+                        context.Response.ContentType = GetContentType(request.RawUrl);
                         break;
                     case "documentation":
                         buf = ReadBinaryFile(HttpUtility.UrlDecode(request.RawUrl), resourcePath);
-                        context.Response.ContentType = getFileExtension(request.RawUrl);
+                        context.Response.ContentType = GetContentType(request.RawUrl);
                         break;
                     case "sasui":
                         buf = ReadBinaryFile(System.Web.HttpUtility.UrlDecode(request.RawUrl), resourcePath);
-                        context.Response.ContentType = getFileExtension(request.RawUrl);
+                        context.Response.ContentType = GetContentType(request.RawUrl);
                         break;
                     case "api":
                         string path = request.Url.LocalPath;
@@ -387,7 +387,7 @@ namespace QUALANIX.WebInterface.WebServer
         }
 
 
-        private static string getFileExtension(string path)
+        private static string GetContentType(string path)
         {
             switch (Path.GetExtension(path))
             {
