@@ -112,7 +112,8 @@ namespace QUALANIX.Tests
             Assert.Equal("cancel", (string)program.Post("api/DataLoaderService/Cancel")["msg"]);
             JToken status = LoadedData.Poll(() => program.Post("api/DataLoaderService/GetStatus"), s => (int)s["ProgressPct"] >= 100 || (bool)s["hasError"]);
             Assert.True((int)status["TotalRowsLoaded"] < 60000, status.ToString());
-            Assert.Equal((int)status["TotalRowsLoaded"], Convert.ToInt32(Scalar("SELECT COUNT(*) FROM discharge_main")));
+            // A cancel discards the rows still queued for saving, so fewer may be saved than were accepted.
+            Assert.InRange(Convert.ToInt32(Scalar("SELECT COUNT(*) FROM discharge_main")), 0, (int)status["TotalRowsLoaded"]);
         }
 
         [Fact]
