@@ -32,6 +32,7 @@ namespace QUALANIX.Tests
             Assert.Equal("ok", (string)program.Post("api/keepaliveservice/KEEPALIVE"));
             Assert.Contains("Service not found", (string)program.Post("api/NoSuchService/KeepAlive"));
             Assert.Contains("API not found", (string)program.Post("api/KeepAliveService/NoSuchApi"));
+            Assert.Contains("URL : /nosuch?a=1&amp;b=%3Cb%3E<br>", (string)program.Post("nosuch?a=1&b=<b>"));   // the page shows the address as text
         }
 
         [Fact]

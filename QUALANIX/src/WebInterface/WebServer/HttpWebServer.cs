@@ -294,7 +294,7 @@ namespace QUALANIX.WebInterface.WebServer
                                             <HTML>
                                             <BODY>
                                             <h2>404 Error </h2><br>
-                                            URL : {context.Request.RawUrl}<br>
+                                            URL : {WebUtility.HtmlEncode(context.Request.RawUrl)}<br>
                                             <br>
                                             {DateTime.Now}
                                             </BODY>
