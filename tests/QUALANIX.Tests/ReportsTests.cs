@@ -105,8 +105,11 @@ namespace QUALANIX.Tests
             options.Merge(JObject.FromObject(changes));
             Assert.True((bool)program.Post(Provider + "SetOptions", new { Options = options }));
             Assert.True((bool)program.Post(Provider + "StartGeneration"));
-            JToken status = Poll(() => program.Post(Provider + "GetGenerationStatus"), s => (bool)s["error"] || (string)s["message"] == "Completed");
+            // until it completes, the status says the generator is running
+            JToken status = Poll(() => program.Post(Provider + "GetGenerationStatus"), s => (bool)s["error"] || (string)s["message"] == "Completed" || !(bool)s["isGeneratorRunning"]);
             Assert.False((bool)status["error"]);
+            Assert.Equal("Completed", (string)status["message"]);
+            Assert.False((bool)status["isGeneratorRunning"]);
             return program.Post(Provider + "GetReport", new { ProviderLevelReport = new { RowsPerPage = 50, CurrentPage = 1 } });
         }
 

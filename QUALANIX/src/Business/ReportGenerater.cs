@@ -420,7 +420,7 @@ namespace QUALANIX.Business
                 int percComplete = total == 0 ? 0 : (done * 100) / total;
 
                 // the report generator that was determining if the rerport was done was using the show indicator labels
-                int generatorRunning = (Generator.ShowReport.Text.IndexOf("Completed", StringComparison.OrdinalIgnoreCase) < 0 || ((total == 0 ? 0 : (done * 100) / total) >= 100)) ? 0 : 1;
+                int generatorRunning = (Generator.ShowReport.Text.IndexOf("Completed", StringComparison.OrdinalIgnoreCase) >= 0 || ((total == 0 ? 0 : (done * 100) / total) >= 100)) ? 0 : 1;
 
                 return new
                 {
