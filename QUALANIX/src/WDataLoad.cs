@@ -122,9 +122,9 @@ namespace QUALANIX
             reader.LoopThroughFile();
             // Process the results. 
             dataLoadResult.ProcessResults();
-            // A warning result cancels the load and puts its message in dataLoadError, which
+            // An error result cancels the load and puts its message in dataLoadError, which
             // GetStatus then reports as "ERROR". The method still returns true.
-            if (dataLoadResult.ResultCode == QUALANIX.Models.EResultCode.Warning)
+            if (dataLoadResult.ResultCode == QUALANIX.Models.EResultCode.Error)
             {
                 CancelPressed = true;
                 dataLoadError = dataLoadResult.Message;

@@ -83,6 +83,22 @@ namespace QUALANIX.Tests
             string saved = Path.Combine(program.Home, "quickcheck.csv");
             Assert.Equal(1, (int)program.Post("api/MappingCheckService/SaveMappingCheckAllVars", new { FileFullName = saved })["ResultCode"]);
             Assert.Contains("\"Age\",N,\"discharge_main\",3,\"PATAGE\"", File.ReadAllText(saved));
+            Assert.Equal(0, (int)program.Post("api/MappingCheckService/SaveMappingCheckAllVars", new { FileFullName = "quickcheck.csv" })["ResultCode"]);   // an error
+        }
+
+        [Fact]
+        public void ARowWithTooManyValuesIsAWarningAndNotAnError()
+        {
+            string file = Path.Combine(program.Home, "wide.csv");
+            File.WriteAllText(file, "KEY,AGE\n1,40\n2," + string.Join(",", Enumerable.Range(1, 205)) + "\n");
+            program.Post("api/SelectInputFileService/SelectFile", new { selectFile = file });
+            program.Post("api/SelectFileOptionsService/GetDefaultOptions");
+            program.Post("api/SelectFileOptionsService/SaveOptions");
+            program.Post("api/ImportReadabilityService/PerformReadabilityValidation");
+            JToken status = LoadedData.Poll(() => program.Post("api/ImportReadabilityService/GetStatusReadabilityValidation"), s => (int)s["PercentProcessed"] >= 100);
+            Assert.Equal(2, (int)status["ResultCode"]);
+            Assert.Contains("more than 200 columns", (string)status["Message"]);
+            Assert.False((bool)status["isError"]);
         }
 
         [Fact]

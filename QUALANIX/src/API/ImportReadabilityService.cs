@@ -37,9 +37,8 @@ namespace QUALANIX.API
             var KiloBytesTotal = model.KiloBytesTotal;
             var Message = model.Message;
             var ResultCode = model.ResultCode;
-            // Any result code other than OK, including an in-progress one, is reported to the page
-            // as an error.
-            var isError = model.ResultCode != EResultCode.OK;
+            // Only an Error result is reported to the page as an error; warnings are not.
+            var isError = model.ResultCode == EResultCode.Error;
 
             return new { PercentProcessed, RowsProcessed, RowsTotal, KiloBytesProcessed, KiloBytesTotal, Message, ResultCode, isError};
         }

@@ -117,10 +117,10 @@ namespace QUALANIX.FileImportProcess
                 reader.LoopThroughFile();
                 dataLoadResult.ProcessResults();
 
-                // A Warning result still returns true, because the file was read. Setting
+                // An Error result still returns true, because the file was read. Setting
                 // hasLoadError and CancelPressed makes GetStatus report the error and keeps the
                 // screen from offering another load.
-                if (dataLoadResult.ResultCode == QUALANIX.Models.EResultCode.Warning)
+                if (dataLoadResult.ResultCode == QUALANIX.Models.EResultCode.Error)
                 {
                     // The records count exceeds the maximum of system
                     this.hasLoadError = true;

@@ -858,9 +858,9 @@ namespace QUALANIX.FileImportProcess
                 reader.LoopThroughFile();
                 prepareCrossResult.ProcessResults();
 
-                // A warning result is stored as the error text, so GetStatus reports status false
-                // for it as well.
-                if (prepareCrossResult.ResultCode == EResultCode.Warning)
+                // An error result is stored as the error text, so GetStatus reports status false
+                // for it.
+                if (prepareCrossResult.ResultCode == EResultCode.Error)
                 {
                     prepareCrossError = prepareCrossResult.Message;
                 }

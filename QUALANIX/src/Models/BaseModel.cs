@@ -32,24 +32,25 @@ namespace QUALANIX.Models
         }
 
         /// <summary>
-        /// Sets the result from the global state. Errors override warnings because that branch runs
-        /// last and returns; with neither, the result is OK.
+        /// Sets the result from the global state: Error with errors, else Warning with warnings,
+        /// else OK. Errors override warnings because that branch runs last and returns.
         /// </summary>
         public void ProcessResults()
         {
             if (@global.HasWarnings)
             {
-                this.ResultCode = EResultCode.Error;
+                this.ResultCode = EResultCode.Warning;
                 this.Message = @global.WarningMessages;
             }
             if (@global.HasErrors)
             {
-                this.ResultCode = EResultCode.Warning;
+                this.ResultCode = EResultCode.Error;
                 this.Message = @global.ErrorMessages;
                 return;
             }
 
-            this.ResultCode = EResultCode.OK;
+            if (!@global.HasWarnings)
+                this.ResultCode = EResultCode.OK;
         }
     }
 }
