@@ -352,9 +352,9 @@ namespace QUALANIX
                 " Left JOIN dataset_columns ds on ds.target_column = st.target_column " +
                 " WHERE (st.target_column is not null or st.severity > 0) and st.pass = " + pass;
 
-               // AllWarnings keeps only rows with num_rows, FileWarnings only rows without, and
-               // RecordWarnings adds no filter.
-               if (level == WarningLevelsToDisplay.AllWarnings)
+               // RowWarnings keeps only rows with num_rows, FileWarnings only rows without, and
+               // AllWarnings adds no filter.
+               if (level == WarningLevelsToDisplay.RowWarnings)
                 { SQLTEXT = SQLTEXT + " AND st.num_rows IS NOT NULL "; }
                else if (level == WarningLevelsToDisplay.FileWarnings)
                { SQLTEXT = SQLTEXT + " AND st.num_rows IS NULL "; }
@@ -493,7 +493,7 @@ namespace QUALANIX
                 ShowSummaryStats(conn, pass);
                 CR();
                 Section("Record Warnings");
-                ShowWarnings(conn, pass, WarningLevelsToDisplay.AllWarnings);
+                ShowWarnings(conn, pass, WarningLevelsToDisplay.RowWarnings);
                 CR();
                 Section("File Warnings");
                 ShowWarnings(conn, pass, WarningLevelsToDisplay.FileWarnings);
