@@ -338,8 +338,8 @@ namespace QUALANIX
                         }
                     }
 
-                    // An id must be non-empty, at most 12 characters long and parse as an int. For
-                    // example, "VA10322" fails the int check and the line is counted as bad.
+                    // An id must be non-empty and at most 12 characters long. Letters are allowed,
+                    // as in the example "VA10322".
                     if (hospid == null || hospid == "")
                     {
                         @global.Logger.ShowError("Missing hospital id on line " + myLine);
@@ -349,12 +349,6 @@ namespace QUALANIX
                     else if (hospid != null && hospid.Length > @global.MAXHOSPID)
                     {
                         @global.Logger.ShowError("Maximum hospital id length (" + @global.MAXHOSPID + ") exceed for id = " + hospid);
-                        hasNoError = false;
-                        badlines++;
-                    }
-                    else if (hospid != null && !int.TryParse(hospid, out int temp))
-                    {
-                        @global.Logger.ShowError("Invalid hospital id on line " + myLine);
                         hasNoError = false;
                         badlines++;
                     }

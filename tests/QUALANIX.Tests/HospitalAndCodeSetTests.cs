@@ -84,8 +84,8 @@ namespace QUALANIX.Tests
                 Assert.Equal("From file", (string)Hospital(overwritten, "9711")["name"]);
 
                 JToken bad = Load("hospid,hospname,pstco\n97A1,Letters,99001\n9712345678901,Too long,99001\n9714,Good,99001\n", true);
-                Assert.Equal("0 updated, 1 inserted, 2 skipped", (string)bad["msg"]);
-                Assert.Null(Hospital(bad, "97A1"));
+                Assert.Equal("0 updated, 2 inserted, 1 skipped", (string)bad["msg"]);
+                Assert.Equal("Letters", (string)Hospital(bad, "97A1")["name"]);   // ids are text, as in the screen's example
 
                 JToken noId = Load("name,pstco\nX,99001\n", true);
                 Assert.False((bool)noId["success"]);
