@@ -415,6 +415,22 @@ namespace QUALANIX
         /// Sets global.dsn from the configuration file. It returns false only if the file is
         /// missing, cannot be parsed, or an exception is thrown.
         /// </summary>
+        /// <summary>
+        /// Decrypts a stored login value. A value that is not encrypted, as written by hand before
+        /// the first run, is returned as it is.
+        /// </summary>
+        internal static string Decrypt(string value)
+        {
+            try
+            {
+                return SymmetricEncryptionHelper.DecryptASCIIString(value);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is System.Security.Cryptography.CryptographicException)
+            {
+                return value;
+            }
+        }
+
         public bool GetDatabaseDSNandHelpLocation(string filePath)
         {
             // local variables
@@ -464,10 +480,11 @@ namespace QUALANIX
                     isDatabase = isDBValue;
                 if (isAuthValue != null)
                     isAuthentication = isAuthValue;
+                // The login is stored encrypted after a run (MainApp), so it is decrypted here.
                 if (isUserNameValue != null)
-                    isUserName = isUserNameValue;
+                    isUserName = Decrypt(isUserNameValue);
                 if (isPWDValue != null)
-                    isPassword = isPWDValue;
+                    isPassword = Decrypt(isPWDValue);
                 this.Log("Registry settings:\n\t Server:\t" + isServer + "\n\t DB: \t" + isDatabase + "\n\t Auth:\t" + isAuthentication + "\n\n");
                 // With no server given, global.dsn keeps its built-in default and the database and
                 // auth settings are ignored.

@@ -24,15 +24,16 @@ namespace QUALANIX
                 {
                     global.args = args;
                     Application.Run(new LoadPopulation());
-                    // Runs after the form closes, so the loader reads the plain-text credentials
-                    // before they are encrypted.
+                    // Runs after the form closes, so credentials written in plain text are
+                    // encrypted once they have been used.
                     EncryptRegistryCredentials(args[1]);
                 }
             }
         }
 
         /// <summary>
-        /// Overwrites the stored username and password with their encrypted forms.
+        /// Overwrites the stored username and password with their encrypted forms. Values that are
+        /// encrypted already are decrypted first, so they are never encrypted twice.
         /// </summary>
         private static void EncryptRegistryCredentials(string filePath)
         {
@@ -41,8 +42,8 @@ namespace QUALANIX
             ConfigFile.Initialize(filePath);
             string user = ConfigFile.GetKeyValue(keyName1);
             string pwd = ConfigFile.GetKeyValue(keyName2);
-            ConfigFile.UpdateValue(keyName1, SymmetricEncryptionHelper.EncryptASCIIString(user));
-            ConfigFile.UpdateValue(keyName2, SymmetricEncryptionHelper.EncryptASCIIString(pwd));
+            ConfigFile.UpdateValue(keyName1, SymmetricEncryptionHelper.EncryptASCIIString(LoadPopulation.Decrypt(user)));
+            ConfigFile.UpdateValue(keyName2, SymmetricEncryptionHelper.EncryptASCIIString(LoadPopulation.Decrypt(pwd)));
 
         }
     }

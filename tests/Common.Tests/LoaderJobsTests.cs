@@ -110,6 +110,8 @@ namespace QUALANIX.Tests
             Assert.Equal(2, (int)Scalar("SELECT count(*) FROM area_population"));
             Assert.Equal(122, (int)Scalar("SELECT pop_2017 FROM area_population WHERE fips_stco = 1001"));
             Assert.Equal(0, (int)Scalar("SELECT pop_1995 FROM area_population WHERE fips_stco = 1003"));
+            // a second run logs in with the encrypted login and leaves it encrypted once
+            RunTool("LoadPopulation.exe", pop, config);
             ConfigFile.Initialize(config);
             Assert.Equal(new SqlConnectionStringBuilder(StandIn.ConnectionString(db.Name)).UserID, SymmetricEncryptionHelper.DecryptASCIIString(ConfigFile.GetKeyValue("IS_SQLSERVER_USERNAME")));
         }
