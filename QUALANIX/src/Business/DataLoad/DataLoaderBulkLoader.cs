@@ -406,7 +406,8 @@ namespace QUALANIX.Business.DataLoad
         /// <summary>
         /// If the previous write for this table is still running, a normal call returns and keeps
         /// buffering. A forced call polls every 100 ms until that write ends. A write that fails is
-        /// logged, its rows are dropped, and it does not throw, so the next swap is not blocked.
+        /// logged and recorded as an error for the load's result, its rows are dropped, and it
+        /// does not throw, so the next swap is not blocked.
         /// </summary>
         private void FlushTable(bool demand, ref DataTable activeTable, ref DataTable passiveTable, ref SqlBulkCopy bcp, ref Task task, Action<int> completionAction)
         {
@@ -454,6 +455,7 @@ namespace QUALANIX.Business.DataLoad
                 catch (Exception ex)
                 {
                     global.Logger.Log($"Unexpected exception while bulk loading data into table {tableName}. {rows} row(s) have been discarded.\r\n{ex}");
+                    global.AddError($"Error saving {tableName} data to database: {rows} row(s) have been discarded. {ex.Message}");
                 }
                 // The buffer is cleared even when the write fails, so it is empty when it next
                 // becomes the active buffer.
