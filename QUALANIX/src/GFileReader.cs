@@ -638,7 +638,7 @@ namespace QUALANIX
         {
             // Without a chosen file the Next button is never disabled and nothing is read.
             if (FileOptions.filename == null) return;
-            Buttons.NextBtn.Enabled = false;
+            OnScreenThread(() => Buttons.NextBtn.Enabled = false);
             FileOptions.SetFileType();
             // An unrecognised file type reads nothing but still re-enables Next.
             switch (FileOptions.fileType)
@@ -653,10 +653,10 @@ namespace QUALANIX
                     ReadMSAccessFile();
                     break;
             }
-            // Run executes on the worker thread started from the first paint, and these label and
-            // button updates are made from that thread as well.
-            SpinStop();
-            Buttons.NextBtn.Enabled = true;
+            // Run executes on the worker thread started from the first paint, so these label and
+            // button updates are posted to the screen's thread.
+            OnScreenThread(SpinStop);
+            OnScreenThread(() => Buttons.NextBtn.Enabled = true);
         }
 
         /// <summary>
@@ -673,7 +673,7 @@ namespace QUALANIX
             try
             {
                 FileInfo finfo = new FileInfo(FileOptions.filename);
-                FileSizeDisplay.Text = (finfo.Length / 1024) + " KB";
+                OnScreenThread(() => FileSizeDisplay.Text = (finfo.Length / 1024) + " KB");
 
                 parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(FileOptions.filename);
                 parser.TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited;
@@ -690,11 +690,11 @@ namespace QUALANIX
                     {
                         if (rowsRead % 300 == 1)
                         {
-                            Spin();
+                            OnScreenThread(Spin);
                             UpdateStatsDisplay(rowsRead);
                         }
-                        RecordsRead.Text = " " + rowsRead;
-                        this.Refresh();
+                        OnScreenThread(() => RecordsRead.Text = " " + rowsRead);
+                        OnScreenThread(Refresh);
                     }
                     int numVals = Math.Min(vals.Length, global.MAXCOLS);
                     if (rowsWithColCount[numVals]++ == 0)
@@ -708,7 +708,7 @@ namespace QUALANIX
                     SaveRow(rowsRead, vals);
                 }
                 FinishWithFile();
-                RecordsRead.Text = " " + rowsRead;
+                OnScreenThread(() => RecordsRead.Text = " " + rowsRead);
                 UpdateStatsDisplay(rowsRead);
             }
             catch (Exception e)
@@ -727,7 +727,7 @@ namespace QUALANIX
         public void ReadOleDbFile(OleDbDataReader rdr)
         {
             FileInfo finfo = new FileInfo(FileOptions.filename);
-            FileSizeDisplay.Text = (finfo.Length / 1024) + " KB";
+            OnScreenThread(() => FileSizeDisplay.Text = (finfo.Length / 1024) + " KB");
             // The increment is short-circuited: it happens only after a successful Read, and with
             // MaxLinesToRead = N the loop processes rows 1..N-1, since row N fails the < test and
             // ends the loop. Zero means no limit.
@@ -741,12 +741,12 @@ namespace QUALANIX
                 {
                     if (rowsRead % 300 == 1)
                     {
-                        Spin();
+                        OnScreenThread(Spin);
                         UpdateStatsDisplay(rowsRead);
                     }
-                    RecordsRead.Text = " " + rowsRead;
-                    Status2.Show();
-                    this.Refresh();
+                    OnScreenThread(() => RecordsRead.Text = " " + rowsRead);
+                    OnScreenThread(Status2.Show);
+                    OnScreenThread(Refresh);
                 }
                 string[] vals = new string[rdr.FieldCount];
                 for (int i = 0; i < rdr.FieldCount; i++)
@@ -756,7 +756,7 @@ namespace QUALANIX
                 SaveRow(rowsRead, vals);
             }
             FinishWithFile();
-            RecordsRead.Text = " " + rowsRead;
+            OnScreenThread(() => RecordsRead.Text = " " + rowsRead);
             UpdateStatsDisplay(rowsRead);
         }
 
@@ -790,7 +790,7 @@ namespace QUALANIX
                 OleDbCommand comm = new OleDbCommand(strSQL, conn);
                 OleDbDataReader rdr = comm.ExecuteReader();
                 FileInfo finfo = new FileInfo(FileOptions.filename);
-                FileSizeDisplay.Text = (finfo.Length / 1024) + " KB";
+                OnScreenThread(() => FileSizeDisplay.Text = (finfo.Length / 1024) + " KB");
 
                 while ((!CancelPressed)
                     && (rdr.Read())
@@ -800,11 +800,11 @@ namespace QUALANIX
                     {
                         if (rowsRead % 300 == 1)
                         {
-                            Spin();
+                            OnScreenThread(Spin);
                             UpdateStatsDisplay(rowsRead);
                         }
-                        RecordsRead.Text = " " + rowsRead;
-                        this.Refresh();
+                        OnScreenThread(() => RecordsRead.Text = " " + rowsRead);
+                        OnScreenThread(Refresh);
                     }
                     string[] vals = new string[rdr.FieldCount];
                     for (int i = 0; i < rdr.FieldCount; i++)
@@ -818,7 +818,7 @@ namespace QUALANIX
                     SaveRow(rowsRead, vals);
                 }
                 FinishWithFile();
-                RecordsRead.Text = " " + rowsRead;
+                OnScreenThread(() => RecordsRead.Text = " " + rowsRead);
                 UpdateStatsDisplay(rowsRead);
             }
             catch (OleDbException e)
@@ -845,7 +845,7 @@ namespace QUALANIX
             {
                 OleDbCommand comm = new OleDbCommand("SELECT * FROM [" + (FileOptions.AccessTableName ?? "").Replace("]", "]]") + "]", conn);
                 OleDbDataReader rdr = comm.ExecuteReader();
-                SpinStop();
+                OnScreenThread(SpinStop);
                 // Access tables supply named columns, so headers come from the schema and every row
                 // read is data.
                 string[] headers = new string[rdr.FieldCount];

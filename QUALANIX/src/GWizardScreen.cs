@@ -33,6 +33,19 @@ namespace QUALANIX
 			this.Resize += new EventHandler(GWizardScreen_Resize);
 	}
 
+		/// <summary>
+		/// Makes a change to the screen on the screen's thread. A screen that reads or saves on a
+		/// worker thread posts its changes there once the screen is shown; a screen that was never
+		/// shown has no such thread and is changed at once.
+		/// </summary>
+		protected void OnScreenThread(MethodInvoker change)
+		{
+			if (InvokeRequired)
+				BeginInvoke(change);
+			else
+				change();
+		}
+
 		private void GWizardScreen_Resize(object sender, EventArgs e)
 		{
 			try

@@ -1,9 +1,11 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using SqlServer.Tests;
 using Xunit;
 
 namespace QUALANIX.Tests
@@ -129,6 +131,33 @@ namespace QUALANIX.Tests
                 Assert.True(process.WaitForExit(60000), "the window stayed open");
             }
             Assert.Contains("Source data", File.ReadAllText(report));
+        }
+
+        [Fact]
+        public void TheWindowExportsTheDischargesWithTheirExpectedRatesFromItsArguments()
+        {
+            LoadedData.Load(program);
+            using (SqlConnection c = StandIn.Open(program.Database))
+            {
+                // the first discharge also has a row for an indicator that has no expected-rate columns
+                StandIn.Execute(c, "DELETE discharge_expected; INSERT INTO discharge_expected (row_number, indicator_id, wtd_num, rate, weight) " +
+                    "SELECT MIN(row_number), (SELECT MIN(id) FROM indicators WHERE risk_adjust_discharge = 'N'), 1, 0.5, 1 FROM discharge_main; " +
+                    "INSERT INTO discharge_expected (row_number, indicator_id, wtd_num, rate, weight) SELECT row_number, (SELECT MIN(id) FROM indicators WHERE is_visible = 'Y' AND risk_adjust_discharge = 'Y'), 1, 0.25, 1 FROM discharge_main");
+            }
+            string file = Path.Combine(program.Home, "batch_export.csv");
+            string log = Path.Combine(program.Home, "batch_export.log");
+            using (Process process = ProgramFixture.Start(program.Home, $"-EXPORT data,exp \"{file}\"", log))
+            {
+                int port = ProgramFixture.WaitForPort(process, log);
+                for (int i = 0; i < 100 && PostTo(port, "api/SessionLogService/GetLoggerHtml?strIndex=0").Contains("Ooops"); i++)
+                    Thread.Sleep(100);
+                PostTo(port, "api/LandingService/loadPage");
+                PostTo(port, "api/SettingsService/checkToRunCommandLine");
+                Assert.True(process.WaitForExit(60000), "the window stayed open");
+            }
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal(LoadedData.Rows + 1, lines.Length);
+            Assert.All(lines.Skip(1), line => Assert.Contains(",1,0.25,1,", line));
         }
 
         private string RunAutomation(string calls)

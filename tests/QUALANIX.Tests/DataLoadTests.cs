@@ -126,12 +126,41 @@ namespace QUALANIX.Tests
             string file = Path.Combine(program.Home, "export.csv");
             options["FileFullName"] = file;
             Assert.True((bool)program.Post("api/ExportFuncServices/ExportData", new { Options = options })["success"]);
+            // a mapping saved while the export runs goes to its own file
+            string map = Path.Combine(program.Home, "during.qim");
+            Assert.True((bool)program.Post("api/ExportFuncServices/ExportMap", new { Options = new { ByPosition = true, ByName = false, FileFullName = map } })["success"]);
             JToken status = LoadedData.Poll(() => program.Post("api/ExportFuncServices/GetExportDataStatus"), s => (int)s["percentComplete"] >= 100);
             Assert.False((bool)status["hasError"]);
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(LoadedData.Rows + 1, lines.Length);
             Assert.StartsWith("Key,Hospital ID,Age", lines[0]);
             Assert.StartsWith("1001,H01,67", lines[1]);
+            Assert.DoesNotContain("1001,H01,67", File.ReadAllText(map));
+
+            // the extension's case does not matter, and a file type that no writer knows is an error
+            options["FileFullName"] = Path.Combine(program.Home, "upper.CSV");
+            program.Post("api/ExportFuncServices/ExportData", new { Options = options });
+            LoadedData.Poll(() => program.Post("api/ExportFuncServices/GetExportDataStatus"), s => (int)s["percentComplete"] >= 100);
+            Assert.Equal(LoadedData.Rows + 1, File.ReadAllLines((string)options["FileFullName"]).Length);
+            options["FileFullName"] = Path.Combine(program.Home, "export.txt");
+            program.Post("api/ExportFuncServices/ExportData", new { Options = options });
+            status = LoadedData.Poll(() => program.Post("api/ExportFuncServices/GetExportDataStatus"), s => (int)s["percentComplete"] >= 100);
+            Assert.True((bool)status["hasError"], status.ToString());
+        }
+
+        [Fact]
+        public void AnExportReportsItsProgressWhileItRuns()
+        {
+            LoadedData.Forget(program);
+            string file = Path.Combine(program.Home, "many.csv");
+            File.WriteAllLines(file, new[] { "KEY,HOSPID,AGE,SEX,YEAR,DQTR,DX1" }.Concat(Enumerable.Range(1, 60000).Select(i => $"{i},H0{i % 3},{20 + i % 70},{1 + i % 2},2017,{1 + i % 4},X0001")));
+            Assert.Equal(60000, (int)LoadedData.Import(program, file)["TotalRowsLoaded"]);
+            program.Post("api/ExportFuncServices/GetExportDataOptions");
+            var options = new { DischargeData = true, ProcAndDiag = true, POA = false, Indicators = false, Comorbidities = false, PatientId = false, TempFlags = false, POAs = false, FileFullName = Path.Combine(program.Home, "many.tsv") };
+            program.Post("api/ExportFuncServices/ExportData", new { Options = options });
+            bool partWay = false;
+            LoadedData.Poll(() => program.Post("api/ExportFuncServices/GetExportDataStatus"), s => { partWay |= (int)s["percentComplete"] > 0 && (int)s["percentComplete"] < 100; return (int)s["percentComplete"] >= 100; });
+            Assert.True(partWay, "the progress went from 0 to 100 at once");
         }
     }
 }

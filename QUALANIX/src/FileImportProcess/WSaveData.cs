@@ -419,14 +419,14 @@ namespace QUALANIX.FileImportProcess
 
             try
             {
-                DataSaved.Text = "Saving file...";
+                OnScreenThread(() => DataSaved.Text = "Saving file...");
 
                 if (saveOnlySampledCases)
                 {
                     global.Logger.Log("Only saving cases selected by the Sampling Tool.");
                 }
 
-                Buttons.NextBtn.Enabled = false;
+                OnScreenThread(() => Buttons.NextBtn.Enabled = false);
 
                 conn = new SqlConnection(global.ExtractStringFromSS(global.dbSecureConnString));
                 if (conn == null)
@@ -791,6 +791,9 @@ namespace QUALANIX.FileImportProcess
                 main_query += "  ORDER BY discharge_main.row_number";
                 proc_query += "  ORDER BY dp.row_number, dp.num";
                 diag_query += "  ORDER BY dd.row_number, dd.num";
+                // Only the visible risk-adjusted indicators have slots in the merge below, so
+                // the expected rows of any other indicator are left out.
+                exp_query +=  " WHERE de.indicator_id IN (SELECT id FROM indicators WHERE is_visible = 'Y' AND risk_adjust_discharge = 'Y')";
                 exp_query +=  "  ORDER BY de.row_number, de.indicator_id";
 
                 if (debug.showEveryQuery)
@@ -869,7 +872,7 @@ namespace QUALANIX.FileImportProcess
                     // POA flag columns are selected under their _pal names but exported with the
                     // suffix _POA. The replace touches every heading that contains "_pal".
                     columnHeadings = columnHeadings.Replace("_pal", "_POA");
-                    string extension = Path.GetExtension(this.filename);
+                    string extension = Path.GetExtension(this.filename).ToLowerInvariant();
                     if (extension == ".csv")
                     {                        
                         using (var writer = new StreamWriter(this.filename, false))
@@ -1049,9 +1052,10 @@ namespace QUALANIX.FileImportProcess
                                 csv_writer.NextRecord();
 
                                 // Progress is shown on records 1, 501, 1001 and so on.
-                                // record_count is incremented before the modulo test.
-                                if (++record_count % 500 == 1)
-                                    this.DataSaved.Text = "Saving QI Data  (" + (record_count) + " records written)";
+                                // record_count is incremented, and copied to recordCount for
+                                // GetExportDataStatus, before the modulo test.
+                                if ((recordCount = ++record_count) % 500 == 1)
+                                    OnScreenThread(() => this.DataSaved.Text = "Saving QI Data  (" + (record_count) + " records written)");
                             }
                         }
                     }
@@ -1202,13 +1206,13 @@ namespace QUALANIX.FileImportProcess
 
                             dt.Rows.Add(row_data.ToArray());
 
-                            if (++record_count % 500 == 1)
-                                this.DataSaved.Text = "Saving QI Data  (" + (record_count) + " records written)";
+                            if ((recordCount = ++record_count) % 500 == 1)
+                                OnScreenThread(() => this.DataSaved.Text = "Saving QI Data  (" + (record_count) + " records written)");
                         }
 
                         if (extension == ".xlsx")
                         {
-                            this.DataSaved.Text = "Saving QI Data into the .xlsx file ......";
+                            OnScreenThread(() => this.DataSaved.Text = "Saving QI Data into the .xlsx file ......");
 
                             Excel.Application xlApp = new Excel.Application();
                             Excel.Workbook xlWorkbook = xlApp.Workbooks.Add();
@@ -1238,7 +1242,7 @@ namespace QUALANIX.FileImportProcess
                         }
                         else
                         {
-                            this.DataSaved.Text = "Saving QI Data into the .json file ......";
+                            OnScreenThread(() => this.DataSaved.Text = "Saving QI Data into the .json file ......");
 
                             JObject o = new JObject();
                             JObject subData = new JObject();
@@ -1390,25 +1394,28 @@ namespace QUALANIX.FileImportProcess
                                 }
                                 writer.WriteLine(record);
 
-                                if (++record_count % 500 == 1)
-                                    this.DataSaved.Text = "Saving QI Data  (" + (record_count) + " records written)";
+                                if ((recordCount = ++record_count) % 500 == 1)
+                                    OnScreenThread(() => this.DataSaved.Text = "Saving QI Data  (" + (record_count) + " records written)");
                             }
                         }
                     }
+                    else
+                    {
+                        throw new IOException("Unsupported file type '" + extension + "'. Use .csv, .tsv, .xlsx or .json.");
+                    }
 
                     // After a cancel, the file is deleted only if at least one record was read.
-                    // recordCount is updated only when the save finishes without a cancel.
                     if (!CancelPressed)
                     {
                         recordCount = record_count;
-                        this.DataSaved.Text = "Saved " + record_count + " records to '" + this.filename + "'";
+                        OnScreenThread(() => this.DataSaved.Text = "Saved " + record_count + " records to '" + this.filename + "'");
                         global.Logger.Log("Saved " + record_count + " records to '" + this.filename + "'");
                     }
                     else
                     {
                         if (record_count > 0)
                         {
-                            this.DataSaved.Text = "Cancel button pressed, deleting partially written file: " + filename;
+                            OnScreenThread(() => this.DataSaved.Text = "Cancel button pressed, deleting partially written file: " + filename);
                             global.Logger.Log("Cancel button pressed, deleting partially written file: " + filename);
                             File.Delete(this.filename);
                         }
@@ -1439,38 +1446,38 @@ namespace QUALANIX.FileImportProcess
                 // When the screen runs outside the wizard, Cancel turns into Close.
                 if (!CalledFromWizard)
                 {
-                    Buttons.CancelBtn.Text = "Close";
-                    Buttons.NextBtn.Enabled = true;
+                    OnScreenThread(() => Buttons.CancelBtn.Text = "Close");
+                    OnScreenThread(() => Buttons.NextBtn.Enabled = true);
                 }
                 // Set by the filename constructor. The dialog closes itself with DialogResult.Yes
                 // once the save ends.
                 if (ExitAfterSave)
                 {
-                    DialogResult = DialogResult.Yes;
-                    Close();
+                    OnScreenThread(() => DialogResult = DialogResult.Yes);
+                    OnScreenThread(Close);
                 }
                 
-                Buttons.NextBtn.Enabled = true;
+                OnScreenThread(() => Buttons.NextBtn.Enabled = true);
                 
             }
             catch (IOException ioe)
             {
                 global.Logger.ShowError("IO Error Saving file " + this.filename + ": " + ioe.Message);
-                DataSaved.Text = "Error Saving file:  " + ioe.Message;
-                DataSaved.ForeColor = Color.Red;
+                OnScreenThread(() => DataSaved.Text = "Error Saving file:  " + ioe.Message);
+                OnScreenThread(() => DataSaved.ForeColor = Color.Red);
             }
             catch (SqlException se)
             {
                 global.Logger.ShowError("SQL Error Saving file " + this.filename + ": " + se.Message);
-                DataSaved.Text = "Error Saving file:  " + se.Message;
-                DataSaved.ForeColor = Color.Red;
+                OnScreenThread(() => DataSaved.Text = "Error Saving file:  " + se.Message);
+                OnScreenThread(() => DataSaved.ForeColor = Color.Red);
             }
             catch (Exception e)
             {
                 global.Logger.ShowError("Error Saving file " + this.filename + ": " + e.Message);
-                DataSaved.Text = "Error Saving file:  " + e.Message;
-                DataSaved.ForeColor = Color.Red;
-                this.Buttons.NextBtn.ForeColor = Color.Red;
+                OnScreenThread(() => DataSaved.Text = "Error Saving file:  " + e.Message);
+                OnScreenThread(() => DataSaved.ForeColor = Color.Red);
+                OnScreenThread(() => this.Buttons.NextBtn.ForeColor = Color.Red);
             }
             finally
             {
@@ -1909,7 +1916,7 @@ namespace QUALANIX.FileImportProcess
                         using (FileStream fs = File.Create(fName)) { }
                     }
 
-                    filename = fName;
+                    string filename = fName;
 
                     isMapSavedComplete = false;
                     MappingSaved.Text = "Saving file...";
@@ -1923,10 +1930,10 @@ namespace QUALANIX.FileImportProcess
                         global.CurrentMapping.MappingType = MappingType.ByName;
                     }
 
-                    global.CurrentMapping.SaveMapping(this.filename, conn);
+                    global.CurrentMapping.SaveMapping(filename, conn);
 
                     MappingSaved.Text = "Saved QI Mapping to '" + filename + "'";
-                    global.Logger.Log("Saved QI Mapping to " + this.filename);
+                    global.Logger.Log("Saved QI Mapping to " + filename);
                     isMapSavedComplete = true;
                     conn.Close();
                 }
