@@ -118,18 +118,7 @@ namespace QUALANIX.Tests
         public void TheWindowRunsAProviderReportBatchFromItsArgumentsAndCloses()
         {
             string report = Path.Combine(program.Home, "batch_provider.csv");
-            string log = Path.Combine(program.Home, "batch.log");
-            using (Process process = ProgramFixture.Start(program.Home, $"-PROVIDERREPORT \"{report}\"", log))
-            {
-                int port = ProgramFixture.WaitForPort(process, log);
-                // the page asks for the start once the window (and its session log) is up
-                for (int i = 0; i < 100 && PostTo(port, "api/SessionLogService/GetLoggerHtml?strIndex=0").Contains("Ooops"); i++)
-                    Thread.Sleep(100);
-                string landing = PostTo(port, "api/LandingService/loadPage");
-                Assert.True(landing.Contains("\"result\":true"), landing);
-                PostTo(port, "api/SettingsService/checkToRunCommandLine");
-                Assert.True(process.WaitForExit(60000), "the window stayed open");
-            }
+            RunBatch($"-PROVIDERREPORT \"{report}\"", Path.Combine(program.Home, "batch.log"));
             Assert.Contains("Source data", File.ReadAllText(report));
         }
 
@@ -145,19 +134,29 @@ namespace QUALANIX.Tests
                     "INSERT INTO discharge_expected (row_number, indicator_id, wtd_num, rate, weight) SELECT row_number, (SELECT MIN(id) FROM indicators WHERE is_visible = 'Y' AND risk_adjust_discharge = 'Y'), 1, 0.25, 1 FROM discharge_main");
             }
             string file = Path.Combine(program.Home, "batch_export.csv");
-            string log = Path.Combine(program.Home, "batch_export.log");
-            using (Process process = ProgramFixture.Start(program.Home, $"-EXPORT data,exp \"{file}\"", log))
-            {
-                int port = ProgramFixture.WaitForPort(process, log);
-                for (int i = 0; i < 100 && PostTo(port, "api/SessionLogService/GetLoggerHtml?strIndex=0").Contains("Ooops"); i++)
-                    Thread.Sleep(100);
-                PostTo(port, "api/LandingService/loadPage");
-                PostTo(port, "api/SettingsService/checkToRunCommandLine");
-                Assert.True(process.WaitForExit(60000), "the window stayed open");
-            }
+            RunBatch($"-EXPORT data,exp \"{file}\"", Path.Combine(program.Home, "batch_export.log"));
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(LoadedData.Rows + 1, lines.Length);
             Assert.All(lines.Skip(1), line => Assert.Contains(",1,0.25,1,", line));
+        }
+
+        /// <summary>
+        /// Starts the window with batch arguments, lets the page ask for the start and waits until
+        /// the window closes itself.
+        /// </summary>
+        private void RunBatch(string arguments, string log)
+        {
+            using (Process process = ProgramFixture.Start(program.Home, arguments, log))
+            {
+                int port = ProgramFixture.WaitForPort(process, log);
+                // the page asks for the start once the window (and its session log) is up
+                for (int i = 0; i < 100 && PostTo(port, "api/SessionLogService/GetLoggerHtml?strIndex=0").Contains("Ooops"); i++)
+                    Thread.Sleep(100);
+                string landing = PostTo(port, "api/LandingService/loadPage");
+                Assert.True(landing.Contains("\"result\":true"), landing);
+                PostTo(port, "api/SettingsService/checkToRunCommandLine");
+                Assert.True(process.WaitForExit(60000), "the window stayed open");
+            }
         }
 
         private string RunAutomation(string calls)
