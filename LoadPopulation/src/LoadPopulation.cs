@@ -412,10 +412,6 @@ namespace QUALANIX
 
 
         /// <summary>
-        /// Sets global.dsn from the configuration file. It returns false only if the file is
-        /// missing, cannot be parsed, or an exception is thrown.
-        /// </summary>
-        /// <summary>
         /// Decrypts a stored login value. A value that is not encrypted, as written by hand before
         /// the first run, is returned as it is.
         /// </summary>
@@ -431,6 +427,10 @@ namespace QUALANIX
             }
         }
 
+        /// <summary>
+        /// Sets global.dsn from the configuration file. It returns false only if the file is
+        /// missing, cannot be parsed, or an exception is thrown.
+        /// </summary>
         public bool GetDatabaseDSNandHelpLocation(string filePath)
         {
             // local variables
