@@ -159,7 +159,11 @@ namespace QUALANIX.Tests
             var options = new { DischargeData = true, ProcAndDiag = true, POA = false, Indicators = false, Comorbidities = false, PatientId = false, TempFlags = false, POAs = false, FileFullName = Path.Combine(program.Home, "many.tsv") };
             program.Post("api/ExportFuncServices/ExportData", new { Options = options });
             bool partWay = false;
-            LoadedData.Poll(() => program.Post("api/ExportFuncServices/GetExportDataStatus"), s => { partWay |= (int)s["percentComplete"] > 0 && (int)s["percentComplete"] < 100; return (int)s["percentComplete"] >= 100; });
+            for (int percent = 0, i = 0; percent < 100 && i < 6000; i++, System.Threading.Thread.Sleep(10))
+            {
+                percent = (int)program.Post("api/ExportFuncServices/GetExportDataStatus")["percentComplete"];
+                partWay |= percent > 0 && percent < 100;
+            }
             Assert.True(partWay, "the progress went from 0 to 100 at once");
         }
     }
