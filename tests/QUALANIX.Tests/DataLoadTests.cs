@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using SqlServer.Tests;
 using Xunit;
@@ -159,7 +160,7 @@ namespace QUALANIX.Tests
             var options = new { DischargeData = true, ProcAndDiag = true, POA = false, Indicators = false, Comorbidities = false, PatientId = false, TempFlags = false, POAs = false, FileFullName = Path.Combine(program.Home, "many.tsv") };
             program.Post("api/ExportFuncServices/ExportData", new { Options = options });
             bool partWay = false;
-            for (int percent = 0, i = 0; percent < 100 && i < 6000; i++, System.Threading.Thread.Sleep(10))
+            for (int percent = 0, i = 0; percent < 100 && i < 6000; i++, Thread.Sleep(10))
             {
                 percent = (int)program.Post("api/ExportFuncServices/GetExportDataStatus")["percentComplete"];
                 partWay |= percent > 0 && percent < 100;
